@@ -217,23 +217,23 @@ namespace Pwned.Chess
 				this.state.CanCastleQS[(int)c] = false;
 			}
 
-			// Moving a rook off a corner drops that side's castling right, whichever colour the
-			// rook is.
-			if (pt == PieceType.Rook)
+			// Moving a rook off a corner, or capturing on a corner, drops that corner's castling
+			// right, whichever colour the rook is.
+			foreach (Square corner in pt == PieceType.Rook ? new Square[] { m.From, m.To } : new Square[] { m.To })
 			{
-				if ((RowColType)m.From == RowColType.H1)
+				if ((RowColType)corner == RowColType.H1)
 				{
 					this.state.CanCastleKS[(int)PlayerColor.White] = false;
 				}
-				else if ((RowColType)m.From == RowColType.A1)
+				else if ((RowColType)corner == RowColType.A1)
 				{
 					this.state.CanCastleQS[(int)PlayerColor.White] = false;
 				}
-				else if ((RowColType)m.From == RowColType.H8)
+				else if ((RowColType)corner == RowColType.H8)
 				{
 					this.state.CanCastleKS[(int)PlayerColor.Black] = false;
 				}
-				else if ((RowColType)m.From == RowColType.A8)
+				else if ((RowColType)corner == RowColType.A8)
 				{
 					this.state.CanCastleQS[(int)PlayerColor.Black] = false;
 				}
@@ -371,7 +371,8 @@ namespace Pwned.Chess
 				this.CapturedPlayerColor = GetColorAt(m.To);
 			}
 			
-			if ((res & MoveResult.Invalid) == MoveResult.Invalid)
+			// A promotion waits for the piece choice; MakePromoteMove then plays it.
+			if (res == MoveResult.Invalid || (res & MoveResult.PromotePawn) == MoveResult.PromotePawn)
 			{
 				return res;
 			}
@@ -439,7 +440,7 @@ namespace Pwned.Chess
 			
 			// Types are searched from King down to Pawn, and the first bitboard that contains the
 			// square decides the type.
-			for (int i = (int)PieceType.King; i >= (int)PieceType.Pawn; i--)
+			for (int i = (int)PieceType.King; i <= (int)PieceType.Pawn; i++)
 			{
 				ulong bb = GetBB(c, (PieceType)i);
 				if ((bb & (ulong)square) == (ulong)square)

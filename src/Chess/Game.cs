@@ -67,7 +67,7 @@ namespace Pwned.Chess
 				m.CapturedPlayerColor = PlayerColor.All;
 			}
 			
-			if (res != MoveResult.Valid)
+			if (res != MoveResult.Invalid)
 			{
 				m.Result = res;
 				m.CompleteNotate();
@@ -106,8 +106,9 @@ namespace Pwned.Chess
 				return;
 			}
 
-			// This checks the board after the move, so the piece on m.To is the moved piece.
-			if (GameBoard.GetPieceAt(m.To) == PieceType.Pawn ||
+			// This checks the board after the move, so the piece on m.To is the moved piece; a
+			// promoted pawn is told by its PromotePiece.
+			if (GameBoard.GetPieceAt(m.To) == PieceType.Pawn || m.PromotePiece != PieceType.King ||
 			    (m.Result & MoveResult.Capture) > 0 )
 			{
 				drawCount = 0;

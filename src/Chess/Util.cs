@@ -37,8 +37,8 @@ namespace Pwned.Chess
             pieces[(int)PieceType.Bishop] = Bishop.Instance;
             pieces[(int)PieceType.Knight] = Knight.Instance;
             pieces[(int)PieceType.Pawn] = Pawn.Instance;
-            // PieceType.None maps to null, so Piece(b, s) on an empty square returns null.
-            pieces[(int)PieceType.None] = null;
+            // PieceType.All maps to null, so Piece(b, s) on an empty square returns null.
+            pieces[(int)PieceType.All] = null;
         }
 
         public static Piece Piece(int i)

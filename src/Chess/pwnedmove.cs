@@ -171,7 +171,7 @@ namespace Pwned.Chess
         {
             // Castling replaces everything Notate built. The side comes from the king's direction:
             // From above To means it moved toward a lower square number.
-            if ((Result & MoveResult.CastlingMove) > 0)
+            if ((Result & MoveResult.Castle) > 0)
             {
                 if ((int)From - (int)To > 0)
                 {
