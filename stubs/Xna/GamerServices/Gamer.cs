@@ -9,6 +9,7 @@ namespace Microsoft.Xna.Framework.GamerServices
     {
         public string Gamertag { get; internal set; }
         public object Tag { get; set; }
+        public static SignedInGamerCollection SignedInGamers { get { return SignedInGamer.all; } }
     }
 
     public class GamerCollection<T> : ReadOnlyCollection<T> where T : Gamer
