@@ -5,7 +5,7 @@ using System.IO;
 
 namespace Microsoft.Xna.Framework.Audio
 {
-    public enum AudioStopOptions { AsAuthored, Immediate }
+    public enum AudioStopOptions { Immediate = 1 }
 
     public struct AudioCategory
     {

@@ -1,5 +1,6 @@
 // Stand-in for XNA 3.1's Gamer and GamerCollection<T>: a gamer is a name and a tag, and a
-// collection is a read-only list of them.
+// collection is a read-only list of them. SignedInGamers lists the local profiles signed in,
+// in pad order (see SignedInGamer.cs).
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 

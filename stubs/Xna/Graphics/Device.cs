@@ -9,7 +9,7 @@ using N = System.Numerics;
 namespace Microsoft.Xna.Framework.Graphics
 {
     public enum DeviceType { Hardware = 1 }
-    public enum DepthFormat { Unknown = -1, Depth24Stencil8 = 48 }
+    public enum DepthFormat { Depth24Stencil8 = 48 }
     public enum MultiSampleType { None = 0, FourSamples = 4 }
     public enum SurfaceFormat { Color = 1, Bgr32 = 2, Vector2 = 13 }
     public enum TextureUsage { None = 0 }

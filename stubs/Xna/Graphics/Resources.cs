@@ -11,8 +11,8 @@ namespace Microsoft.Xna.Framework.Graphics
 {
     public enum SaveStateMode { None }
     public enum RenderTargetUsage { DiscardContents, PreserveContents }
-    [Flags] public enum BufferUsage { None = 0, WriteOnly = 8, Points = 64 }
-    public enum SetDataOptions { None, NoOverwrite = 2 }
+    [Flags] public enum BufferUsage { WriteOnly = 8, Points = 64 }
+    public enum SetDataOptions { NoOverwrite = 2 }
     public enum VertexElementFormat { Single = 0, Vector3 = 2, Color = 4 }
     public enum VertexElementMethod { Default = 0 }
     public enum VertexElementUsage { Position = 0, Normal = 3, TextureCoordinate = 5, Color = 10 }
@@ -180,7 +180,7 @@ namespace Microsoft.Xna.Framework.Graphics
         public string Name { get { return ""; } }
         public BoundingSphere BoundingSphere { get { return new BoundingSphere(); } }
         public ModelMeshPartCollection MeshParts { get { return new ModelMeshPartCollection(); } }
-        public VertexBuffer VertexBuffer { get { return new VertexBuffer(null, 0, BufferUsage.None); } }
+        public VertexBuffer VertexBuffer { get { return new VertexBuffer(null, 0, 0); } }
         public void Draw() { }
     }
 

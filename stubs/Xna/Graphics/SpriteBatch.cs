@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework;
 
 namespace Microsoft.Xna.Framework.Graphics
 {
-    public enum SpriteBlendMode { None, AlphaBlend }
+    public enum SpriteBlendMode { AlphaBlend = 1 }
     public enum SpriteSortMode { Deferred, Immediate, Texture }
     public enum SpriteEffects { None }
 
