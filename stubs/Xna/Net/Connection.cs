@@ -94,7 +94,7 @@ namespace Microsoft.Xna.Framework.Net
         // Sends what is queued, then FIN: the peer reads everything before it sees the link close.
         internal void Shutdown()
         {
-            try { client.Client.Shutdown(SocketShutdown.Send); }
+            try { client.Client?.Shutdown(SocketShutdown.Send); }
             catch (Exception e) when (e is SocketException || e is ObjectDisposedException) { }
         }
 

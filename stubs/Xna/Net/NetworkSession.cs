@@ -214,8 +214,9 @@ namespace Microsoft.Xna.Framework.Net
 
         static NetworkSession Join(AvailableNetworkSession available)
         {
-            TcpClient client = new TcpClient();
-            client.Connect(IPAddress.Loopback, available.Port);
+            TcpClient client = new TcpClient(AddressFamily.InterNetwork);
+            try { client.Connect(IPAddress.Loopback, available.Port); }
+            catch (SocketException e) { throw new NetworkException("The session is no longer available.", e); }
             Connection link = new Connection(client);
             link.Send(Msg.Hello, Connection.Pack(w => w.Write(available.Gamer.Gamertag)));
             Msg type;
