@@ -8,6 +8,7 @@ using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.GamerServices;
 using Pwned.Chess;
+using Game = Microsoft.Xna.Framework.Game;
 #endregion
 
 namespace Pwned

@@ -4,9 +4,8 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using System;
 using Microsoft.Xna.Framework.Net;
-using Pwned.Net;
 using Pwned.Chess;
-using Microsoft.Xna.Framework.Media;
+using Game = Microsoft.Xna.Framework.Game;
 
 namespace Pwned
 {

@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 using Pwned.Chess;
+using Game = Microsoft.Xna.Framework.Game;
 
 namespace Pwned {
     /// <summary>

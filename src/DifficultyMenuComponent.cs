@@ -9,6 +9,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Net;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework.Storage;
+using Game = Microsoft.Xna.Framework.Game;
 
 namespace Pwned
 {

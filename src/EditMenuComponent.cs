@@ -1,5 +1,5 @@
 using System;
-using GameLibrary;
+using static Pwned.GameLibrary;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 

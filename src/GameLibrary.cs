@@ -1,5 +1,4 @@
 using Pwned.Chess;
-using Pwned.Net;
 using System.Net.Sockets;
 using Microsoft.Xna.Framework.Net;
 

@@ -2,8 +2,9 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.GamerServices;
-using GameLibrary;
+using static Pwned.GameLibrary;
 using Pwned.Chess;
+using Game = Microsoft.Xna.Framework.Game;
 
 namespace Pwned
 {

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using System.Xml.Serialization;
-using System.Media;
 
 namespace Pwned
 {

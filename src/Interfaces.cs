@@ -6,7 +6,7 @@ namespace Pwned
     using Microsoft.Xna.Framework.Graphics;
     using Microsoft.Xna.Framework.Input;
     using Microsoft.Xna.Framework.Net;
-    using Pwned.Chess;
+    using global::Pwned.Chess;
 
     /// <summary>
     /// Most of these interfaces follow one pattern: each component registers itself as a service

@@ -1,5 +1,5 @@
 using System;
-using GameLibrary;
+using static Pwned.GameLibrary;
 using Pwned.Chess;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -8,6 +8,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
+using Game = Microsoft.Xna.Framework.Game;
 
 namespace Pwned
 {

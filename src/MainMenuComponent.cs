@@ -5,10 +5,9 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Storage;
 using System.Linq;
-using GameLibrary;
-using Pwned.Audio;
+using static Pwned.GameLibrary;
 using Pwned.Chess;
-using Pwned.Screens;
+using Game = Microsoft.Xna.Framework.Game;
 
 namespace Pwned
 {

@@ -5,10 +5,10 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Net;
 using Pwned.Chess;
 using System.ComponentModel;
+using Game = Microsoft.Xna.Framework.Game;
 
 namespace Pwned
 {

@@ -1,4 +1,4 @@
-using GameLibrary;
+using static Pwned.GameLibrary;
 using Pwned.Chess;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -6,8 +6,8 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Net;
+using Game = Microsoft.Xna.Framework.Game;
 
 namespace Pwned
 {

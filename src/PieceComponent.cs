@@ -8,9 +8,9 @@ using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
-using GameLibrary;
+using static Pwned.GameLibrary;
 using Pwned.Chess;
+using Game = Microsoft.Xna.Framework.Game;
 
 namespace Pwned
 {

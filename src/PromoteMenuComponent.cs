@@ -6,6 +6,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using Pwned.Chess;
 using Microsoft.Xna.Framework.Storage;
+using Game = Microsoft.Xna.Framework.Game;
 
 
 namespace Pwned

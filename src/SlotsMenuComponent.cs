@@ -1,15 +1,15 @@
 using Pwned.Chess;
-using Pwned.GameStates;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
-using GameLibrary;
+using static Pwned.GameLibrary;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Net;
+using Game = Microsoft.Xna.Framework.Game;
 
 namespace Pwned
 {

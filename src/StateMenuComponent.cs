@@ -1,6 +1,7 @@
 using System;
 using Microsoft.Xna.Framework;
 using Pwned.Chess;
+using Game = Microsoft.Xna.Framework.Game;
 
 namespace Pwned
 {
