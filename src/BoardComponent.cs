@@ -3086,26 +3086,6 @@ namespace Pwned
             return false;
         }
 
-        #region IPwnedBoard Members
-
-        bool IPwnedBoard.Enabled
-        {
-            set
-            {
-                base.Enabled = value;
-            }
-        }
-
-        bool IPwnedBoard.Visible
-        {
-            set
-            {
-                base.Visible = value;
-            }
-        }
-
-        #endregion
-
         /// <summary>
         /// Handles one controller per frame. It covers cursor movement, selection with A, the
         /// menus, holding X for rank and file labels, and holding Y to step through past moves (or

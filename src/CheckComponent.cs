@@ -304,18 +304,5 @@ namespace Pwned
                 Visible = true;
             }
         }
-
-        #region IPwnedCheck Accessors
-
-        bool IPwnedCheck.Enabled
-        {
-            set
-            {
-                Enabled = value;
-            }
-        }
-        bool IPwnedCheck.Visible { set { Visible = value; } }
-
-        #endregion
     }
 }

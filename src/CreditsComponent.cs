@@ -96,10 +96,5 @@ Strings.HelloTo + "\n" +
 		}
 
         #endregion
-        #region IPwnedMenu Accessors
-
-        bool IPwnedCredits.Visible { set { base.Visible = value; } }
-
-        #endregion
     }
 }

@@ -464,9 +464,5 @@ namespace Pwned
                 mesh.Draw();
             }
         }
-
-        bool IPwnedCursor.Enabled { set { base.Enabled = value; } }
-
-        bool IPwnedCursor.Visible { set { base.Visible = value; } }
     }
 }

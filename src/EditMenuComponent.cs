@@ -158,16 +158,5 @@ namespace Pwned
         }
 
         #endregion
-        #region IPwnedEditMenu Members
-
-        bool IPwnedEditMenu.Visible
-        {
-            set
-            {
-                this.Visible = value;
-            }
-        }
-
-        #endregion
     }
 }

@@ -52,6 +52,13 @@ namespace Pwned
             OnCancel = e;
 			Activate(playerIndex, execption);
 		}
+		public void Activate(PlayerIndex playerIndex, Exception exception)
+		{
+			this.playerIndex = playerIndex;
+			message = exception.Message;
+			Visible = true;
+			Enabled = true;
+		}
         bool IsNewKeyPress(Keys key)
         {
             KeyboardState keyboardState = Keyboard.GetState();
@@ -129,18 +136,5 @@ namespace Pwned
 			spriteBatch.End();
 
 		}
-        #region IPwnedError Members
-
-
-        bool IPwnedError.Enabled
-        {
-            set { Enabled = value; }
-        }
-
-        bool IPwnedError.Visible
-        {
-            set { Visible = value; }
-        }
-        #endregion
     }
 }

@@ -533,26 +533,5 @@ namespace Pwned
             Deactivate();
             board.Activate();
         }
-
-        #region IPwnedGameOver Members
-
-        /// <summary>
-        /// Set visible
-        /// </summary>
-        bool IPwnedGameOver.Visible
-        {
-            // Write-only interface members let other components show or hide this menu without
-            // reading its state.
-            set { Visible = value; }
-        }
-        
-        /// <summary>
-        /// Set enabled
-        /// </summary>
-        bool IPwnedGameOver.Enabled
-        {
-            set { Enabled = value; }
-        }
-        #endregion
     }
 }

@@ -126,19 +126,5 @@ namespace Pwned
             mText = new TextBlock(textbox, font, buttonfont, history);
             SetButtons();
         }
-
-        #region IPwnedHistory Members
-
-        void IPwnedHistory.set_Enabled(bool value)
-        {
-            this.Enabled = value;
-        }
-
-        void IPwnedHistory.set_Visible(bool value)
-        {
-            this.Visible = value;
-        }
-
-        #endregion
     }
 }

@@ -714,18 +714,6 @@ namespace Pwned
             spriteBatch.End();
         }
 
-        #region IPwnedLobby Members
-
-        bool IPwnedLobby.Visible
-        {
-            set
-            {
-                this.Visible = value;
-            }
-        }
-
-        #endregion
-
         void endTimer(object sender, EventArgs e)
         {
             this.Visible = true;

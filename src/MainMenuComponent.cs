@@ -1239,11 +1239,5 @@ namespace Pwned
             }
         }
         #endregion
-
-        /// <summary>
-        /// Explicit interface setter, so other components can show or hide the menu without
-        /// reaching its other members. It only forwards to the base Visible property.
-        /// </summary>
-        bool IPwnedMainMenu.Visible { set { base.Visible = value; } }
     }
 }

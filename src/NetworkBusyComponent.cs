@@ -197,18 +197,5 @@ namespace Pwned
 
             spriteBatch.End();
         }
-
-        #region IPwnedNetworkBusy Members
-
-        /// <summary>
-        /// Explicit implementation lets callers holding only the interface hide or show the
-        /// overlay.
-        /// </summary>
-        bool IPwnedNetworkBusy.Visible
-        {
-            set { base.Visible = value; }
-        }
-
-        #endregion
     }
 }

@@ -124,14 +124,5 @@ namespace Pwned
                 alert.Deactivate();
             }
         }
-
-        #region IPwnedNotifyOnJoin Members
-
-        bool IPwnedNotifyOnJoin.Enabled
-        {
-            set { this.Enabled = value; }
-        }
-
-        #endregion
     }
 }

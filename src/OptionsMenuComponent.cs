@@ -975,14 +975,5 @@ namespace Pwned
             ((MenuEntry)sender).Text = string.Format(Strings.BoardMenu, boardLevels[(int)Pwned.Settings().Board]);
             board.SetBoard(Pwned.Settings().Board);
         }
-
-
-
-        /// <summary>
-        /// Explicit interface member that only lets callers set visibility without going through
-        /// Activate or Deactivate.
-        /// </summary>
-        bool IPwnedOptionsMenu.Visible { set { base.Visible = value; } }
-
     }
 }

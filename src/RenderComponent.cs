@@ -338,13 +338,5 @@ namespace Pwned
         }
 
         private IPwnedBoss boss;
-
-        void IPwnedRender.set_Enabled(bool a) {
-            this.Enabled = a;
-        }
-
-        void IPwnedRender.set_Visible(bool a) {
-            this.Visible = a;
-        }
     }
 }

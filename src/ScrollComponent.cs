@@ -68,7 +68,7 @@ namespace Pwned
         /// Call after every component has registered its service; a lookup for an unregistered
         /// service returns null.
         /// </summary>
-        public void PostInit()
+        public virtual void PostInit()
         {
             board = (IPwnedBoard)Game.Services.GetService(typeof(IPwnedBoard));
             pwnedInput = (IPwnedInput)Game.Services.GetService(typeof(IPwnedInput));

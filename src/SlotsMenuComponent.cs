@@ -786,14 +786,5 @@ namespace Pwned
                 Deactivate();
             }
         }
-
-        #region IPwnedSlotsMenu Members
-
-        bool IPwnedSlotsMenu.Visible
-        {
-            set { Visible = value; }
-        }
-
-        #endregion
     }
 }

@@ -216,15 +216,5 @@ namespace Pwned
             board.ChooseCameraStart();
             network.SmallSync();
         }
-
-
-        #region IPwnedStateMenu Members
-
-        bool IPwnedStateMenu.Visible
-        {
-            set { base.Visible = value; }
-        }
-
-        #endregion
     }
 }
