@@ -622,7 +622,7 @@ namespace Pwned
             }
             // The cursor follows the active player's ShowCursor setting, checked again on every
             // camera change.
-            if (Pwned.SettingsFor((PlayerIndex)this.ActivePlayerIndex).ShowCursor == Settings.ShowCursorEnum.Off)
+            if (Pwned.SettingsFor((PlayerIndex)this.ActivePlayerIndex).ShowCursor == Settings.ShowCursorEnum.No)
                 cursor.Deactivate();
             else
                 cursor.Activate();
@@ -1000,7 +1000,7 @@ namespace Pwned
             LoadSettings();
             // Settings are loaded before the cursor check below, which reads them.
             lightManager.SetCameraPosition(cameraManager.ActiveLightCamera.Position);
-            if (Pwned.SettingsFor((PlayerIndex)this.ActivePlayerIndex).ShowCursor == Settings.ShowCursorEnum.Off)
+            if (Pwned.SettingsFor((PlayerIndex)this.ActivePlayerIndex).ShowCursor == Settings.ShowCursorEnum.No)
                 cursor.Deactivate();
             else
                 cursor.Activate();

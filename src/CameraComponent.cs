@@ -803,7 +803,7 @@ namespace Pwned {
             UpdateKeyboard(gameTime);
             // In hot seat every connected pad can steer; otherwise only the local player's pad is
             // read.
-            if (board.BoardState == BoardState.HotSeat) {
+            if (network.Network == null) {
                 for (int x = 0; x < 4; x++) {
                     UpdateCameraFor((PlayerIndex)x, gameTime);
                 }

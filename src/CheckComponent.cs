@@ -121,7 +121,7 @@ namespace Pwned
         {
             checkString = "";
 
-            if (GameLibrary.ChessGame.GameBoard.State.GameState == global::Pwned.Chess.GameState.Normal)
+            if (GameLibrary.ChessGame.GameBoard.State.GameState == global::Pwned.Chess.GameStatus.InProgress)
             {
                 whiteInCheck = global::Pwned.Chess.Pieces.King.IsInCheck(global::Pwned.Chess.PlayerColor.White, GameLibrary.ChessGame.GameBoard);
                 blackInCheck = global::Pwned.Chess.Pieces.King.IsInCheck(global::Pwned.Chess.PlayerColor.Black, GameLibrary.ChessGame.GameBoard);

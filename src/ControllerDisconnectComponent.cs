@@ -82,11 +82,11 @@ namespace Pwned
         /// </summary>
         public override void Update(GameTime gameTime)
         {
-            // Visibility is only reevaluated in the WaitForP2Controller state during play; in any
+            // Visibility is only reevaluated while a game is in progress; in any
             // other state Visible keeps its previous value.
             bool wasVisible = false;
 
-            if (GameLibrary.ChessGame.GameBoard.State.GameState == GameLibrary.ChessGame.GameBoard.GameBoardState.WaitForP2Controller && board.BoardState == BoardStates.Playing)
+            if (GameLibrary.ChessGame.GameBoard.State.GameState == global::Pwned.Chess.GameStatus.InProgress && board.BoardState == BoardStates.Playing)
             {
                 if (!GamePad.GetState(board.ThisPlayerIndex).IsConnected)
                 {

@@ -51,12 +51,12 @@ namespace Pwned
 
             // Parts 1 and 3 appear only in the menu state; otherwise a newline takes the place of
             // part 3.
-            if (board.BoardState == PwnedBoard.State.Menu)
+            if (board.BoardState == BoardStates.Setup)
                 msg += Strings.HelpString1;
 
             msg += Strings.HelpString2;
  
-            if (board.BoardState == PwnedBoard.State.Menu)
+            if (board.BoardState == BoardStates.Setup)
                 msg += Strings.HelpString3;
             else
                 msg += "\n";

@@ -92,7 +92,7 @@ namespace Pwned {
                         // The comp check limits this to the piece's own square, so the 64-step
                         // loop only matters for capture targets here.
                         if ((attacks & comp2) == comp2 && comp == comp2) {
-                            if (Pwned.SettingsFor(board.ThisPlayerIndex).ColorAssist != Settings.ColorAssistEnum.None) {
+                            if (Pwned.SettingsFor(board.ThisPlayerIndex).ColorAssist != Settings.ColorAssistEnum.Off) {
                                 meshTintColor[i] = colorRed;
                                 meshTintEnabled[i] = true;
                             }
@@ -166,7 +166,7 @@ namespace Pwned {
                                     }
                                 }
 
-                                if (Pwned.SettingsFor(board.ThisPlayerIndex).ColorAssist != Settings.ColorAssistEnum.None) {
+                                if (Pwned.SettingsFor(board.ThisPlayerIndex).ColorAssist != Settings.ColorAssistEnum.Off) {
                                     if (board.HighlightRules == HighlightRulesEnum.All || board.HighlightRules == HighlightRulesEnum.Threats) {
                                         // Now to see if the attack would endanger your piece...
                                         var p = GameLibrary.ChessGame.GameBoard.GetPieceAt(new Chess.Square(i));
@@ -194,7 +194,7 @@ namespace Pwned {
                             // yourself under attack
                             if ((attacks & comp) == comp) {
                                 if (board.HighlightRules == HighlightRulesEnum.All || board.HighlightRules == HighlightRulesEnum.Threats) {
-                                    if (Pwned.SettingsFor(board.ThisPlayerIndex).ColorAssist != Settings.ColorAssistEnum.None) {
+                                    if (Pwned.SettingsFor(board.ThisPlayerIndex).ColorAssist != Settings.ColorAssistEnum.Off) {
                                         meshTintColor[i] = colorRed;
                                         meshTintEnabled[i] = true;
                                     }

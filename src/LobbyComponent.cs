@@ -304,7 +304,7 @@ namespace Pwned
                         {
                             // If the computer is to move in an active game, hand control to it so
                             // the resumed game does not stall.
-                            if (ChessGame.GameBoard.State.WhosTurn != board.PlayerColor && ChessGame.GameBoard.State.GameState == GameStateEnum.Active)
+                            if (ChessGame.GameBoard.State.WhosTurn != board.PlayerColor && ChessGame.GameBoard.State.GameState == GameStatus.InProgress)
                             {
                                 single.Activate();
                             }

@@ -92,7 +92,7 @@ namespace Pwned
                 // The click is stored as the previous state before selecting, so the same press is
                 // not seen as new again if the selection opens another menu.
                 pwnedInput.SetMouseState(mouseState);
-                MenuSelect(Pwned.MainController, false);
+                MenuSelect((PlayerIndex)Pwned.MainController, false);
             }
         }
         /// <summary>
@@ -112,7 +112,7 @@ namespace Pwned
             }
             if (playerIndexClicked < 0)
             {
-                retVal = Pwned.MainController;
+                retVal = (PlayerIndex)Pwned.MainController;
             }
             return retVal;
         }
@@ -149,12 +149,12 @@ namespace Pwned
                 // The snapshot is refreshed before acting so a menu activated by this key does not
                 // see the same press as new.
                 pwnedInput.SetKeyboardState(Keyboard.GetState()); 
-                MenuSelect(Pwned.MainController, false);
+                MenuSelect((PlayerIndex)Pwned.MainController, false);
             }
             if (IsNewKeyPress(Keys.X))
             {
                 pwnedInput.SetKeyboardState(Keyboard.GetState());
-                MenuSelect(Pwned.MainController, true);
+                MenuSelect((PlayerIndex)Pwned.MainController, true);
             }
 
             if (IsNewKeyPress(Keys.Escape))
@@ -476,7 +476,7 @@ namespace Pwned
 
             gradientTexture = content.Load<Texture2D>("Textures\\gradient");
 
-            if (XNAUtil.AspectRatio == AspectRatio.Standard4x3)
+            if (XNAUtil.AspectRatio == AspectRatioEnum.Standard)
             {
                 backgroundTexture = content.Load<Texture2D>("Textures\\standard_background");
             }

@@ -30,7 +30,7 @@ namespace Pwned
         IPwnedPiece pieceManager;
         IPwnedGameOver gameover;
         IPwnedMainMenu mainmenu;
-        GameType gameType = GameType.None;
+        GameType gameType;
         IAsyncResult findAsyncResult, createAsyncResult;
         IPwnedNetworkBusy busyScreen;
         IPwnedError error;

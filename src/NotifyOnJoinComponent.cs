@@ -58,7 +58,7 @@ namespace Pwned
             {
                 if (network.Network.AllGamers.Count > 1)
                 {
-                    if (ChessGame.GameBoard.State.GameState == GameStateEnum.Active)
+                    if (ChessGame.GameBoard.State.GameState == GameStatus.InProgress)
                     {
                         if (board.PlayerColor == ChessGame.GameBoard.State.WhosTurn)
                         {

@@ -1314,7 +1314,7 @@ namespace Pwned
 
         private void Draw2DDeadObjects()
         {
-            if (Pwned.Settings().ShowCapturedPieces == Settings.ShowCapturedPiecesEnum.Yes)
+            if (Pwned.Settings().ShowCapturedPieces == Settings.CapturedPiecesEnum.Visible)
             {
                 float ratio = 1;
                 if (XNAUtil.Resolution == ResolutionEnum.Low)

@@ -299,7 +299,7 @@ namespace Pwned
                     Game.GraphicsDevice.RenderState.AlphaBlendEnable = false;
                     Game.GraphicsDevice.RenderState.AlphaTestEnable = false;
                     skybox.DrawModel();
-                    if(Pwned.Settings().Scene != Settings.SceneEnum.None){
+                    if(Pwned.Settings().Scene != Settings.Scenes.Off){
                         scene.DrawModel(@"DrawWithShadowMap");
                     }
                     board.DrawModel(@"DrawWithShadowMap");

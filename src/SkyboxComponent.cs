@@ -147,9 +147,7 @@ namespace Pwned
         /// </summary>
         public void SetSkybox(Settings.SkyboxEnum skybox)
         {
-            // The texture path comes from Settings.Skybox, not from the skybox argument, so the
-            // texture and the light direction only agree when the two hold the same value.
-            skyboxTexture = Game.Content.Load<TextureCube>(@"Skybox\" + Settings.Skybox);
+            skyboxTexture = Game.Content.Load<TextureCube>(@"Skybox\" + skybox);
             // Each sky gets a fixed light direction for the lens flare, so the flare appears where
             // that texture shows its light source.
             if (skybox == Settings.SkyboxEnum.Sunset)

@@ -775,7 +775,7 @@ namespace Pwned
         {
             // Cancelling returns to the game-over screen when no game is in progress, and to the
             // main menu otherwise.
-            if (ChessGame.GameBoard.State.GameState != GameState.Playing)
+            if (ChessGame.GameBoard.State.GameState != GameStatus.InProgress)
             {
                 gameover.Activate();
                 Deactivate();

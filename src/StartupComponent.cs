@@ -430,7 +430,7 @@ namespace Pwned
             mainMenu.SelectFirstItem();
 
             // Cursor visibility follows the saved setting of the player who just started.
-            if (false == Pwned.Settings().ShowCursor)
+            if (Settings.ShowCursorEnum.No == Pwned.Settings().ShowCursor)
             {
                 Cursor.Deactivate();
             }
