@@ -138,12 +138,12 @@ namespace Pwned
                 if (board.IsStandardBoard())
                 {
                     if (Network.IsHost)
-                        Network.SessionProperties[(int)Pwned.HostSessionProperties.Strange] = 0;
+                        Network.SessionProperties[(int)SessionProperty.Custom] = 0;
                 }
                 else
                 {
                     if (Network.IsHost)
-                        Network.SessionProperties[(int)Pwned.HostSessionProperties.Strange] = 1;
+                        Network.SessionProperties[(int)SessionProperty.Custom] = 1;
                 }
                 writer.Write("restart");
                 networkSession.LocalGamers[0].SendData(writer, SendDataOptions.ReliableInOrder );
@@ -213,7 +213,7 @@ namespace Pwned
                 // to zombie watch all of the games if they don't press a key
                 messagebox.Activate(playerIndex, "Press [A] to sit down, press [B] see menu", SitDown, Leave, false);
 
-                board.HighlightRules = (HighlightRulesEnum)networkSession.SessionProperties[(int)Pwned.HostSessionProperties.HighlightRule].Value;
+                board.HighlightRules = (HighlightRulesEnum)networkSession.SessionProperties[(int)SessionProperty.Highlight].Value;
                 
                 board.ChooseCameraStart();
 
@@ -680,26 +680,26 @@ namespace Pwned
                     NetworkSessionProperties resultA = new NetworkSessionProperties();
                     NetworkSessionProperties resultB = new NetworkSessionProperties();
                     NetworkSessionProperties resultC = new NetworkSessionProperties();
-                    resultA[(int)Pwned.HostSessionProperties.LiveStarted] = reader.ReadInt32();
-                    resultA[(int)Pwned.HostSessionProperties.LiveFinished] = reader.ReadInt32();
-                    resultA[(int)Pwned.HostSessionProperties.LiveWon] = reader.ReadInt32();
-                    resultA[(int)Pwned.HostSessionProperties.LiveLost] = reader.ReadInt32();
-                    resultA[(int)Pwned.HostSessionProperties.LiveDrawn] = reader.ReadInt32();
-                    resultA[(int)Pwned.HostSessionProperties.LiveResigned] = reader.ReadInt32();
+                    resultA[(int)SessionProperty.Started] = reader.ReadInt32();
+                    resultA[(int)SessionProperty.Finished] = reader.ReadInt32();
+                    resultA[(int)SessionProperty.Wins] = reader.ReadInt32();
+                    resultA[(int)SessionProperty.Losses] = reader.ReadInt32();
+                    resultA[(int)SessionProperty.Draws] = reader.ReadInt32();
+                    resultA[5] = reader.ReadInt32();
 
-                    resultB[(int)Pwned.HostSessionProperties.LiveStarted] = reader.ReadInt32();
-                    resultB[(int)Pwned.HostSessionProperties.LiveFinished] = reader.ReadInt32();
-                    resultB[(int)Pwned.HostSessionProperties.LiveWon] = reader.ReadInt32();
-                    resultB[(int)Pwned.HostSessionProperties.LiveLost] = reader.ReadInt32();
-                    resultB[(int)Pwned.HostSessionProperties.LiveDrawn] = reader.ReadInt32();
-                    resultB[(int)Pwned.HostSessionProperties.LiveResigned] = reader.ReadInt32();
+                    resultB[(int)SessionProperty.Started] = reader.ReadInt32();
+                    resultB[(int)SessionProperty.Finished] = reader.ReadInt32();
+                    resultB[(int)SessionProperty.Wins] = reader.ReadInt32();
+                    resultB[(int)SessionProperty.Losses] = reader.ReadInt32();
+                    resultB[(int)SessionProperty.Draws] = reader.ReadInt32();
+                    resultB[5] = reader.ReadInt32();
                     
-                    resultC[(int)Pwned.HostSessionProperties.LiveStarted] = reader.ReadInt32();
-                    resultC[(int)Pwned.HostSessionProperties.LiveFinished] = reader.ReadInt32();
-                    resultC[(int)Pwned.HostSessionProperties.LiveWon] = reader.ReadInt32();
-                    resultC[(int)Pwned.HostSessionProperties.LiveLost] = reader.ReadInt32();
-                    resultC[(int)Pwned.HostSessionProperties.LiveDrawn] = reader.ReadInt32();
-                    resultC[(int)Pwned.HostSessionProperties.LiveResigned] = reader.ReadInt32();
+                    resultC[(int)SessionProperty.Started] = reader.ReadInt32();
+                    resultC[(int)SessionProperty.Finished] = reader.ReadInt32();
+                    resultC[(int)SessionProperty.Wins] = reader.ReadInt32();
+                    resultC[(int)SessionProperty.Losses] = reader.ReadInt32();
+                    resultC[(int)SessionProperty.Draws] = reader.ReadInt32();
+                    resultC[5] = reader.ReadInt32();
                     stats.Activate(board.ThisPlayerIndex, resultA, resultB, resultC);
                 }
             }
@@ -1117,7 +1117,7 @@ namespace Pwned
                 // to zombie watch all of the games if they don't press a key
                 messagebox.Activate(playerIndex, "Press [A] to sit down, press [B] see menu", SitDown, Leave, false);
 
-                board.HighlightRules = (HighlightRulesEnum)session.SessionProperties[(int)Pwned.HostSessionProperties.HighlightRule];
+                board.HighlightRules = (HighlightRulesEnum)session.SessionProperties[(int)SessionProperty.Highlight];
                 board.Activate();
                 board.ChooseCameraStart();
                 UpdateCamera(camera.ActiveCameraIndex, camera.ActiveCamera.Position);
@@ -1153,27 +1153,27 @@ namespace Pwned
                 Pwned.IsBoss = s.bossWins > 0;
                 if (sessionType == NetworkSessionType.PlayerMatch)
                 {
-                    properties[(int)Pwned.HostSessionProperties.LiveStarted] = s.liveStarted;
-                    properties[(int)Pwned.HostSessionProperties.LiveFinished] = s.liveFinished;
-                    properties[(int)Pwned.HostSessionProperties.LiveDrawn] = s.liveDrawn;
-                    properties[(int)Pwned.HostSessionProperties.LiveWon] = s.liveWon;
-                    properties[(int)Pwned.HostSessionProperties.LiveLost] = s.liveLost;
+                    properties[(int)SessionProperty.Started] = s.liveStarted;
+                    properties[(int)SessionProperty.Finished] = s.liveFinished;
+                    properties[(int)SessionProperty.Draws] = s.liveDrawn;
+                    properties[(int)SessionProperty.Wins] = s.liveWon;
+                    properties[(int)SessionProperty.Losses] = s.liveLost;
                 }
                 else
                 {
-                    properties[(int)Pwned.HostSessionProperties.LiveStarted] = s.systemlinkStarted;
-                    properties[(int)Pwned.HostSessionProperties.LiveFinished] = s.systemlinkFinished;
-                    properties[(int)Pwned.HostSessionProperties.LiveDrawn] = s.systemlinkDrawn;
-                    properties[(int)Pwned.HostSessionProperties.LiveWon] = s.systemlinkWon;
-                    properties[(int)Pwned.HostSessionProperties.LiveLost] = s.systemlinkLost;
+                    properties[(int)SessionProperty.Started] = s.systemlinkStarted;
+                    properties[(int)SessionProperty.Finished] = s.systemlinkFinished;
+                    properties[(int)SessionProperty.Draws] = s.systemlinkDrawn;
+                    properties[(int)SessionProperty.Wins] = s.systemlinkWon;
+                    properties[(int)SessionProperty.Losses] = s.systemlinkLost;
                 }
                 board.HighlightRules = Pwned.SettingsFor(playerIndex).DefaultHighlightRule;
-                properties[(int)Pwned.HostSessionProperties.HighlightRule] = (int)board.HighlightRules;
-                properties[(int)Pwned.HostSessionProperties.Difficulty] = (int)difficulty;
+                properties[(int)SessionProperty.Highlight] = (int)board.HighlightRules;
+                properties[(int)SessionProperty.Difficulty] = (int)difficulty;
                 if (board.IsStandardBoard())
-                    properties[(int)Pwned.HostSessionProperties.Strange] = 0;
+                    properties[(int)SessionProperty.Custom] = 0;
                 else
-                    properties[(int)Pwned.HostSessionProperties.Strange] = 1;
+                    properties[(int)SessionProperty.Custom] = 1;
                 List<SignedInGamer> theplayers = new List<SignedInGamer>();
                 theplayers.Add(SignedInGamer.SignedInGamers[playerIndex]);
 

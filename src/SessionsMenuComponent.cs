@@ -75,10 +75,10 @@ namespace Pwned
                 string message;
                 // The difficulty property also carries the private game mode, so it is checked
                 // before casting to DifficultyLevel.
-                if (Properties[(int)SessionPropertiesEnum.Difficulty] == (int)GameMode.Private)
+                if (Properties[(int)SessionProperty.Difficulty] == (int)DifficultyLevel.Private)
                     message = "Private";
                 else
-                    message = ((DifficultyLevel)Properties[(int)SessionPropertiesEnum.Difficulty] ).ToString();
+                    message = ((DifficultyLevel)Properties[(int)SessionProperty.Difficulty] ).ToString();
                 // System link games drop the difficulty line, leaving only board and record.
                 if (sessionType == NetworkSessionType.SystemLink) {
                     message = "";
@@ -87,7 +87,7 @@ namespace Pwned
                     message += "\n";
                    
                 }
-                if (Properties[(int)SessionPropertiesEnum.MapType] == 0)
+                if (Properties[(int)SessionProperty.Custom] == 0)
                 {
                     message += "Standard Board\n";
                 }
@@ -96,12 +96,12 @@ namespace Pwned
                     message += "Custom Board\n";
                 }
 
-                statsmessage = message + string.Format(Strings.HighlightRule, ((HighlightRulesEnum)Properties[(int) SessionPropertiesEnum.Rule].Value).ToString()) + "\n" +
-					string.Format(Strings.NumWins, (Properties[(int)SessionPropertiesEnum.NumWins])) + "\n" +
-					string.Format(Strings.NumLosses, (Properties[(int)SessionPropertiesEnum.NumLosses])) + "\n" +
-					string.Format(Strings.NumDraws, (Properties[(int)SessionPropertiesEnum.NumDraws])) + "\n" +
-					string.Format(Strings.NumGamesStarted, (Properties[(int)SessionPropertiesEnum.NumGamesStarted])) + "\n" +
-					string.Format(Strings.NumGamesFinished, (Properties[(int)SessionPropertiesEnum.NumGamesFinished]));
+                statsmessage = message + string.Format(Strings.HighlightRule, ((HighlightRulesEnum)Properties[(int) SessionProperty.Highlight].Value).ToString()) + "\n" +
+					string.Format(Strings.NumWins, (Properties[(int)SessionProperty.Wins])) + "\n" +
+					string.Format(Strings.NumLosses, (Properties[(int)SessionProperty.Losses])) + "\n" +
+					string.Format(Strings.NumDraws, (Properties[(int)SessionProperty.Draws])) + "\n" +
+					string.Format(Strings.NumGamesStarted, (Properties[(int)SessionProperty.Started])) + "\n" +
+					string.Format(Strings.NumGamesFinished, (Properties[(int)SessionProperty.Finished]));
             }
             else {
                 statsmessage = "";
