@@ -8,6 +8,7 @@ using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.GamerServices;
 using Pwned.Chess;
+using Game = Microsoft.Xna.Framework.Game;
 #endregion
 
 namespace Pwned
@@ -621,7 +622,7 @@ namespace Pwned
             }
             // The cursor follows the active player's ShowCursor setting, checked again on every
             // camera change.
-            if (Pwned.SettingsFor((PlayerIndex)this.ActivePlayerIndex).ShowCursor == Settings.ShowCursorEnum.Off)
+            if (Pwned.SettingsFor((PlayerIndex)this.ActivePlayerIndex).ShowCursor == Settings.ShowCursorEnum.No)
                 cursor.Deactivate();
             else
                 cursor.Activate();
@@ -999,7 +1000,7 @@ namespace Pwned
             LoadSettings();
             // Settings are loaded before the cursor check below, which reads them.
             lightManager.SetCameraPosition(cameraManager.ActiveLightCamera.Position);
-            if (Pwned.SettingsFor((PlayerIndex)this.ActivePlayerIndex).ShowCursor == Settings.ShowCursorEnum.Off)
+            if (Pwned.SettingsFor((PlayerIndex)this.ActivePlayerIndex).ShowCursor == Settings.ShowCursorEnum.No)
                 cursor.Deactivate();
             else
                 cursor.Activate();
@@ -3084,26 +3085,6 @@ namespace Pwned
                 return true;
             return false;
         }
-
-        #region IPwnedBoard Members
-
-        bool IPwnedBoard.Enabled
-        {
-            set
-            {
-                base.Enabled = value;
-            }
-        }
-
-        bool IPwnedBoard.Visible
-        {
-            set
-            {
-                base.Visible = value;
-            }
-        }
-
-        #endregion
 
         /// <summary>
         /// Handles one controller per frame. It covers cursor movement, selection with A, the

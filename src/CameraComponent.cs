@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 using Pwned.Chess;
+using Game = Microsoft.Xna.Framework.Game;
 
 namespace Pwned {
     /// <summary>
@@ -802,7 +803,7 @@ namespace Pwned {
             UpdateKeyboard(gameTime);
             // In hot seat every connected pad can steer; otherwise only the local player's pad is
             // read.
-            if (board.BoardState == BoardState.HotSeat) {
+            if (network.Network == null) {
                 for (int x = 0; x < 4; x++) {
                     UpdateCameraFor((PlayerIndex)x, gameTime);
                 }

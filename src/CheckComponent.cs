@@ -121,7 +121,7 @@ namespace Pwned
         {
             checkString = "";
 
-            if (GameLibrary.ChessGame.GameBoard.State.GameState == global::Pwned.Chess.GameState.Normal)
+            if (GameLibrary.ChessGame.GameBoard.State.GameState == global::Pwned.Chess.GameStatus.InProgress)
             {
                 whiteInCheck = global::Pwned.Chess.Pieces.King.IsInCheck(global::Pwned.Chess.PlayerColor.White, GameLibrary.ChessGame.GameBoard);
                 blackInCheck = global::Pwned.Chess.Pieces.King.IsInCheck(global::Pwned.Chess.PlayerColor.Black, GameLibrary.ChessGame.GameBoard);
@@ -304,18 +304,5 @@ namespace Pwned
                 Visible = true;
             }
         }
-
-        #region IPwnedCheck Accessors
-
-        bool IPwnedCheck.Enabled
-        {
-            set
-            {
-                Enabled = value;
-            }
-        }
-        bool IPwnedCheck.Visible { set { Visible = value; } }
-
-        #endregion
     }
 }

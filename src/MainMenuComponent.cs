@@ -5,10 +5,9 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Storage;
 using System.Linq;
-using GameLibrary;
-using Pwned.Audio;
+using static Pwned.GameLibrary;
 using Pwned.Chess;
-using Pwned.Screens;
+using Game = Microsoft.Xna.Framework.Game;
 
 namespace Pwned
 {
@@ -1240,11 +1239,5 @@ namespace Pwned
             }
         }
         #endregion
-
-        /// <summary>
-        /// Explicit interface setter, so other components can show or hide the menu without
-        /// reaching its other members. It only forwards to the base Visible property.
-        /// </summary>
-        bool IPwnedMainMenu.Visible { set { base.Visible = value; } }
     }
 }

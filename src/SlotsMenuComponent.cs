@@ -1,15 +1,15 @@
 using Pwned.Chess;
-using Pwned.GameStates;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
-using GameLibrary;
+using static Pwned.GameLibrary;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Net;
+using Game = Microsoft.Xna.Framework.Game;
 
 namespace Pwned
 {
@@ -775,7 +775,7 @@ namespace Pwned
         {
             // Cancelling returns to the game-over screen when no game is in progress, and to the
             // main menu otherwise.
-            if (ChessGame.GameBoard.State.GameState != GameState.Playing)
+            if (ChessGame.GameBoard.State.GameState != GameStatus.InProgress)
             {
                 gameover.Activate();
                 Deactivate();
@@ -786,14 +786,5 @@ namespace Pwned
                 Deactivate();
             }
         }
-
-        #region IPwnedSlotsMenu Members
-
-        bool IPwnedSlotsMenu.Visible
-        {
-            set { Visible = value; }
-        }
-
-        #endregion
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using Microsoft.Xna.Framework;
 using Pwned.Chess;
+using Game = Microsoft.Xna.Framework.Game;
 
 namespace Pwned
 {
@@ -215,15 +216,5 @@ namespace Pwned
             board.ChooseCameraStart();
             network.SmallSync();
         }
-
-
-        #region IPwnedStateMenu Members
-
-        bool IPwnedStateMenu.Visible
-        {
-            set { base.Visible = value; }
-        }
-
-        #endregion
     }
 }
