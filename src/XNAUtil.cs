@@ -11,6 +11,10 @@ namespace Pwned
     {
         public static ResolutionEnum Resolution;
         public static AspectRatioEnum AspectRatio;
+        /// <summary>
+        /// Back-buffer width in pixels, set by Initialize.
+        /// </summary>
+        public static int ResolutionX;
         static GraphicsDevice graphicsDevice;
         static IPwnedDebug debug;
         /// <summary>
@@ -22,6 +26,7 @@ namespace Pwned
             graphicsDevice = g;
             int backBufferHeight = graphicsDevice.PresentationParameters.BackBufferHeight;
             int backBufferWidth = graphicsDevice.PresentationParameters.BackBufferWidth;
+            ResolutionX = backBufferWidth;
             Resolution = ResolutionEnum.High;
             AspectRatio = AspectRatioEnum.Wide;
             if(Math.Abs( (float)backBufferWidth/(float)backBufferHeight - (float)4/(float)3) < 0.0002f) {
@@ -71,7 +76,7 @@ namespace Pwned
         /// Characters outside the list are dropped, not replaced, so "Zoë 1" becomes "Zo 1". Null
         /// gives an empty string.
         /// </summary>
-        public static string MakeFontSafe(string gotname)
+        public static string MakeFontSafe(this string gotname)
         {
             if (gotname == null) { gotname = ""; }
             string fontsafe = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789/-_.(): \n";
@@ -86,6 +91,45 @@ namespace Pwned
                 }
             }
             return name;
+        }
+        /// <summary>
+        /// Breaks text into lines at spaces so that no line is wider than width less the margin
+        /// (pixels kept free at the right); existing line breaks are kept, and a single word wider
+        /// than that stays whole on its own line.
+        /// </summary>
+        public static string WordWrap(string text, SpriteFont font, int width, int margin)
+        {
+            return WordWrap(text, delegate(string s) { return font.MeasureString(s).X; }, width - margin);
+        }
+        /// <summary>
+        /// The one wrap routine; measure gives the drawn width of a piece of text (TextElement
+        /// passes one that counts button glyphs and the inline tag).
+        /// </summary>
+        public static string WordWrap(string text, Func<string, float> measure, float width)
+        {
+            if (text == null) { return ""; }
+            System.Text.StringBuilder result = new System.Text.StringBuilder();
+            string[] paragraphs = text.Replace("\r", "").Split('\n');
+            for (int p = 0; p < paragraphs.Length; p++)
+            {
+                if (p > 0) { result.Append('\n'); }
+                string[] words = paragraphs[p].Split(' ');
+                string line = words[0];
+                for (int w = 1; w < words.Length; w++)
+                {
+                    if (line.Trim().Length > 0 && words[w].Length > 0 && measure(line + " " + words[w]) > width)
+                    {
+                        result.Append(line).Append('\n');
+                        line = words[w];
+                    }
+                    else
+                    {
+                        line = line + " " + words[w];
+                    }
+                }
+                result.Append(line);
+            }
+            return result.ToString();
         }
         public static void SetPresenceFor(PlayerIndex playerIndex, GamerPresenceMode mode) {
             // Does nothing for a player who is not signed in.
