@@ -1,5 +1,5 @@
 using System;
-using GameLibrary;
+using static Pwned.GameLibrary;
 using Pwned.Chess;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -8,6 +8,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
+using Game = Microsoft.Xna.Framework.Game;
 
 namespace Pwned
 {
@@ -303,7 +304,7 @@ namespace Pwned
                         {
                             // If the computer is to move in an active game, hand control to it so
                             // the resumed game does not stall.
-                            if (ChessGame.GameBoard.State.WhosTurn != board.PlayerColor && ChessGame.GameBoard.State.GameState == GameStateEnum.Active)
+                            if (ChessGame.GameBoard.State.WhosTurn != board.PlayerColor && ChessGame.GameBoard.State.GameState == GameStatus.InProgress)
                             {
                                 single.Activate();
                             }
@@ -712,18 +713,6 @@ namespace Pwned
             textelement.Draw(spriteBatch);
             spriteBatch.End();
         }
-
-        #region IPwnedLobby Members
-
-        bool IPwnedLobby.Visible
-        {
-            set
-            {
-                this.Visible = value;
-            }
-        }
-
-        #endregion
 
         void endTimer(object sender, EventArgs e)
         {
