@@ -2,7 +2,7 @@ namespace Pwned.Chess
 {
     using System.Collections;
     using System.Collections.Generic;
-    using Pwned.Chess.Pieces;
+    using global::Pwned.Chess.Pieces;
 
     /// <summary>
     /// Base of the piece singletons. Each piece fills MoveDB once, from the shared Generator that
