@@ -7,6 +7,7 @@
 // first call initializes the game as Run would (device, Initialize, LoadContent).
 // At the end of each frame whose strings differ from the last printed ones, they are written to
 // standard output as one block headed by the frame number (unless Print is false).
+// Idle tells that every fed line has been played.
 // Reset() clears all stand-in state (input queue, pads, mouse, signed-in gamers and their event
 // handlers, Guide, trial mode back to true, frame counter) so one process can boot fresh games.
 using System;
@@ -28,6 +29,7 @@ namespace Microsoft.Xna.Framework
         public static bool Print { get; set; } = true;
         public static int Frame { get { return frame; } }
         public static IList<string> LastFrame { get { return lastFrame; } }
+        public static bool Idle { get { return InputLines.Idle; } }
 
         public static void Feed(params string[] lines)
         {

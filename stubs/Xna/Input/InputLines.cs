@@ -38,10 +38,16 @@ namespace Microsoft.Xna.Framework.Input
             reader.Start();
         }
 
+        // Every line queued so far has been played.
+        internal static bool Idle
+        {
+            get { return queue.IsEmpty && holdLeft == 0 && !releasePending && waitLeft == 0; }
+        }
+
         // Standard input has ended and every line from it has been played.
         internal static bool Finished
         {
-            get { return inputEnded && queue.IsEmpty && holdLeft == 0 && !releasePending && waitLeft == 0; }
+            get { return inputEnded && Idle; }
         }
 
         internal static void Reset()
