@@ -55,6 +55,11 @@ namespace Pwned
         {
             MenuEntries.Clear();
 
+            // Single player against the computer
+            MenuEntry singleplayer = new MenuEntry("Single Player Game");
+            singleplayer.Selected += SingleMenuEntrySelected;
+            MenuEntries.Add(singleplayer);
+
             // Local create
             MenuEntry local = new MenuEntry(Strings.Local2PlayerGame);
             local.Selected += CreateLocalMenuEntrySelected;
