@@ -1,5 +1,5 @@
 using System;
-using GameLibrary;
+using static Pwned.GameLibrary;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 
@@ -155,17 +155,6 @@ namespace Pwned
             board.EditMode = false;
             Deactivate();
             mainmenu.Activate();
-        }
-
-        #endregion
-        #region IPwnedEditMenu Members
-
-        bool IPwnedEditMenu.Visible
-        {
-            set
-            {
-                this.Visible = value;
-            }
         }
 
         #endregion

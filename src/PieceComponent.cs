@@ -8,9 +8,9 @@ using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
-using GameLibrary;
+using static Pwned.GameLibrary;
 using Pwned.Chess;
+using Game = Microsoft.Xna.Framework.Game;
 
 namespace Pwned
 {
@@ -1314,7 +1314,7 @@ namespace Pwned
 
         private void Draw2DDeadObjects()
         {
-            if (Pwned.Settings().ShowCapturedPieces == Settings.ShowCapturedPiecesEnum.Yes)
+            if (Pwned.Settings().ShowCapturedPieces == Settings.CapturedPiecesEnum.Visible)
             {
                 float ratio = 1;
                 if (XNAUtil.Resolution == ResolutionEnum.Low)
