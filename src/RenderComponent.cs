@@ -7,7 +7,7 @@ namespace Pwned
 {
     /// <summary>
     /// Per-frame renderer. The constructor registers it as the IPwnedRender service. It starts
-    /// disabled and hidden, so nothing is drawn until the set_Enabled and set_Visible members turn
+    /// disabled and hidden, so nothing is drawn until its Enabled and Visible properties turn
     /// it on.
     /// </summary>
     public class RenderComponent : DrawableGameComponent, IPwnedRender
