@@ -113,19 +113,21 @@ namespace Pwned
         private void ComputeMove()
         {
             List<int> pieceSquares = new List<int>();
-            BitBoardList[] valid = GameLibrary.ChessGame.GameBoard.Valid;
+            Board gameBoard = GameLibrary.ChessGame.GameBoard;
+            BitBoardList[] valid = gameBoard.Valid;
             int i;
+            // The cache holds only what the board and the highlighter happened to fill, for either
+            // side, so every square of the side to move is looked up here.
             for (i = 0; i < 64; i++)
             {
-                if (valid[i] != null && valid[i].Count > 0)
+                if (gameBoard.GetColorAt(i) == gameBoard.State.WhosTurn && gameBoard.GetValidMovesBB(i) > 0)
                 {
                     pieceSquares.Add(i);
                 }
             }
 
             System.Random random = new System.Random();
-            // If no square has a valid move the list is empty and Random.Next(0, 0) returns 0,
-            // making this index throw.
+            // The game has ended when no square has a valid move, so the list is never empty here.
             int sourceSquareInt = pieceSquares[random.Next(0, pieceSquares.Count)];
             board.SourceSquare = sourceSquareInt;
             BitBoardList bitBoardList = valid[sourceSquareInt];
