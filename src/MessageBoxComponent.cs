@@ -219,11 +219,11 @@ namespace Pwned
 
             if (msgEndTime != 0)
             {
-                // On expiry the box closes without raising either event.
+                // On expiry the box closes and raises the cancel event, as a timed box promises.
                 if (msgEndTime < gameTime.TotalGameTime.TotalSeconds)
                 {
                     msgEndTime = 0;
-                    Deactivate();
+                    CancelSelected();
                 }
             }
 

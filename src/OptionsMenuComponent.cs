@@ -161,8 +161,8 @@ namespace Pwned
             captureLevels[0] = Strings.None;
             captureLevels[1] = Strings.Explosion;
             captureLevels[2] = Strings.Gravity;
-            captureLevels[3] = Strings.SpiralIn;
-            captureLevels[4] = Strings.SpiralOut;
+            captureLevels[3] = Strings.SpiralOut;
+            captureLevels[4] = Strings.SpiralIn;
             captureLevels[5] = Strings.Random;
 
             menuTitle = Strings.Options;
