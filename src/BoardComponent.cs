@@ -1075,18 +1075,18 @@ namespace Pwned
         /// <param name="p">The p.</param>
         public void CompletePromotion(PieceType p)
         {
-            // Order matters. The piece model is swapped first, then check is re-evaluated. The
-            // computer is started if it is now its turn, and only then is the promotion committed
-            // in the game library, which can end the game.
+            // Order matters. The piece model is swapped first, then the promotion is committed in
+            // the game library, which passes the turn and can end the game; then check is
+            // re-evaluated and the computer is started if it is now its turn.
             this.pieceManager.PromotePiece(promoteTarget.To.SqNum, p);
+            MoveResult moveResult = GameLibrary.ChessGame.CompletePromotion(promoteTarget, p);
             this.check.CheckForCheck();
-            if (this.singlePlayer)
+            if (this.singlePlayer && (moveResult & MoveResult.EndGame) != MoveResult.EndGame)
             {
                 if (GameLibrary.ChessGame.GameBoard.State.WhosTurn != this.PlayerColor)
                     single.Activate();
             }
             pieceManager.ResetPieces();
-            MoveResult moveResult = GameLibrary.ChessGame.CompletePromotion(promoteTarget, p);
             if ((moveResult & MoveResult.EndGame) == MoveResult.EndGame)
             {
                 HandleEndGame();
