@@ -23,6 +23,9 @@ namespace Pwned.Tests
             Environment.SetEnvironmentVariable("XNA_SAVEDGAMES", SaveDir);
             StandIn.Reset();
             StandIn.Print = false;
+            // The game's statics start fresh in a new process.
+            global::Pwned.Pwned.Animating = global::Pwned.Pwned.IsBoss = global::Pwned.Pwned.Unbeatable = global::Pwned.Pwned.StartedBySignin = false;
+            global::Pwned.Pwned.MainController = -1;
             Game = new global::Pwned.Pwned();
         }
 
@@ -34,7 +37,18 @@ namespace Pwned.Tests
             {
                 Tick();
             } while (!StandIn.Idle);
-            for (int i = 0; i < 30; i++)
+            for (int i = 0; i < 10; i++)
+            {
+                Tick();
+            }
+        }
+
+        /// <summary>Feeds the lines and runs only the given frames, e.g. to read the screen while
+        /// a button is held.</summary>
+        public void PlayFor(int frames, params string[] lines)
+        {
+            StandIn.Feed(lines);
+            for (int i = 0; i < frames; i++)
             {
                 Tick();
             }
@@ -51,6 +65,56 @@ namespace Pwned.Tests
         public void ToMainMenu()
         {
             Play("wait 700", "Start", "wait 100");
+        }
+
+        public IPwnedBoard Board { get { return (IPwnedBoard)Game.Services.GetService(typeof(IPwnedBoard)); } }
+
+        public global::Pwned.Chess.Game Chess { get { return GameLibrary.ChessGame; } }
+
+        /// <summary>Plays a move such as "e2e4" with pad N's cursor: D-pad to the piece, A, D-pad
+        /// to the target, A held.</summary>
+        public void Move(int pad, string move)
+        {
+            CursorTo(pad, move.Substring(0, 2));
+            Play(pad + " A", "wait 10");
+            CursorTo(pad, move.Substring(2, 2));
+            Play(pad + " A 10", "wait 150");
+        }
+
+        /// <summary>Steps the cursor with the D-pad; which way is up depends on the camera, so a
+        /// step that goes the wrong way turns the mapping round.</summary>
+        public void CursorTo(int pad, string square)
+        {
+            int target = (int)Enum.Parse<global::Pwned.Chess.RowColType>(square, true);
+            bool flipRows = false, flipCols = false;
+            for (int n = 0; n < 30 && Board.MouseOverSquare != target; n++)
+            {
+                int cur = Board.MouseOverSquare;
+                int dr = target / 8 - cur / 8, dc = target % 8 - cur % 8;
+                string button = dr != 0 ? ((dr < 0) != flipRows ? "DPadUp" : "DPadDown") : ((dc < 0) != flipCols ? "DPadLeft" : "DPadRight");
+                Play(pad + " " + button, "wait 5");
+                int now = Board.MouseOverSquare;
+                if (dr != 0 && Math.Abs(target / 8 - now / 8) > Math.Abs(dr)) flipRows = !flipRows;
+                if (dr == 0 && Math.Abs(target % 8 - now % 8) > Math.Abs(dc)) flipCols = !flipCols;
+            }
+            Assert.Equal(target, Board.MouseOverSquare);
+        }
+
+        /// <summary>Play → Local 2 Player Game; pad 2 takes Black, pad 1 starts.</summary>
+        public void StartLocalGame()
+        {
+            Play("connect 2");
+            ToMainMenu();
+            Play("A", "wait 60", "DPadDown", "wait 10", "A", "wait 60", "2 DPadRight", "wait 10", "A", "wait 200");
+        }
+
+        /// <summary>Plays moves, pad 1 and pad 2 in turn from the side to move.</summary>
+        public void Moves(string moves)
+        {
+            foreach (string m in moves.Split(' '))
+            {
+                Move(Chess.GameBoard.State.WhosTurn == global::Pwned.Chess.PlayerColor.White ? 1 : 2, m);
+            }
         }
 
         public bool Shows(string text)
