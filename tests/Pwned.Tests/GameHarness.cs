@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -81,21 +82,34 @@ namespace Pwned.Tests
             Play(pad + " A 10", "wait 150");
         }
 
-        /// <summary>Steps the cursor with the D-pad; which way is up depends on the camera, so a
-        /// step that goes the wrong way turns the mapping round.</summary>
+        /// <summary>Steps the cursor with the D-pad; which way each direction goes depends on the
+        /// camera, so it is learnt from the steps taken.</summary>
         public void CursorTo(int pad, string square)
         {
             int target = (int)Enum.Parse<global::Pwned.Chess.RowColType>(square, true);
-            bool flipRows = false, flipCols = false;
-            for (int n = 0; n < 30 && Board.MouseOverSquare != target; n++)
+            Dictionary<string, int[]> step = new Dictionary<string, int[]>();
+            HashSet<string> stuck = new HashSet<string>();
+            Func<int, int, int, int> distance = (r, c, t) => Math.Abs(t / 8 - r) + Math.Abs(t % 8 - c);
+            for (int n = 0; n < 40 && Board.MouseOverSquare != target; n++)
             {
                 int cur = Board.MouseOverSquare;
-                int dr = target / 8 - cur / 8, dc = target % 8 - cur % 8;
-                string button = dr != 0 ? ((dr < 0) != flipRows ? "DPadUp" : "DPadDown") : ((dc < 0) != flipCols ? "DPadLeft" : "DPadRight");
+                string button = step.Keys.FirstOrDefault(b => distance(cur / 8 + step[b][0], cur % 8 + step[b][1], target) < distance(cur / 8, cur % 8, target))
+                    ?? new[] { "DPadUp", "DPadDown", "DPadLeft", "DPadRight" }.FirstOrDefault(b => !step.ContainsKey(b) && !stuck.Contains(b));
+                if (button == null)
+                {
+                    break;
+                }
                 Play(pad + " " + button, "wait 5");
                 int now = Board.MouseOverSquare;
-                if (dr != 0 && Math.Abs(target / 8 - now / 8) > Math.Abs(dr)) flipRows = !flipRows;
-                if (dr == 0 && Math.Abs(target % 8 - now % 8) > Math.Abs(dc)) flipCols = !flipCols;
+                if (now == cur)
+                {
+                    // At the edge of the board: try this way again after the cursor has moved.
+                    step.Remove(button);
+                    stuck.Add(button);
+                    continue;
+                }
+                stuck.Clear();
+                step[button] = new[] { now / 8 - cur / 8, now % 8 - cur % 8 };
             }
             Assert.Equal(target, Board.MouseOverSquare);
         }
