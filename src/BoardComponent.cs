@@ -2746,7 +2746,7 @@ namespace Pwned
                                                                  {
                                                                      Stats se = storage.LoadStats(playerIndex);
                                                                      se.localDrawn++;
-                                                                     se.liveFinished++;
+                                                                     se.localFinished++;
                                                                      storage.SaveStats(playerIndex, se);
                                                                  }
                                                              }
@@ -2756,14 +2756,14 @@ namespace Pwned
                                                                  {
                                                                      Stats se = storage.LoadStats(playerIndex);
                                                                      se.localDrawn++;
-                                                                     se.liveFinished++;
+                                                                     se.localFinished++;
                                                                      storage.SaveStats(playerIndex, se);
                                                                  }
                                                                  if (IsSignedIn(inactiveIndex))
                                                                  {
                                                                      Stats se = storage.LoadStats(inactiveIndex);
                                                                      se.localDrawn++;
-                                                                     se.liveFinished++;
+                                                                     se.localFinished++;
                                                                      storage.SaveStats(inactiveIndex, se);
                                                                  }
                                                              }

@@ -85,9 +85,9 @@ namespace Pwned
                 MenuEntries.Add(blackEntry);
             }
 
-            // Cancel has no Selected handler; choosing it is expected to reach OnCancel through
-            // the base menu.
+            // Choosing Cancel reaches OnCancel, as B does.
             MenuEntry cancelEntry = new MenuEntry(Strings.Cancel);
+            cancelEntry.Selected += delegate { OnCancel(); };
             MenuEntries.Add(cancelEntry);
         }
 
