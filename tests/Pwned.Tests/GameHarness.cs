@@ -16,11 +16,15 @@ namespace Pwned.Tests
     /// </summary>
     public sealed class GameHarness : IDisposable
     {
-        public readonly string SaveDir = Path.Combine(Path.GetTempPath(), "pwned-test-" + Guid.NewGuid().ToString("N"));
+        public readonly string SaveDir;
         public readonly global::Pwned.Pwned Game;
+        readonly bool ownsSaveDir;
 
-        public GameHarness()
+        /// <summary>A game on a new storage folder, or on the given one (kept afterwards).</summary>
+        public GameHarness(string saveDir = null)
         {
+            ownsSaveDir = saveDir == null;
+            SaveDir = saveDir ?? Path.Combine(Path.GetTempPath(), "pwned-test-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("XNA_SAVEDGAMES", SaveDir);
             StandIn.Reset();
             StandIn.Print = false;
@@ -138,10 +142,15 @@ namespace Pwned.Tests
 
         public string Screen { get { return string.Join("\n", StandIn.LastFrame); } }
 
+        public string PlayerFile(string name)
+        {
+            return Path.Combine(SaveDir, "Pwned", "Player1", name);
+        }
+
         public void Dispose()
         {
             Game.Dispose();
-            if (Directory.Exists(SaveDir))
+            if (ownsSaveDir && Directory.Exists(SaveDir))
             {
                 Directory.Delete(SaveDir, true);
             }
