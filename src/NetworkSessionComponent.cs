@@ -475,7 +475,7 @@ namespace Pwned
                 }
                 else if (type == "finishpromotion")
                 {
-                    PieceType p = (PieceType)reader.ReadInt16();
+                    PieceType p = (PieceType)reader.ReadInt32();
                     board.CompletePromotion(p);
                 }
                 else if (type == "boardstatesync")

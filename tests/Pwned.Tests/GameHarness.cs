@@ -26,6 +26,7 @@ namespace Pwned.Tests
             ownsSaveDir = saveDir == null;
             SaveDir = saveDir ?? Path.Combine(Path.GetTempPath(), "pwned-test-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("XNA_SAVEDGAMES", SaveDir);
+            Environment.SetEnvironmentVariable("XNA_SESSIONS", Path.Combine(SaveDir, "sessions"));
             StandIn.Reset();
             StandIn.Print = false;
             // The game's statics start fresh in a new process.
@@ -59,9 +60,13 @@ namespace Pwned.Tests
             }
         }
 
+        /// <summary>Runs after every frame, e.g. a network peer's Update.</summary>
+        public Action EachFrame;
+
         void Tick()
         {
             Game.Tick();
+            EachFrame?.Invoke();
             // The game loads its components on a worker thread; give it time as real frames would.
             Thread.Sleep(1);
         }
@@ -142,6 +147,8 @@ namespace Pwned.Tests
 
         public string Screen { get { return string.Join("\n", StandIn.LastFrame); } }
 
+        public IPwnedNetwork Network { get { return (IPwnedNetwork)Game.Services.GetService(typeof(IPwnedNetwork)); } }
+
         public string PlayerFile(string name)
         {
             return Path.Combine(SaveDir, "Pwned", "Player1", name);
@@ -149,6 +156,8 @@ namespace Pwned.Tests
 
         public void Dispose()
         {
+            // The process goes on after the game, so its network session is ended here.
+            Network.Network?.Dispose();
             Game.Dispose();
             if (ownsSaveDir && Directory.Exists(SaveDir))
             {

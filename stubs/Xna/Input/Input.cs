@@ -87,6 +87,8 @@ namespace Microsoft.Xna.Framework.Input
         public static GamePadState GetState(PlayerIndex playerIndex)
         {
             int i = (int)playerIndex;
+            // As on the console, a pad number that no controller has reads as disconnected.
+            if (i < 0 || i > 3) return new GamePadState();
             return new GamePadState(InputLines.connected[i], InputLines.held[i]);
         }
 

@@ -146,7 +146,7 @@ namespace Microsoft.Xna.Framework.Net
 
         static IAsyncResult Run<T>(Func<T> work, AsyncCallback callback, object asyncState)
         {
-            Task<T> task = Task.Factory.StartNew(state => work(), asyncState, CancellationToken.None, TaskCreationOptions.None, TaskScheduler.Default);
+            Task<T> task = Task.Factory.StartNew(state => work(), asyncState, CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
             if (callback != null)
                 task.ContinueWith(t => callback(t), TaskScheduler.Default);
             return task;

@@ -1,0 +1,155 @@
+using System;
+using System.Linq;
+using Microsoft.Xna.Framework.GamerServices;
+using Pwned.Chess;
+using Xunit;
+using static Pwned.Chess.RowColType;
+
+namespace Pwned.Tests
+{
+    /// <summary>
+    /// System Link and Live: the booted game against a peer the test drives over the stand-in's
+    /// sessions on this machine.
+    /// </summary>
+    public class NetworkJobTests
+    {
+        /// <summary>Main menu, Play, then the given entry of the Play menu.</summary>
+        static void PlayMenu(GameHarness h, int entry)
+        {
+            h.ToMainMenu();
+            h.Play("A", "wait 60");
+            for (int i = 0; i < entry; i++)
+            {
+                h.Play("DPadDown", "wait 20");
+            }
+            h.Play("A", "wait 120");
+        }
+
+        [Fact]
+        public void HostedSystemLinkGameSendsMovesBothWaysToTheEnd()
+        {
+            using (GameHarness h = new GameHarness())
+            {
+                PlayMenu(h, 2);
+                using (NetPeer peer = NetPeer.Join(h))
+                {
+                    // The host's menu stays up until B resumes the game.
+                    h.Play("wait 120", "B", "wait 60");
+                    Assert.Contains("bossWins", peer.Received);
+                    Assert.Equal(PlayerColor.Black, h.Board.PlayerColor);
+                    peer.Move(F2, F3);
+                    Assert.Equal(PieceType.Pawn, h.Chess.GameBoard.GetPieceAt(F3));
+                    Assert.True(h.Shows(Strings.ItsYourTurn), h.Screen);
+                    h.Move(1, "e7e5");
+                    Assert.Contains("destclick", peer.Received);
+                    peer.Move(G2, G4);
+                    h.Move(1, "d8h4");
+                    Assert.Equal(GameStatus.Checkmate, h.Chess.GameBoard.State.GameState);
+                    Assert.True(h.Shows(Strings.CheckmateYouWin), h.Screen);
+                    Assert.Equal(2, peer.Received.FindAll(t => t == "destclick").Count);
+                }
+            }
+        }
+
+        [Fact]
+        public void FindSystemLinkGameSaysNoneOrJoinsTheOnlyOne()
+        {
+            using (GameHarness h = new GameHarness())
+            {
+                PlayMenu(h, 3);
+                Assert.True(h.Shows(Strings.NoSessionsFound), h.Screen);
+                h.Play("A", "wait 60");
+                using (NetPeer peer = NetPeer.Host(h))
+                {
+                    // Find again: the only session is joined at once.
+                    h.Play("A", "wait 120");
+                    Assert.True(h.Shows("to sit down"), h.Screen);
+                    h.Play("A", "wait 60");
+                    peer.Session.StartGame();
+                    h.Play("wait 60");
+                    Assert.Equal(2, h.Network.Network.AllGamers.Count);
+                    Assert.True(h.Shows(Strings.ItsYourTurn), h.Screen);
+                    h.Move(1, "e2e4");
+                    Assert.Contains("destclick", peer.Received);
+                    peer.Move(E7, E5);
+                    Assert.Equal(PieceType.Pawn, h.Chess.GameBoard.GetPieceAt(E5));
+                }
+            }
+        }
+
+        [Fact]
+        public void OtherSideOffersADrawAndResigns()
+        {
+            using (GameHarness h = new GameHarness())
+            {
+                PlayMenu(h, 2);
+                NetPeer peer = NetPeer.Join(h);
+                h.Play("wait 120");
+                // A draw offer from the other side, rejected with B.
+                peer.Send("offerdraw", 0);
+                Assert.True(h.Shows(Strings.ConfirmDraw), h.Screen);
+                h.Play("B", "wait 60");
+                Assert.Contains("rejectdraw", peer.Received);
+                // The other side resigns.
+                peer.Send("resign", 0);
+                Assert.True(h.Shows(string.Format(Strings.SomeguyResigned, "Player2")), h.Screen);
+                Assert.Equal(GameStatus.Resigned, h.Chess.GameBoard.State.GameState);
+                peer.Dispose();
+            }
+        }
+
+        [Fact]
+        public void HostKicksTheOtherSideAndSeesTheNextOneLeave()
+        {
+            using (GameHarness h = new GameHarness())
+            {
+                PlayMenu(h, 2);
+                NetPeer peer = NetPeer.Join(h);
+                h.Play("wait 120");
+                Assert.True(h.Shows(Strings.KickOpponent), h.Screen);
+                for (int i = 0; i < 8 && !StandInFrameSelects(h, Strings.KickOpponent); i++)
+                {
+                    h.Play("DPadDown", "wait 20");
+                }
+                h.Play("A", "wait 60");
+                Assert.True(h.Shows(Strings.ConfirmKick), h.Screen);
+                h.Play("A", "wait 120");
+                Assert.Equal(Microsoft.Xna.Framework.Net.NetworkSessionEndReason.RemovedByHost, peer.Ended);
+                Assert.Equal(1, h.Network.Network.AllGamers.Count);
+                peer.Dispose();
+
+                // The next one leaves by itself.
+                peer = NetPeer.Join(h);
+                h.Play("wait 120");
+                Assert.Equal(2, h.Network.Network.AllGamers.Count);
+                peer.Dispose();
+                h.Play("wait 60");
+                Assert.True(h.Shows(string.Format(Strings.MessageGamerLeft, "Player2")), h.Screen);
+                Assert.Equal(1, h.Network.Network.AllGamers.Count);
+            }
+        }
+
+        /// <summary>A menu draws its selected entry twice.</summary>
+        static bool StandInFrameSelects(GameHarness h, string entry)
+        {
+            return Microsoft.Xna.Framework.StandIn.LastFrame.Count(s => s == entry) > 1;
+        }
+
+        [Fact]
+        public void LiveEntriesAreHiddenInTrialAndRefusedWithoutOnlinePrivileges()
+        {
+            using (GameHarness h = new GameHarness())
+            {
+                h.ToMainMenu();
+                h.Play("A", "wait 60");
+                Assert.False(h.Shows(Strings.HostLiveGame), h.Screen);
+                h.Play("B", "wait 60");
+                Guide.SimulateTrialMode = false;
+                h.Play("A", "wait 60");
+                Assert.True(h.Shows(Strings.HostLiveGame) && h.Shows(Strings.FindLiveGame), h.Screen);
+                h.Play("DPadDown", "wait 20", "DPadDown", "wait 20", "A", "wait 60");
+                Assert.True(h.Shows(Strings.YouCantPlayOnline), h.Screen);
+            }
+        }
+    }
+}
