@@ -95,10 +95,13 @@ namespace Pwned.Tests
             game.Play("wait 30");
         }
 
-        /// <summary>Moves as the game sends a move: the source click, then the target.</summary>
+        /// <summary>Moves as the game sends a move: the cursor, the source click, the cursor, then
+        /// the target.</summary>
         public void Move(global::Pwned.Chess.RowColType from, global::Pwned.Chess.RowColType to)
         {
+            Send("update", (int)from);
             Send("sourceclick", (int)from);
+            Send("update", (int)to);
             Send("destclick", (int)to, (int)from);
             game.Play("wait 150");
         }
