@@ -129,6 +129,33 @@ namespace Pwned.Tests
             }
         }
 
+        [Fact]
+        public void StatsGoBothWaysAndTheHostSetsHighlightingAndRestarts()
+        {
+            using (GameHarness h = new GameHarness())
+            {
+                NetPeer peer = NetPeer.Host(h);
+                PlayMenu(h, 3);
+                h.Play("A", "wait 60");
+                peer.Session.StartGame();
+                h.Moves("e2e4");
+                peer.Send("requeststats");
+                Assert.True(h.Shows(Strings.SendingYourStatsToTheOtherPlayer), h.Screen);
+                Assert.Contains("statsresponse", peer.Received);
+                // The other side's counts: Live, System Link, then local, six each.
+                peer.Send("statsresponse", 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18);
+                Assert.True(h.Shows(string.Format(Strings.NumWins, 3)) && h.Shows(string.Format(Strings.NumGamesFinished, 8)), h.Screen);
+                h.Play("B", "wait 60");
+                peer.Send("sethighlightrules", (int)HighlightRulesEnum.None);
+                Assert.Equal(HighlightRulesEnum.None, h.Board.HighlightRules);
+                peer.Send("restart");
+                Assert.True(h.Shows(Strings.HostRestartedTheGame), h.Screen);
+                Assert.Empty(h.Chess.MoveHistory);
+                Assert.Equal(PieceType.Pawn, h.Chess.GameBoard.GetPieceAt(E2));
+                peer.Dispose();
+            }
+        }
+
         /// <summary>A menu draws its selected entry twice.</summary>
         static bool StandInFrameSelects(GameHarness h, string entry)
         {
