@@ -115,7 +115,7 @@ namespace Pwned.Tests
                 Assert.True(h.Shows(Strings.ConfirmKick), h.Screen);
                 h.Play("A", "wait 120");
                 Assert.Equal(Microsoft.Xna.Framework.Net.NetworkSessionEndReason.RemovedByHost, peer.Ended);
-                Assert.Equal(1, h.Network.Network.AllGamers.Count);
+                Assert.Single(h.Network.Network.AllGamers);
                 peer.Dispose();
 
                 // The next one leaves by itself.
@@ -125,7 +125,7 @@ namespace Pwned.Tests
                 peer.Dispose();
                 h.Play("wait 60");
                 Assert.True(h.Shows(string.Format(Strings.MessageGamerLeft, "Player2")), h.Screen);
-                Assert.Equal(1, h.Network.Network.AllGamers.Count);
+                Assert.Single(h.Network.Network.AllGamers);
             }
         }
 
