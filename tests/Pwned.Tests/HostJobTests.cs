@@ -119,8 +119,7 @@ namespace Pwned.Tests
         {
             using (GameHarness h = new GameHarness())
             {
-                h.ToMainMenu();
-                h.Play("A", "wait 60", "DPadDown", "wait 20", "DPadDown", "wait 20", "A", "wait 120");
+                NetworkJobTests.PlayMenu(h, 2);
                 using (NetPeer peer = NetPeer.Join(h))
                 {
                     h.Play("wait 120", "B", "wait 60");
@@ -143,9 +142,9 @@ namespace Pwned.Tests
             {
                 using (NetPeer peer = NetPeer.Host(h))
                 {
-                    h.ToMainMenu();
+                    NetworkJobTests.PlayMenu(h, 3);
                     Assert.False(global::Pwned.Pwned.IsBoss);
-                    h.Play("A", "wait 60", "DPadDown", "wait 20", "DPadDown", "wait 20", "DPadDown", "wait 20", "A", "wait 120", "A", "wait 60");
+                    h.Play("A", "wait 60");
                     // The host is a boss: beating it is a boss battle won.
                     peer.Send("bossWins", 1);
                     peer.Session.StartGame();

@@ -14,7 +14,7 @@ namespace Pwned.Tests
     public class NetworkJobTests
     {
         /// <summary>Main menu, Play, then the given entry of the Play menu.</summary>
-        static void PlayMenu(GameHarness h, int entry)
+        internal static void PlayMenu(GameHarness h, int entry)
         {
             h.ToMainMenu();
             h.Play("A", "wait 60");
