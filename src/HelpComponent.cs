@@ -49,8 +49,8 @@ namespace Pwned
             
             string msg = "";
 
-            // Parts 1 and 3 appear only in the menu state; otherwise a newline takes the place of
-            // part 3.
+            // Parts 1 and 3 appear only while the board is in setup; otherwise a newline takes the
+            // place of part 3.
             if (board.BoardState == BoardStates.Setup)
                 msg += Strings.HelpString1;
 
