@@ -140,6 +140,13 @@ namespace Pwned.Tests
             }
         }
 
+        /// <summary>Main menu, Save Board, New Saved Game, then the name typed at the keyboard.</summary>
+        public void SaveBoard(string name)
+        {
+            Play("B", "wait 60", "A", "wait 60", "A");
+            Play(name, "wait 60");
+        }
+
         public bool Shows(string text)
         {
             return StandIn.LastFrame.Any(s => s.Contains(text));

@@ -63,9 +63,7 @@ namespace Pwned.Tests
             {
                 h.StartLocalGame();
                 h.Moves("e2e4 e7e5");
-                // Main menu, Save Board, New Saved Game, then the typed name.
-                h.Play("B", "wait 60", "A", "wait 60", "A");
-                h.Play("my game", "wait 60");
+                h.SaveBoard("my game");
                 Assert.True(h.Shows(Strings.BoardSaved), h.Screen);
                 Assert.True(File.Exists(h.PlayerFile("slot0.xml")));
                 h.Play("B", "wait 60", "A", "wait 60", "DPadDown", "wait 20");
@@ -93,8 +91,7 @@ namespace Pwned.Tests
             {
                 h.StartLocalGame();
                 h.Moves("e2e4 e7e5 g1f3 b8c6 f1c4 g8f6 e1g1");
-                h.Play("B", "wait 60", "A", "wait 60", "A");
-                h.Play("castled", "wait 60");
+                h.SaveBoard("castled");
                 // Reset Board; then Load Board, as nothing has moved.
                 h.Play("B", "wait 60", "DPadDown", "wait 20", "A", "wait 60", "A", "wait 200");
                 Assert.Empty(h.Chess.MoveHistory);
