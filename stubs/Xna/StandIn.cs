@@ -1,7 +1,8 @@
 // The stand-in's test hooks (not part of XNA 3.1). The stand-in for XNA 3.1 has no window and
 // no pads: its screen is the list of strings that SpriteBatch.DrawString drew in a frame, and
 // its input is a queue of text lines ("[N] Button [frames]", "wait N", "connect N",
-// "disconnect N", "signin N", "signout N", or the text typed into the Guide's keyboard).
+// "disconnect N", "signin N [live]", "signout N", "accept N", or the text typed into the
+// Guide's keyboard).
 // Game.Run starts reading standard input into that queue on a background thread; nothing else
 // reads standard input, so tests never touch it: they Feed lines and call Game.Tick(), whose
 // first call initializes the game as Run would (device, Initialize, LoadContent).
@@ -9,7 +10,7 @@
 // standard output as one block headed by the frame number (unless Print is false).
 // Idle tells that every fed line has been played.
 // Reset() clears all stand-in state (input queue, pads, mouse, signed-in gamers and their event
-// handlers, Guide, trial mode back to true, frame counter) so one process can boot fresh games.
+// handlers, Guide, trial mode back to true, accepted invite, frame counter) so one process can boot fresh games.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,6 +42,7 @@ namespace Microsoft.Xna.Framework
             InputLines.Reset();
             Guide.Reset();
             SignedInGamer.Reset();
+            Net.NetworkSession.Reset();
             frame = 0;
             lastPrinted = null;
             lastFrame = new List<string>().AsReadOnly();

@@ -1,5 +1,6 @@
 // Stand-in for XNA 3.1's Guide. The marketplace answers unpaid: IsTrialMode is SimulateTrialMode,
-// true unless a test sets it false, and ShowMarketplace buys nothing; invites are inert.
+// true unless a test sets it false, and ShowMarketplace buys nothing. ShowGameInvite leaves an
+// invite to the session that the pad's gamer is in (see NetworkSession).
 // ShowSignIn signs in a profile on the pad that pressed a button last. The storage selector
 // answers with that pad's device. Both finish at the start of the next game step, on the game
 // thread (so a caller busy-waiting with Game.Tick sees them complete). The keyboard waits for
@@ -24,7 +25,10 @@ namespace Microsoft.Xna.Framework.GamerServices
         public static bool IsTrialMode { get { return SimulateTrialMode; } }
         public static bool IsVisible { get { return keyboard != null; } }
 
-        public static void ShowGameInvite(PlayerIndex player, IEnumerable<Gamer> recipients) { }
+        public static void ShowGameInvite(PlayerIndex player, IEnumerable<Gamer> recipients)
+        {
+            Net.NetworkSession.LeaveInvite(player);
+        }
         public static void ShowMarketplace(PlayerIndex player) { }
 
         public static void ShowSignIn(int paneCount, bool onlineOnly)

@@ -1,7 +1,8 @@
 // Stand-in for XNA 3.1's signed-in profiles. No profile is signed in at start; the input lines
 // "signin N"/"signout N" and Guide.ShowSignIn sign local profiles Player1..Player4 in and out
 // (raising SignedIn/SignedOut). They are not guests, not signed in to Live, and have neither
-// online nor purchase privileges. Presence is inert; GamerServicesComponent does nothing.
+// online nor purchase privileges; "signin N live" signs in one that is on Live, with both
+// privileges. Presence is inert; GamerServicesComponent does nothing.
 using System;
 using System.Collections.Generic;
 
@@ -21,9 +22,10 @@ namespace Microsoft.Xna.Framework.GamerServices
 
     public sealed class GamerPrivileges
     {
-        internal GamerPrivileges() { }
-        public bool AllowOnlineSessions { get { return false; } }
-        public bool AllowPurchaseContent { get { return false; } }
+        readonly bool live;
+        internal GamerPrivileges(bool live) { this.live = live; }
+        public bool AllowOnlineSessions { get { return live; } }
+        public bool AllowPurchaseContent { get { return live; } }
     }
 
     public class GamerPrivilegeException : Exception { }
@@ -55,26 +57,27 @@ namespace Microsoft.Xna.Framework.GamerServices
     {
         internal static readonly SignedInGamerCollection all = new SignedInGamerCollection(new List<SignedInGamer>());
 
-        SignedInGamer(PlayerIndex index)
+        SignedInGamer(PlayerIndex index, bool live)
         {
             PlayerIndex = index;
             Gamertag = "Player" + ((int)index + 1);
-            Privileges = new GamerPrivileges();
+            IsSignedInToLive = live;
+            Privileges = new GamerPrivileges(live);
             Presence = new GamerPresence();
         }
 
         public PlayerIndex PlayerIndex { get; private set; }
         public bool IsGuest { get { return false; } }
-        public bool IsSignedInToLive { get { return false; } }
+        public bool IsSignedInToLive { get; private set; }
         public GamerPrivileges Privileges { get; private set; }
         public GamerPresence Presence { get; private set; }
         public static event EventHandler<SignedInEventArgs> SignedIn;
         public static event EventHandler<SignedOutEventArgs> SignedOut;
 
-        internal static void SignIn(PlayerIndex index)
+        internal static void SignIn(PlayerIndex index, bool live = false)
         {
             if (all[index] != null) return;
-            SignedInGamer g = new SignedInGamer(index);
+            SignedInGamer g = new SignedInGamer(index, live);
             all.list.Add(g);
             all.list.Sort((a, b) => a.PlayerIndex.CompareTo(b.PlayerIndex));
             if (SignedIn != null) SignedIn(null, new SignedInEventArgs(g));

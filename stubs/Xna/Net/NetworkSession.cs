@@ -4,6 +4,9 @@
 // Join connects over TCP. The host owns the session: state, properties, ready flags, joins and
 // leaves travel from it, and packets are relayed through it. Network I/O runs on background
 // threads; everything it brings is applied, and every event raised, inside Update().
+// Invites: Guide.ShowGameInvite leaves <port>.invite beside the session files for the session
+// that the pad's gamer is in; the input line "accept N" raises InviteAccepted when an invite to
+// a live session that pad N's gamer is not in waits, and JoinInvited joins it and deletes it.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -25,6 +28,11 @@ namespace Microsoft.Xna.Framework.Net
         readonly List<LocalNetworkGamer> local = new List<LocalNetworkGamer>();
         readonly ConcurrentQueue<Incoming> incoming = new ConcurrentQueue<Incoming>();
         readonly Queue<Action> events = new Queue<Action>();
+        static readonly List<NetworkSession> open = new List<NetworkSession>();
+        static AvailableNetworkSession invited;
+        static string inviteFile;
+        int port;
+        SignedInGamer owner;
 
         // Host side.
         readonly TcpListener listener;
@@ -66,6 +74,10 @@ namespace Microsoft.Xna.Framework.Net
             SessionProperties.Changed = PropertiesChanged;
             listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
+            port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            owner = gamer;
+            lock (open)
+                open.Add(this);
             AddGamer(new LocalNetworkGamer(this, 0, gamer.Gamertag, true));
             Thread accept = new Thread(AcceptLoop);
             accept.IsBackground = true;
@@ -138,10 +150,59 @@ namespace Microsoft.Xna.Framework.Net
             return End<NetworkSession>(result);
         }
 
-        // No invites arrive here, so InviteAccepted is never raised and there is nothing to join.
         public static NetworkSession JoinInvited(int maxLocalGamers)
         {
-            throw new NetworkException("No game invite has been accepted.");
+            AvailableNetworkSession available = invited;
+            if (available == null)
+                throw new NetworkException("No game invite has been accepted.");
+            invited = null;
+            File.Delete(inviteFile);
+            return Net(() => Join(available));
+        }
+
+        internal static void LeaveInvite(PlayerIndex player)
+        {
+            NetworkSession session;
+            lock (open)
+                session = open.Find(s => s.owner.PlayerIndex == player && !s.disposed);
+            if (session == null)
+                return;
+            Directory.CreateDirectory(SessionDirectory);
+            File.WriteAllText(InviteFile(session.port), session.SessionType.ToString());
+        }
+
+        internal static void AcceptInvite(PlayerIndex player)
+        {
+            SignedInGamer gamer = SignedInGamer.SignedInGamers[player];
+            string dir = SessionDirectory;
+            if (gamer == null || !Directory.Exists(dir))
+                return;
+            foreach (string path in Directory.GetFiles(dir, "*.invite"))
+            {
+                int port = int.Parse(Path.GetFileNameWithoutExtension(path));
+                lock (open)
+                    if (open.Exists(s => s.port == port && s.owner == gamer && !s.disposed))
+                        continue;
+                AvailableNetworkSession session = Directory.GetFiles(dir, "*-" + port + ".session")
+                    .Select(f => ReadSession(f, gamer)).FirstOrDefault(a => a != null);
+                if (session == null)
+                    continue;
+                invited = session;
+                inviteFile = path;
+                InviteAccepted?.Invoke(null, new InviteAcceptedEventArgs());
+                return;
+            }
+        }
+
+        static string InviteFile(int port)
+        {
+            return Path.Combine(SessionDirectory, port + ".invite");
+        }
+
+        internal static void Reset()
+        {
+            InviteAccepted = null;
+            invited = null;
         }
 
         static IAsyncResult Run<T>(Func<T> work, AsyncCallback callback, object asyncState)
@@ -182,21 +243,30 @@ namespace Microsoft.Xna.Framework.Net
             if (Directory.Exists(dir))
                 foreach (string path in Directory.GetFiles(dir, "*.session"))
                 {
-                    Dictionary<string, string> f;
-                    try
-                    {
-                        f = File.ReadAllLines(path).Where(l => l.Contains('='))
-                            .ToDictionary(l => l.Substring(0, l.IndexOf('=')), l => l.Substring(l.IndexOf('=') + 1));
-                    }
-                    catch (IOException) { continue; } // removed meanwhile
-                    NetworkSessionProperties props = NetworkSessionProperties.Parse(f["properties"]);
-                    if (f["type"] != type.ToString() || int.Parse(f["openPublicGamerSlots"]) <= 0 || !Alive(int.Parse(f["pid"])))
+                    AvailableNetworkSession s = ReadSession(path, gamer);
+                    if (s == null || s.Type != type || s.OpenPublicGamerSlots <= 0)
                         continue;
-                    if (search != null && Enumerable.Range(0, 8).Any(i => search[i] != null && search[i] != props[i]))
+                    if (search != null && Enumerable.Range(0, 8).Any(i => search[i] != null && search[i] != s.SessionProperties[i]))
                         continue;
-                    found.Add(new AvailableNetworkSession(f["hostGamertag"], props, type, int.Parse(f["port"]), gamer));
+                    found.Add(s);
                 }
             return new AvailableNetworkSessionCollection(found);
+        }
+
+        // A session file of a host that is still running, or null.
+        static AvailableNetworkSession ReadSession(string path, SignedInGamer gamer)
+        {
+            Dictionary<string, string> f;
+            try
+            {
+                f = File.ReadAllLines(path).Where(l => l.Contains('='))
+                    .ToDictionary(l => l.Substring(0, l.IndexOf('=')), l => l.Substring(l.IndexOf('=') + 1));
+            }
+            catch (IOException) { return null; } // removed meanwhile
+            if (!Alive(int.Parse(f["pid"])))
+                return null;
+            return new AvailableNetworkSession(f["hostGamertag"], NetworkSessionProperties.Parse(f["properties"]),
+                Enum.Parse<NetworkSessionType>(f["type"]), int.Parse(f["port"]), gamer, int.Parse(f["openPublicGamerSlots"]));
         }
 
         static bool Alive(int pid)
@@ -227,6 +297,10 @@ namespace Microsoft.Xna.Framework.Net
                 throw new NetworkException(type == Msg.Reject ? new BinaryReader(new MemoryStream(payload)).ReadString() : "The session is no longer available.");
             }
             NetworkSession session = new NetworkSession(available.Type, link, new BinaryReader(new MemoryStream(payload)), available.Gamer);
+            session.port = available.Port;
+            session.owner = available.Gamer;
+            lock (open)
+                open.Add(session);
             link.StartReading(session.incoming);
             return session;
         }
@@ -267,6 +341,8 @@ namespace Microsoft.Xna.Framework.Net
                 return;
             disposed = true;
             SessionState = NetworkSessionState.Ended;
+            lock (open)
+                open.Remove(this);
             if (IsHost)
             {
                 listener.Stop();
@@ -500,6 +576,7 @@ namespace Microsoft.Xna.Framework.Net
         {
             if (file != null)
                 File.Delete(file);
+            File.Delete(InviteFile(port));
         }
 
         #endregion

@@ -89,13 +89,14 @@ namespace Microsoft.Xna.Framework.Net
 
     public sealed class AvailableNetworkSession
     {
-        internal AvailableNetworkSession(string hostGamertag, NetworkSessionProperties properties, NetworkSessionType type, int port, SignedInGamer gamer)
+        internal AvailableNetworkSession(string hostGamertag, NetworkSessionProperties properties, NetworkSessionType type, int port, SignedInGamer gamer, int openPublicGamerSlots)
         {
             HostGamertag = hostGamertag;
             SessionProperties = properties;
             Type = type;
             Port = port;
             Gamer = gamer;
+            OpenPublicGamerSlots = openPublicGamerSlots;
         }
 
         public string HostGamertag { get; }
@@ -103,6 +104,7 @@ namespace Microsoft.Xna.Framework.Net
         internal NetworkSessionType Type { get; }
         internal int Port { get; }
         internal SignedInGamer Gamer { get; }
+        internal int OpenPublicGamerSlots { get; }
     }
 
     public sealed class AvailableNetworkSessionCollection : ReadOnlyCollection<AvailableNetworkSession>, IDisposable
