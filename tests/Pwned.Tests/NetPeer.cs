@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Net;
@@ -43,31 +45,46 @@ namespace Pwned.Tests
             return end(ar);
         }
 
-        public static NetPeer Host(GameHarness game)
+        public static NetPeer Host(GameHarness game, NetworkSessionType type = NetworkSessionType.SystemLink)
         {
             NetworkSessionProperties props = new NetworkSessionProperties();
             for (int i = 0; i < 8; i++)
             {
                 props[i] = 0;
             }
-            IAsyncResult ar = NetworkSession.BeginCreate(NetworkSessionType.SystemLink, new[] { Gamer(game) }, 2, 0, props, null, null);
+            IAsyncResult ar = NetworkSession.BeginCreate(type, new[] { Gamer(game) }, 2, 0, props, null, null);
             NetPeer peer = new NetPeer(game, Wait(game, ar, NetworkSession.EndCreate));
             peer.Session.LocalGamers[0].IsReady = true;
             return peer;
         }
 
-        public static NetPeer Join(GameHarness game)
+        public static NetPeer Join(GameHarness game, NetworkSessionType type = NetworkSessionType.SystemLink)
         {
             SignedInGamer g = Gamer(game);
             AvailableNetworkSessionCollection found;
             // The game's host comes up on another thread: look until it is there.
-            for (int i = 0; (found = Wait(game, NetworkSession.BeginFind(NetworkSessionType.SystemLink, new[] { g }, null, null, null), NetworkSession.EndFind)).Count == 0 && i < 100; i++)
+            for (int i = 0; (found = Wait(game, NetworkSession.BeginFind(type, new[] { g }, null, null, null), NetworkSession.EndFind)).Count == 0 && i < 100; i++)
             {
                 game.PlayFor(10);
             }
             NetPeer peer = new NetPeer(game, Wait(game, NetworkSession.BeginJoin(found[0], null, null), NetworkSession.EndJoin));
             peer.Session.LocalGamers[0].IsReady = true;
             return peer;
+        }
+
+        /// <summary>Plays the line (e.g. "accept 1") while this host answers on another thread,
+        /// since the game's JoinInvited waits for the answer inside its frame.</summary>
+        public void AnswerJoinDuring(string line)
+        {
+            game.EachFrame = null;
+            Task answer = Task.Run(() => SpinWait.SpinUntil(() =>
+            {
+                Session.Update();
+                return Session.AllGamers.Count > 1;
+            }, 20000));
+            game.Play(line);
+            answer.Wait();
+            game.EachFrame = Update;
         }
 
         void Update()

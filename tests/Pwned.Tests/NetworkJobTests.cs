@@ -1,6 +1,9 @@
 using System;
+using System.IO;
 using System.Linq;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Net;
 using Pwned.Chess;
 using Xunit;
 using static Pwned.Chess.RowColType;
@@ -176,6 +179,85 @@ namespace Pwned.Tests
                 Assert.True(h.Shows(Strings.HostLiveGame) && h.Shows(Strings.FindLiveGame), h.Screen);
                 h.Play("DPadDown", "wait 20", "DPadDown", "wait 20", "A", "wait 60");
                 Assert.True(h.Shows(Strings.YouCantPlayOnline), h.Screen);
+            }
+        }
+
+        /// <summary>A bought game with a Live profile on pad 1, at the main menu.</summary>
+        static GameHarness LiveGame()
+        {
+            GameHarness h = new GameHarness();
+            Guide.SimulateTrialMode = false;
+            h.Play("signin 1 live");
+            h.ToMainMenu();
+            return h;
+        }
+
+        /// <summary>Play, Host Live Game, then Novice in the difficulty menu.</summary>
+        static void HostLive(GameHarness h)
+        {
+            PlayMenu(h, 2);
+            Assert.True(h.Shows(Strings.SelectDifficulty), h.Screen);
+            h.Play("A", "wait 120");
+            Assert.Equal(NetworkSessionType.PlayerMatch, h.Network.Network.SessionType);
+        }
+
+        [Fact]
+        public void HostedLiveGameIsFoundAsAPlayerMatchAndCounted()
+        {
+            using (GameHarness h = LiveGame())
+            {
+                HostLive(h);
+                using (NetPeer peer = NetPeer.Join(h, NetworkSessionType.PlayerMatch))
+                {
+                    h.Play("wait 120", "B", "wait 60");
+                    peer.Move(F2, F3);
+                    Assert.Equal(PieceType.Pawn, h.Chess.GameBoard.GetPieceAt(F3));
+                    h.Move(1, "e7e5");
+                    Assert.Contains("destclick", peer.Received);
+                    Assert.Contains("<liveStarted>1</liveStarted>", File.ReadAllText(h.PlayerFile("stats.xml")));
+                }
+            }
+        }
+
+        [Fact]
+        public void FindLiveGameListsTheHostAndJoins()
+        {
+            using (GameHarness h = LiveGame())
+            using (NetPeer peer = NetPeer.Host(h, NetworkSessionType.PlayerMatch))
+            {
+                PlayMenu(h, 3);
+                Assert.True(h.Shows("Player2"), h.Screen);
+                h.Play("A", "wait 120");
+                Assert.True(h.Shows("to sit down"), h.Screen);
+                h.Play("A", "wait 60");
+                peer.Session.StartGame();
+                h.Play("wait 60");
+                Assert.Equal(NetworkSessionType.PlayerMatch, h.Network.Network.SessionType);
+                Assert.True(h.Shows(Strings.ItsYourTurn), h.Screen);
+            }
+        }
+
+        [Fact]
+        public void AcceptedInviteBringsTheGameIntoTheInvitersSession()
+        {
+            using (GameHarness h = LiveGame())
+            {
+                HostLive(h);
+                for (int i = 0; i < 8 && !StandInFrameSelects(h, Strings.Invite); i++)
+                {
+                    h.Play("DPadDown", "wait 20");
+                }
+                h.Play("A", "wait 20");
+                Assert.Single(Directory.GetFiles(Path.Combine(h.SaveDir, "sessions"), "*.invite"));
+                using (NetPeer peer = NetPeer.Host(h, NetworkSessionType.PlayerMatch))
+                {
+                    // The game's own invite is not one to accept; the peer's is.
+                    Guide.ShowGameInvite(PlayerIndex.Two, null);
+                    peer.AnswerJoinDuring("accept 1");
+                    Assert.True(h.Shows("to sit down"), h.Screen);
+                    Assert.False(h.Network.Network.IsHost);
+                    Assert.Equal(2, peer.Session.AllGamers.Count);
+                }
             }
         }
     }
