@@ -10,7 +10,8 @@
 // standard output as one block headed by the frame number (unless Print is false).
 // Idle tells that every fed line has been played.
 // Reset() clears all stand-in state (input queue, pads, mouse, signed-in gamers and their event
-// handlers, Guide, trial mode back to true, accepted invite, frame counter) so one process can boot fresh games.
+// handlers, Guide, trial mode back to true, accepted invite, frame counter) so one process can
+// boot fresh games.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,8 +3,9 @@
 // frames (default 1) and then releases it for one frame; "wait N" plays nothing for N frames;
 // "connect N"/"disconnect N" plug pad N in or out; "signin N"/"signout N" sign a profile in or
 // out on pad N ("signin N live": a profile on Live); "accept N" accepts, for pad N's profile,
-// a game invite that another game left (see NetworkSession). While the Guide's keyboard waits, the next line is the typed text. Lines come
-// from StandIn.Feed, or from standard input once Game.Run has started its reader thread.
+// a game invite that another game left (see NetworkSession). While the Guide's keyboard waits,
+// the next line is the typed text. Lines come from StandIn.Feed, or from standard input once
+// Game.Run has started its reader thread.
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
@@ -84,12 +85,8 @@ namespace Microsoft.Xna.Framework.Input
             if (t.Length == 0) return;
             int n;
             string cmd = t[0].ToLowerInvariant();
-            if (t.Length == 3 && cmd == "signin" && t[2] == "live" && int.TryParse(t[1], out n) && n >= 1 && n <= 4)
-            {
-                SignedInGamer.SignIn((PlayerIndex)(n - 1), true);
-                return;
-            }
-            if (t.Length == 2 && int.TryParse(t[1], out n))
+            bool live = t.Length == 3 && cmd == "signin" && t[2] == "live";
+            if ((t.Length == 2 || live) && int.TryParse(t[1], out n))
             {
                 if (cmd == "wait") { waitLeft = Math.Max(0, n); return; }
                 if (n >= 1 && n <= 4)
@@ -98,7 +95,7 @@ namespace Microsoft.Xna.Framework.Input
                     {
                         case "connect": connected[n - 1] = true; return;
                         case "disconnect": connected[n - 1] = false; return;
-                        case "signin": SignedInGamer.SignIn((PlayerIndex)(n - 1)); return;
+                        case "signin": SignedInGamer.SignIn((PlayerIndex)(n - 1), live); return;
                         case "signout": SignedInGamer.SignOut((PlayerIndex)(n - 1)); return;
                         case "accept": NetworkSession.AcceptInvite((PlayerIndex)(n - 1)); return;
                     }

@@ -30,7 +30,6 @@ namespace Microsoft.Xna.Framework.Net
         readonly Queue<Action> events = new Queue<Action>();
         static readonly List<NetworkSession> open = new List<NetworkSession>();
         static AvailableNetworkSession invited;
-        static string inviteFile;
         int port;
         SignedInGamer owner;
 
@@ -156,7 +155,7 @@ namespace Microsoft.Xna.Framework.Net
             if (available == null)
                 throw new NetworkException("No game invite has been accepted.");
             invited = null;
-            File.Delete(inviteFile);
+            File.Delete(InviteFile(available.Port));
             return Net(() => Join(available));
         }
 
@@ -164,11 +163,11 @@ namespace Microsoft.Xna.Framework.Net
         {
             NetworkSession session;
             lock (open)
-                session = open.Find(s => s.owner.PlayerIndex == player && !s.disposed);
+                session = open.Find(s => s.owner.PlayerIndex == player);
             if (session == null)
                 return;
             Directory.CreateDirectory(SessionDirectory);
-            File.WriteAllText(InviteFile(session.port), session.SessionType.ToString());
+            File.WriteAllText(InviteFile(session.port), string.Empty);
         }
 
         internal static void AcceptInvite(PlayerIndex player)
@@ -181,14 +180,13 @@ namespace Microsoft.Xna.Framework.Net
             {
                 int port = int.Parse(Path.GetFileNameWithoutExtension(path));
                 lock (open)
-                    if (open.Exists(s => s.port == port && s.owner == gamer && !s.disposed))
+                    if (open.Exists(s => s.port == port && s.owner == gamer))
                         continue;
                 AvailableNetworkSession session = Directory.GetFiles(dir, "*-" + port + ".session")
                     .Select(f => ReadSession(f, gamer)).FirstOrDefault(a => a != null);
                 if (session == null)
                     continue;
                 invited = session;
-                inviteFile = path;
                 InviteAccepted?.Invoke(null, new InviteAcceptedEventArgs());
                 return;
             }
