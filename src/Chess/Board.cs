@@ -256,7 +256,8 @@ namespace Pwned.Chess
 					    this.GetColorAt(underPawn) == PlayerColor.Black)
 					{
 						Move m2 = this.state.LastMove;
-						if ((int)m2.To == (int)underPawn)
+						// Only a double step onto that square passed the target square.
+						if ((int)m2.To == (int)underPawn && (int)m2.From == underPawn.SqNum - 16)
 						{
 							this.CapturedPieceType = PieceType.Pawn;
 							this.CapturedPlayerColor = PlayerColor.Black;
@@ -275,7 +276,8 @@ namespace Pwned.Chess
 					if (this.GetPieceAt(underPawn) == PieceType.Pawn &&
 					    this.GetColorAt(underPawn) == PlayerColor.White)
 					{
-						if ((int)this.state.LastMove.To == (int)underPawn)
+						if ((int)this.state.LastMove.To == (int)underPawn &&
+						    (int)this.state.LastMove.From == underPawn.SqNum + 16)
 						{
 							this.CapturedPieceType = PieceType.Pawn;
 							this.CapturedPlayerColor = PlayerColor.White;

@@ -100,18 +100,19 @@ namespace Pwned.Chess
 
 		internal void UpdateDrawCount(Move m)
 		{
-			// Once the count reaches 100 it stays there, so the draw claim remains available.
-			if (drawCount == MOVE_MAX * 2)
-			{
-				return;
-			}
-
 			// This checks the board after the move, so the piece on m.To is the moved piece; a
 			// promoted pawn is told by its PromotePiece.
 			if (GameBoard.GetPieceAt(m.To) == PieceType.Pawn || m.PromotePiece != PieceType.King ||
 			    (m.Result & MoveResult.Capture) > 0 )
 			{
 				drawCount = 0;
+				return;
+			}
+
+			// Once the count reaches 100 it stays there, so the draw claim remains available
+			// until a pawn move or a capture resets it.
+			if (drawCount == MOVE_MAX * 2)
+			{
 				return;
 			}
 

@@ -153,6 +153,11 @@ namespace Pwned.Tests
             // Only right after the double step.
             g = new Game();
             Assert.Throws<InvalidMoveDummy>(() => Play(g, "e2e4 a7a6 e4e5 d7d5 h2h3 h7h6 e5d6"));
+            // A plain capture in front of a pawn that just took one step leaves that pawn.
+            g = new Game();
+            res = Play(g, "e2e4 d7d5 d2d4 c7c5 g1f3 c5d4 e4d5");
+            Assert.Equal(0, (int)(res & MoveResult.EnPassentCapture));
+            Assert.Equal(PieceType.Pawn, g.GameBoard.GetPieceAt(D4));
         }
 
         [Fact]
@@ -193,13 +198,13 @@ namespace Pwned.Tests
             Assert.Equal(0, (int)(Play(g, "b1b2 g8g7 b2b1") & MoveResult.HasDrawClaim));
             Assert.True((Play(g, "g7g8") & MoveResult.HasDrawClaim) > 0);
 
-            // A promotion as the hundredth half-move restarts the count.
+            // A promotion after the claim is reached restarts the count.
             g = Setup("wKd1 wRb1 bKd8 bRg8 bPh2", PlayerColor.White);
-            for (int i = 0; i < 96; i += 4)
+            for (int i = 0; i < 100; i += 4)
             {
                 Play(g, shuffle);
             }
-            Play(g, "b1b2 g8g7 b2b1");
+            Assert.True((Play(g, "b1b2") & MoveResult.HasDrawClaim) > 0);
             Move m = M(H2, H1);
             g.MakeMove(m);
             Assert.Equal(0, (int)(g.CompletePromotion(m, PieceType.Queen) & MoveResult.HasDrawClaim));
