@@ -52,8 +52,8 @@ namespace Pwned {
 
         /// <summary>
         /// Tints square i only when it holds a piece of the side to move. Later writes overwrite
-        /// earlier ones, so red for a threatened piece beats green for a capture, which beats blue
-        /// for a movable piece.
+        /// earlier ones, and green is not written over red, so red for a threatened piece beats
+        /// green for a capture, which beats blue for a movable piece.
         /// </summary>
         static void Step1Select(int i) {
             UInt64 attacks = 0;
@@ -79,7 +79,7 @@ namespace Pwned {
                         if (board.HighlightRules == HighlightRulesEnum.All || board.HighlightRules == HighlightRulesEnum.Attacks) {
                             // Attack attempt
                             if (GameLibrary.ChessGame.GameBoard.GetColorAt(index) == opponent) {
-                                if (Pwned.SettingsFor(board.ThisPlayerIndex).ColorAssist == Settings.ColorAssistEnum.All) {
+                                if (Pwned.SettingsFor(board.ThisPlayerIndex).ColorAssist == Settings.ColorAssistEnum.All && !meshTintColor[i].Equals(colorRed)) {
                                     meshTintColor[i] = colorGreen;
                                     meshTintEnabled[i] = true;
                                 }

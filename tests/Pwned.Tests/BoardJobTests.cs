@@ -64,6 +64,18 @@ namespace Pwned.Tests
         }
 
         [Fact]
+        public void ThreatenedPieceIsTintedRedOverItsCapture()
+        {
+            using (GameHarness h = new GameHarness())
+            {
+                h.StartLocalGame();
+                // Black's d5 pawn is attacked and can take on e4, a higher square index.
+                h.Moves("e2e4 d7d5 b1c3");
+                Assert.True(Highlighter.meshTintColor[(int)D5].X > 0.5f);
+            }
+        }
+
+        [Fact]
         public void IllegalMoveIsRefusedAndThePieceStays()
         {
             using (GameHarness h = new GameHarness())
