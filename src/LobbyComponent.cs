@@ -208,7 +208,7 @@ namespace Pwned
         /// <summary>
         /// Moves this controller one step toward White, stopping at -1. Once it is seated, everyone
         /// else except a Black-seated controller is unseated, so at most one controller holds
-        /// White.
+        /// White. In single-player the Black-seated one is unseated too, as in Right.
         /// </summary>
         void Left(PlayerIndex playerIndex)
         {
@@ -223,7 +223,7 @@ namespace Pwned
             {
                 for (int i = 0; i < 4; i++)
                 {
-                    if (i != (int)playerIndex && spot[i] != 1)
+                    if (i != (int)playerIndex && (singlePlayer || spot[i] != 1))
                     {
                         spot[i] = 0;
                     }

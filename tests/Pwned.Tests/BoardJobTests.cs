@@ -18,10 +18,14 @@ namespace Pwned.Tests
         {
             using (GameHarness h = new GameHarness())
             {
+                h.Play("connect 2");
                 h.ToMainMenu();
-                // Play, Single Player Game, Newbie, then White in the lobby.
-                h.Play("A", "wait 60", "A", "wait 60", "A", "wait 60", "A", "wait 200");
+                // Play, Single Player Game, Newbie; in the lobby pad 2 takes Black, then pad 1
+                // White, which unseats pad 2, and pad 1 starts.
+                h.Play("A", "wait 60", "A", "wait 60", "A", "wait 60", "2 DPadRight", "wait 10", "DPadLeft", "wait 10", "A", "wait 200");
                 Assert.True(h.Board.IsSinglePlayer);
+                Assert.Equal(0, h.Board.BlackPlayerIndex);
+                Assert.Equal(PlayerColor.White, h.Board.PlayerColor);
                 // Lay the e-file bishop's path open and the black king bare, so Bb5 gives check.
                 h.Chess.GameBoard.ClearSquare(E2);
                 h.Chess.GameBoard.ClearSquare(D7);
