@@ -99,16 +99,16 @@ namespace Pwned
             {
                 if (!started)
                 {
-                    // started guards against launching a second search thread on later frames.
+                    // started guards against a second search on later frames. The search runs on
+                    // the game loop thread, so the move never changes the board while it is drawn.
                     started = true;
-                    Thread calc = new Thread(new ThreadStart(ComputeMove));
-                    calc.Start();
+                    ComputeMove();
                 }
             }
         }
 
         /// <summary>
-        /// Runs on a worker thread, so board calls here happen off the game loop thread.
+        /// Runs from Update, on the game loop thread.
         /// </summary>
         private void ComputeMove()
         {

@@ -209,7 +209,8 @@ namespace Pwned
             }
 
             GamePadState buttonState = GamePad.GetState(player);
-            if (IsNewButtonPress(Buttons.Y, player) || IsNewKeyPress(Keys.Y))
+            // Only the local view clears; an opponent's stats are not this player's to clear.
+            if (nsp == null && (IsNewButtonPress(Buttons.Y, player) || IsNewKeyPress(Keys.Y)))
             {
                 ResetStats();
             }
