@@ -148,6 +148,9 @@ namespace Pwned.Tests
                 // The other side's counts: Live, System Link, then local, six each.
                 peer.Send("statsresponse", 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18);
                 Assert.True(h.Shows(string.Format(Strings.NumWins, 3)) && h.Shows(string.Format(Strings.NumGamesFinished, 8)), h.Screen);
+                // Y on the opponent's stats does not offer to clear this player's own.
+                h.Play("Y", "wait 30");
+                Assert.False(h.Shows(Strings.ConfirmClearStats), h.Screen);
                 h.Play("B", "wait 60");
                 peer.Send("sethighlightrules", (int)HighlightRulesEnum.None);
                 Assert.Equal(HighlightRulesEnum.None, h.Board.HighlightRules);
