@@ -3689,7 +3689,8 @@ namespace Pwned
                 int trut = 0;
                 // Chooses the light or dark texture from the parity of the drawn position. The
                 // effect parameters are set both before and after Begin, so the pass sees the
-                // values for this square.
+                // values for this square. The batch is immediate, so the square is drawn inside
+                // the pass.
                 if (tidx % 2 == 0)
                     trut = y2 % 2 == 0 ? 0 : 1;
                 else
@@ -3697,7 +3698,7 @@ namespace Pwned
 
 
 
-                spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+                spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None);
                 if (Highlighter.meshTintEnabled[i])
                 {
                     this.board2deffect.Parameters["TintEnabled"].SetValue(true);
