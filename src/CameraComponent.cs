@@ -390,9 +390,9 @@ namespace Pwned {
             flare.View = ActiveCamera.View;
             flare.Projection= ActiveCamera.Projection;
             // Camera moves are only sent while a network session exists; the other side uses them
-            // as its remote spy position.
+            // as its remote spy position, so this player's own camera is sent, even while spying.
             if (network.Network != null) {
-                network.UpdateCamera(ActiveCameraIndex, ActiveCamera.Position);
+                network.UpdateCamera(activeCameraIndex, cameras[activeCameraIndex].Position);
             }
             if (board.Enabled) {
                 // Picking under the mouse depends on the view, so it is redone after every move.
@@ -834,7 +834,7 @@ namespace Pwned {
                 if (activecam == 0 || activecam == 3) {
                     message = "White side camera";
                 }
-                else if (activecam == 1 || activeCameraIndex == 2) {
+                else if (activecam == 1 || activecam == 2) {
                     message = "Black side camera";
                 }
                 // Runs linearly from 1 just after a switch down to 0 when switchTime is reached.

@@ -96,7 +96,8 @@ namespace Pwned.Tests
                 Session.LocalGamers[0].ReceiveData(reader, out sender);
                 if (!sender.IsLocal)
                 {
-                    Received.Add(reader.ReadString());
+                    string tag = reader.ReadString();
+                    Received.Add(tag == "updatecamera" ? tag + " " + reader.ReadInt32() : tag);
                 }
             }
         }

@@ -50,6 +50,15 @@ namespace Pwned.Tests
                     Assert.Equal(GameStatus.Checkmate, h.Chess.GameBoard.State.GameState);
                     Assert.True(h.Shows(Strings.CheckmateYouWin), h.Screen);
                     Assert.Equal(2, peer.Received.FindAll(t => t == "destclick").Count);
+
+                    // Spying on the other side's camera still sends this side's own camera.
+                    IPwnedCamera camera = (IPwnedCamera)h.Game.Services.GetService(typeof(IPwnedCamera));
+                    camera.RemoteIndex = 0;
+                    camera.RemotePosition = new Vector3(0, 7.6f, -8.5f);
+                    peer.Received.Clear();
+                    h.Play("LeftStick 5", "wait 30");
+                    Assert.NotEmpty(peer.Received.FindAll(t => t.StartsWith("updatecamera")));
+                    Assert.DoesNotContain("updatecamera 0", peer.Received);
                 }
             }
         }
