@@ -1,5 +1,6 @@
 #region Using Statements
 using System;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
@@ -2179,10 +2180,9 @@ namespace Pwned
         /// <returns></returns>
         public string SignedInTagGuest()
         {
-            // Takes the gamer signed in on controller one. It is reached only when at least one
-            // gamer is signed in.
+            // Takes the first signed-in gamer, on whichever controller.
             if (Gamer.SignedInGamers.Count > 0)
-                return Gamer.SignedInGamers[PlayerIndex.One].Gamertag;
+                return Gamer.SignedInGamers.First().Gamertag;
             else
                 return Strings.Guest;
         }

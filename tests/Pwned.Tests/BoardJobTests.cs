@@ -48,6 +48,11 @@ namespace Pwned.Tests
                 Assert.Equal(PieceType.Queen, b.GetPieceAt(H8));
                 Assert.Equal(4, h.Chess.MoveHistory.Count);
                 Assert.Equal(PlayerColor.White, b.State.WhosTurn);
+
+                // With the player's profile gone, White's name (for the check banner and saved
+                // slots) is the only one signed in, on pad 2.
+                h.Play("signin 2", "signout 1", "wait 60");
+                Assert.Equal("Player2", h.Board.WhitePlayerName);
             }
         }
 
