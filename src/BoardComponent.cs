@@ -1332,12 +1332,14 @@ namespace Pwned
 
 
                 }
-                // An en passant capture puts the captured pawn back on its own square in both
-                // directions. Ordinary captures hide the piece when replaying and put it back when
-                // undoing.
+                // Captures, en passant ones included, hide the piece when replaying and put it back
+                // on its own square when undoing.
                 if ((move.Result & MoveResult.EnPassentCapture) == MoveResult.EnPassentCapture)
                 {
-                    pieceManager.PlacePieceAt((int)move.CapturedSquare, move.CapturedPieceType, move.CapturedPlayerColor);
+                    if (forward)
+                        pieceManager.PieceAt((int)move.CapturedSquare).alive = false;
+                    else
+                        pieceManager.PlacePieceAt((int)move.CapturedSquare, move.CapturedPieceType, move.CapturedPlayerColor);
                 }
                 if ((move.Result & MoveResult.Capture) == MoveResult.Capture)
                 {
@@ -2600,8 +2602,9 @@ namespace Pwned
                 {
                     CaptureShake();
 
-                    // These reads happen after the move has been applied. They are copied into the
-                    // Move only when the capture also promotes, just before DoPromote.
+                    // They are copied into the Move only when the capture also promotes, just
+                    // before DoPromote; a promotion is not applied yet, so these reads still find
+                    // the captured piece on the target square.
                     capturedPieceType = GameLibrary.ChessGame.GameBoard.GetPieceAt(global::Pwned.Chess.Util.Square(destSquareId));
                     capturedPlayerColor = GameLibrary.ChessGame.GameBoard.GetColorAt(global::Pwned.Chess.Util.Square(destSquareId));
                     capturedSquare = destSquareId;
