@@ -111,6 +111,8 @@ namespace Pwned
                     }
                     else
                     {
+                        // A new game starts the local turn's timer afresh.
+                        lastTurn = PlayerColor.All;
                         alert.Deactivate();
                     }
                 }
