@@ -499,10 +499,9 @@ namespace Pwned
                         // 0.205 and 0.395.
                         if (board.ShowingRankAndFile)
                         {
-                            // fadeStartTime is used only as a "fade started" flag. fadeStartTime
-                            // and fadeState are shared by all pieces, so running this inside the
-                            // per-piece loop advances the alpha once for each non-null piece in
-                            // every frame.
+                            // fadeStartTime and fadeState are shared by all pieces. The alpha is
+                            // worked out from fadeStartTime, so running this inside the per-piece
+                            // loop gives each piece the same alpha in a frame.
                             if (fadeStartTime == 0)
                             {
                                 fadeState = 1;
@@ -513,7 +512,7 @@ namespace Pwned
                             {
                                 if (fadeState == 1)
                                 {
-                                    pieceAlpha -= (float)gameTime.ElapsedGameTime.TotalMilliseconds * 0.000095f;
+                                    pieceAlpha = 1 - (float)(gameTime.TotalGameTime.TotalSeconds - fadeStartTime) * 0.095f;
                                     if (pieceAlpha < 0.3f)
                                     {
                                         fadeState = 2;
@@ -644,11 +643,8 @@ namespace Pwned
 		                            finished = true;
 		                            finishTime = gameTime.TotalGameTime.TotalMilliseconds;
 		                            p.Square = p.DestSquare;
-		                            // Unlike the other finishing branches, this one leaves
-		                            // lastLength at its last small value. The next 2D move can
-		                            // then end on its first frame, as soon as its distance exceeds
-		                            // that value.
 		                            ResetPieces();
+		                            lastLength = 1000;
 		                        }
 		                        else
 		                        {
