@@ -82,8 +82,8 @@ namespace Pwned
         /// </summary>
         public override void Update(GameTime gameTime)
         {
-            // Visibility is only reevaluated while a game is in progress; in any
-            // other state Visible keeps its previous value.
+            // The overlay shows only while a game is in progress; in any other
+            // state it is hidden.
             bool wasVisible = false;
 
             if (GameLibrary.ChessGame.GameBoard.State.GameState == global::Pwned.Chess.GameStatus.InProgress && board.BoardState == BoardStates.Playing)
@@ -98,6 +98,10 @@ namespace Pwned
                     Visible = false;
                     wasVisible = false;
                 }
+            }
+            else
+            {
+                Visible = false;
             }
 
             if (wasVisible)

@@ -102,10 +102,14 @@ namespace Pwned.Tests
                 Assert.True(h.Shows(Strings.ConfirmDraw), h.Screen);
                 h.Play("B", "wait 60");
                 Assert.Contains("rejectdraw", peer.Received);
-                // The other side resigns.
+                // The other side resigns while this side's pad is out; the game is over, so its
+                // disconnect overlay goes.
+                h.Play("disconnect 1", "wait 30");
+                Assert.True(h.Shows("There is a problem with controller one"), h.Screen);
                 peer.Send("resign", 0);
                 Assert.True(h.Shows(string.Format(Strings.SomeguyResigned, "Player2")), h.Screen);
                 Assert.Equal(GameStatus.Resigned, h.Chess.GameBoard.State.GameState);
+                Assert.False(h.Shows("There is a problem with controller"), h.Screen);
                 peer.Dispose();
             }
         }
