@@ -217,14 +217,16 @@ namespace Pwned
         /// <param name="gameTime"></param>
         public override void Update(GameTime gameTime)
         {
-            // The first Update starts the component-creating thread. Later frames poll it with
-            // Join(0), which never blocks the game loop.
+            // The first Update runs the component-creating thread and waits for it, so the game
+            // loop never walks the component list while that thread adds to it. Later frames see
+            // it ended through Join(0).
             if (!loadedAtStart)
             {
                 loadedAtStart = true;
                 Pwned.MainController = 0;
                 loadingThread = new Thread(loadingFunction);
                 loadingThread.Start();
+                loadingThread.Join();
             }
             else
             {
