@@ -90,8 +90,8 @@ Strings.HelloTo + "\n" +
         {
             base.Update(gameTime);
 
-			// Speed grows by one every frame, so the scroll keeps accelerating for as long as the
-			// screen is open.
+			// base.Update has just set the speed from the sticks and keys, so adding one makes the
+			// credits drift on their own.
 			mText.Speed = mText.Speed  + 1;
 		}
 
