@@ -651,12 +651,13 @@ namespace Pwned
             Highlighter.Update();
         }
         /// <summary>
-        /// Both callbacks do nothing; the settings are reloaded right away for the player, then
-        /// SetSettings applies them and rebuilds the menu.
+        /// Both callbacks do nothing. The open container is dropped, so the settings are reloaded
+        /// from the device the player chooses, then SetSettings applies them and rebuilds the menu.
         /// </summary>
         private void ChangeStorageDevice(object sender, EventArgs e)
         {
             Pwned.deviceManager.ForcePromptForDevice(ThisPlayerIndex, new EventHandler<EventArgs>(delegate (object o, EventArgs g) { return; }), delegate (object o, EventArgs g) { return; });
+            storage.ResetContainerFor();
             Pwned.SetSettingsFor(ThisPlayerIndex, storage.LoadSettings(ThisPlayerIndex));
             SetSettings(false);
         }
@@ -783,11 +784,10 @@ namespace Pwned
         /// </summary>
         private void SetMenuTitle(PlayerIndex player)
         {
-            // Indexing by the main controller assumes someone is signed in there; Gamertag is read
-            // without a null check.
+            // With no one signed in on the main controller, the default name is Guest.
             SignedInGamer theGamer = Gamer.SignedInGamers[(PlayerIndex)Pwned.MainController]; // use this as a default if there's no one else logged in
             menuTitle = Strings.Options;
-            thisuser = string.Format(Strings.OptionsTitle, XNAUtil.MakeFontSafe(theGamer.Gamertag));
+            thisuser = string.Format(Strings.OptionsTitle, theGamer == null ? Strings.Guest : XNAUtil.MakeFontSafe(theGamer.Gamertag));
             if (IsSignedIn(player))
             {
                 theGamer = Gamer.SignedInGamers[player];

@@ -659,11 +659,12 @@ namespace Pwned
                 menuTitle = Strings.SaveBoard;
             }
 
-            // The title defaults to the main controller's gamertag. If the requested player is
-            // signed in, that player's tag is used instead and they become the main controller.
+            // The title defaults to the main controller's gamertag, or Guest with no one signed in
+            // there. If the requested player is signed in, that player's tag is used instead and
+            // they become the main controller.
             SignedInGamer sig = SignedInGamer.SignedInGamers[(PlayerIndex)Pwned.MainController];
 
-            thisuser = String.Format(Strings.SomeguysBoards, sig.Gamertag.MakeFontSafe());
+            thisuser = String.Format(Strings.SomeguysBoards, sig == null ? Strings.Guest : sig.Gamertag.MakeFontSafe());
 
             if (IsSignedIn(player))
             {

@@ -59,10 +59,12 @@ namespace Pwned
 		{
 			Pwned.deviceManager.PromptForDevice(playerIndex);
 
-			// Loops for as long as no device has been chosen; there is no timeout.
+			// Loops for as long as no device has been chosen; there is no timeout. A cancelled
+			// selector is raised again.
 			while (Pwned.deviceManager.Device == null)
 			{
 				Game.Tick();
+				Pwned.deviceManager.PromptForDevice(playerIndex);
 			}
 
 			if (container != null)
