@@ -98,6 +98,9 @@ namespace Pwned.Tests
                 Assert.True(h.Shows(string.Format(Strings.OptionsTitle, "Player1")), h.Screen);
                 h.Play("signin 2", "signout 1", "wait 60");
                 Assert.Equal(1, global::Pwned.Pwned.MainController);
+                // With no one signed in, the options are a guest's.
+                h.Play("signout 2", "wait 60");
+                Assert.True(h.Shows(string.Format(Strings.OptionsTitle, Strings.Guest)), h.Screen);
             }
         }
 

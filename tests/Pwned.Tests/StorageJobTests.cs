@@ -81,6 +81,9 @@ namespace Pwned.Tests
                 h.Play("A", "wait 60");
                 Assert.False(File.Exists(h.PlayerFile("slot0.xml")));
                 Assert.False(h.Shows("my game"), h.Screen);
+                // With the only profile signed out, the menu comes back for a guest.
+                h.Play("signout 1", "wait 60");
+                Assert.True(h.Shows(string.Format(Strings.SomeguysBoards, Strings.Guest)), h.Screen);
             }
         }
 
