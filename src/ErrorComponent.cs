@@ -114,7 +114,7 @@ namespace Pwned
 			Rectangle dialogBounds = new Rectangle(
 				viewport.Center.X - (int)errorSize.X / 2 - hPad,
 				viewport.Center.Y - (int)errorSize.Y / 2 - vPad,
-				(int)errorSize.X + hPad,
+				(int)errorSize.X + hPad * 2,
 				(int)errorSize.Y + (vPad * 3) + (int)buttonSize.Y);
 
             // Center the error text in the message box.
