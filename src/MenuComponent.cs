@@ -82,9 +82,7 @@ namespace Pwned
             // hover
             if(mouseState.X != pwnedInput.PreviousMouseState.X || mouseState.Y != pwnedInput.PreviousMouseState.Y)
             {
-                // The previous frame's position is used, not the current one, so the cursor trails
-                // the mouse by one frame.
-                cursor.CursorPos = new Vector2(pwnedInput.PreviousMouseState.X, pwnedInput.PreviousMouseState.Y);
+                cursor.CursorPos = new Vector2(mouseState.X, mouseState.Y);
             }
             // click
             if (mouseState.LeftButton == ButtonState.Pressed && pwnedInput.PreviousMouseState.LeftButton == ButtonState.Released)
