@@ -112,11 +112,12 @@ namespace Pwned {
         /// Instantiate a new message
         /// </summary>
         public void ShowMessage(string message, params object[] parameters) {
-            // Turns the component back on in case Update disabled it after the last message ended.
-            Enabled = true;
-            Visible = true;
             string text = string.Format(message, parameters);
             lock (syncObject) {
+                // Turns the component back on in case Update disabled it after the last message
+                // ended; inside the lock, so Update cannot disable it again before the add.
+                Enabled = true;
+                Visible = true;
                 // A new message starts at the slot after the last entry, so it appears in place at
                 // the bottom instead of sliding in.
                 float i = (float)messages.Count;
