@@ -112,32 +112,31 @@ namespace Pwned
             
             spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None);
             Color gradientcolor = Theme.GradientDialog;
-            if (startFade)
+            if (startFade && startTime != 0)
             {
-                // Runs 1 to 0 over the fade; before Update stamps the start, startTime is 0 and
-                // this value can go far below zero.
+                // Runs 1 to 0 over the fade; nothing fades until Update stamps the start.
                 float deltatime = 1-(float)((gameTime.TotalGameTime.TotalMilliseconds - startTime) / fadeTime);
                 gradientcolor.A = (byte)(deltatime*255);
             }
             spriteBatch.Draw(gradientTexture, recttext, gradientcolor);
 
             Color textcolor = Theme.TextTitle;
-            if (startFade)
+            if (startFade && startTime != 0)
             {
                 float deltatime = 1-(float)((gameTime.TotalGameTime.TotalMilliseconds - startTime) / fadeTime);
                 textcolor.A = (byte)(deltatime*255);
             }
             spriteBatch.DrawString(font, message, positiontext, textcolor);
 
-            if (startFade)
+            if (startFade && startTime != 0)
             {
                 // Spin speeds up as the fade goes on, so the pawn whirls away as it disappears.
                 this.speed+=(float)((gameTime.TotalGameTime.TotalMilliseconds-startTime)/fadeTime)/3f;
             }
 
-            // The angle comes from the last frame's elapsed time only and is not stored back into
-            // rotation.
-            float deltarotation = rotation + ((speed*(float)gameTime.ElapsedGameTime.TotalMilliseconds) / 16f);
+            // The angle advances by the last frame's elapsed time and is kept in rotation.
+            rotation += ((speed*(float)gameTime.ElapsedGameTime.TotalMilliseconds) / 16f);
+            float deltarotation = rotation;
             Vector2 positioncat = new Vector2(positiontext.X + msgsize.X + hPad, positiontext.Y + msgsize.Y / 2f);
 
             // Scale is 0.25 because catscale is a quarter of the texture size; rotation is about
