@@ -52,6 +52,12 @@ namespace Pwned
                 // and the word still being built carries over to the next line.
                 if ((mFont.MeasureString(theCurrentLine + theCurrentWord + c).Length()) > mDisplayArea.Width)
 				{
+                    // A word too wide for an empty line is split here.
+                    if (theCurrentLine == String.Empty)
+                    {
+                        theCurrentLine = theCurrentWord;
+                        theCurrentWord = String.Empty;
+                    }
 					textElement.Text = theCurrentLine;
                     Vector2 cc = textElement.GetTextSize();
                     mTextLines.Add(new TextLine(new Vector2(mDisplayArea.Center.X - cc.X / 2, theCurrentHeight), theCurrentLine, mFont.MeasureString(theCurrentLine)));
