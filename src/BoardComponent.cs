@@ -3420,6 +3420,8 @@ namespace Pwned
             else if (showRankAndFile[(int)playerIdx])
             {
                 showRankAndFile[(int)playerIdx] = false;
+                // The shadows were replaced while rank and file showed, so they are drawn again.
+                this.render.Unresolve();
             }
             if (this.boardState == BoardStates.Setup)
             {

@@ -214,9 +214,9 @@ namespace Pwned
                     case Settings.SpotlightEnum.Fast:
                         
                         animating = false;
-                        SetTarget((int)LightName.target, eventualTarget);
                         position[(int)LightName.target] = eventualTarget;
                         position[(int)LightName.target].Y = 10;
+                        SetTarget((int)LightName.target, eventualTarget);
                         break;
                 }
             }

@@ -184,6 +184,18 @@ namespace Pwned.Tests
                 Assert.Equal(52, h.Board.SourceSquare);
                 h.Move(1, "e2e4");
                 Assert.Equal(PieceType.Pawn, h.Chess.GameBoard.GetPieceAt(E4));
+
+                // The fast spotlight hangs straight above the square it is sent to.
+                IPwnedLight light = (IPwnedLight)h.Game.Services.GetService(typeof(IPwnedLight));
+                light.AnimateTargetTo(new Vector3(3, 1.075f, -2));
+                h.PlayFor(2);
+                Assert.True(light.Direction[4].Y < -0.999f);
+                // Rank and file (X held on the side to move) blank the shadows; once released they are drawn again.
+                IPwnedRender render = (IPwnedRender)h.Game.Services.GetService(typeof(IPwnedRender));
+                h.PlayFor(3, "2 X 5");
+                Assert.Equal(1, render.ShadowMap.Width);
+                h.Play("wait 5");
+                Assert.Equal(1280, render.ShadowMap.Width);
             }
         }
     }
