@@ -212,9 +212,10 @@ namespace Pwned
                 Vector3 dir = target - position;
                 dir.Normalize();
 
-                // Rotating the direction 90 degrees about Y gives a horizontal side vector; the
-                // result is not normalised.
+                // Rotating the direction 90 degrees about Y and dropping its height gives a
+                // horizontal side vector; the result is not normalised.
                 Vector3 cross = Vector3.Transform(dir, Matrix.CreateRotationY(MathHelper.PiOver2));
+                cross.Y = 0;
 
                 Vector3 up = Vector3.Cross(dir, cross);
 
