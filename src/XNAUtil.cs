@@ -65,7 +65,7 @@ namespace Pwned
         public static SurfaceFormat DepthSurfaceFormat()
         {
             if (GraphicsAdapter.DefaultAdapter.CheckDeviceFormat(DeviceType.Hardware,
-                SurfaceFormat.Vector2,
+                GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Format,
                 TextureUsage.None,
                 QueryUsages.None,
                 ResourceType.RenderTarget,

@@ -26,6 +26,7 @@ namespace Microsoft.Xna.Framework.Graphics
         internal DisplayMode(int width, int height) { Width = width; Height = height; }
         public int Width { get; private set; }
         public int Height { get; private set; }
+        public SurfaceFormat Format { get { return SurfaceFormat.Bgr32; } }
     }
 
     public sealed class GraphicsAdapter
