@@ -83,7 +83,8 @@ namespace Pwned
                     int stride = part.VertexStride;
                     int num = part.NumVertices;
                     byte[] data = new byte[stride * num];
-                    mesh.VertexBuffer.GetData(data);
+                    // The part's vertices start at its own offset in the mesh's shared buffer.
+                    mesh.VertexBuffer.GetData(part.StreamOffset + part.BaseVertex * stride, data, 0, data.Length, 1);
                     // j cycles 0,1,2,3 per vertex, so only the vertex seen at j == 0 is sampled,
                     // matching the divide by four above.
                     for (int i = 0; i < data.Length; i += stride)

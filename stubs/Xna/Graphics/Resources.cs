@@ -137,6 +137,7 @@ namespace Microsoft.Xna.Framework.Graphics
     {
         public VertexBuffer(GraphicsDevice graphicsDevice, int sizeInBytes, BufferUsage usage) { }
         public void GetData<T>(T[] data) where T : struct { }
+        public void GetData<T>(int offsetInBytes, T[] data, int startIndex, int elementCount, int vertexStride) where T : struct { }
         public void SetData<T>(T[] data) where T : struct { }
         public void SetData<T>(T[] data, int startIndex, int elementCount) where T : struct { }
     }
@@ -167,6 +168,8 @@ namespace Microsoft.Xna.Framework.Graphics
         public Effect Effect { get; set; }
         public int NumVertices { get { return 0; } }
         public int VertexStride { get { return 0; } }
+        public int StreamOffset { get { return 0; } }
+        public int BaseVertex { get { return 0; } }
     }
 
     public sealed class ModelMeshPartCollection : ReadOnlyCollection<ModelMeshPart>
