@@ -95,8 +95,9 @@ namespace Pwned
 
         protected override void UnloadContent()
         {
-            // Only the render target is disposed here; dsBuffer is not.
             sceneRenderTarget.Dispose();
+            dsBuffer.Dispose();
+            spriteBatch.Dispose();
         }
 
         /// <summary>

@@ -187,6 +187,10 @@ namespace Pwned
         {
             normalDepthRenderTarget.Dispose();
             sceneRenderTarget.Dispose();
+            dsBuffer.Dispose();
+            feedbackTarget.Dispose();
+            feedbackTexture.Dispose();
+            spriteBatch.Dispose();
         }
 
         public override void Update(GameTime gameTime)

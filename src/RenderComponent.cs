@@ -134,6 +134,9 @@ namespace Pwned
             dsBuffer.Dispose();
             shadowMap.Dispose();
             shadowOcclusion.Dispose();
+            dsBuffer2.Dispose();
+            disabledShadowOcclusion.Dispose();
+            spriteBatch.Dispose();
         }
 
         /// <summary>

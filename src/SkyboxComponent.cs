@@ -20,6 +20,7 @@ namespace Pwned
 
         // Skybox effect
         private Effect skyboxEffect;
+        private VertexDeclaration skyboxVertexDeclaration;
 
         private IPwnedCamera cameraManager;
 
@@ -140,6 +141,7 @@ namespace Pwned
             skyboxEffect = loader.Load<Effect>(@"Shaders\skybox");
 
             CreateSkyboxVertexBuffer();
+            skyboxVertexDeclaration = new VertexDeclaration(Game.GraphicsDevice, VertexPosition.VertexElements);
         }
 
         /// <summary>
@@ -205,8 +207,7 @@ namespace Pwned
             {
                 pass.Begin();
 
-                // A new vertex declaration is created on every pass of every frame.
-                Game.GraphicsDevice.VertexDeclaration = new VertexDeclaration(Game.GraphicsDevice, VertexPosition.VertexElements);
+                Game.GraphicsDevice.VertexDeclaration = skyboxVertexDeclaration;
                 Game.GraphicsDevice.Vertices[0].SetSource(skyboxVertexBuffer, 0, VertexPosition.SizeInBytes);
                 // 12 primitives is 36 vertices / 3 per triangle.
                 Game.GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleList, 0, 12);
