@@ -112,23 +112,25 @@ namespace Pwned
             
             spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None);
             Color gradientcolor = Theme.GradientDialog;
-            if (startFade && startTime != 0)
+            // Nothing fades until Update stamps the start.
+            bool fading = startFade && startTime != 0;
+            if (fading)
             {
-                // Runs 1 to 0 over the fade; nothing fades until Update stamps the start.
+                // Runs 1 to 0 over the fade.
                 float deltatime = 1-(float)((gameTime.TotalGameTime.TotalMilliseconds - startTime) / fadeTime);
                 gradientcolor.A = (byte)(deltatime*255);
             }
             spriteBatch.Draw(gradientTexture, recttext, gradientcolor);
 
             Color textcolor = Theme.TextTitle;
-            if (startFade && startTime != 0)
+            if (fading)
             {
                 float deltatime = 1-(float)((gameTime.TotalGameTime.TotalMilliseconds - startTime) / fadeTime);
                 textcolor.A = (byte)(deltatime*255);
             }
             spriteBatch.DrawString(font, message, positiontext, textcolor);
 
-            if (startFade && startTime != 0)
+            if (fading)
             {
                 // Spin speeds up as the fade goes on, so the pawn whirls away as it disappears.
                 this.speed+=(float)((gameTime.TotalGameTime.TotalMilliseconds-startTime)/fadeTime)/3f;

@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using System;
-using System.Threading;
 using System.Collections.Generic;
 using Pwned.Chess;
 using Game = Microsoft.Xna.Framework.Game;
