@@ -189,8 +189,9 @@ namespace Pwned.Tests
                 IPwnedLight light = (IPwnedLight)h.Game.Services.GetService(typeof(IPwnedLight));
                 light.AnimateTargetTo(new Vector3(3, 1.075f, -2));
                 h.PlayFor(2);
-                Assert.True(light.Direction[4].Y < -0.999f);
-                // Rank and file (X held on the side to move) blank the shadows; once released they are drawn again.
+                Assert.True(light.Direction[(int)LightComponent.LightName.target].Y < -0.999f);
+                // Rank and file (X held on the side to move) blank the shadows; once released
+                // they are drawn again.
                 IPwnedRender render = (IPwnedRender)h.Game.Services.GetService(typeof(IPwnedRender));
                 h.PlayFor(3, "2 X 5");
                 Assert.Equal(1, render.ShadowMap.Width);
