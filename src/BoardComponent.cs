@@ -3145,13 +3145,13 @@ namespace Pwned
                                 float lrx = (float)(Math.Cos(rotLR) * thumb.X - Math.Sin(rotLR) * thumb.Y);
                                 float lry = (float)(Math.Sin(rotLR) * thumb.X + Math.Cos(rotLR) * thumb.Y);
 
-                                thumb.X = (float)uvx;
-                                thumb.Y = (float)uvy;
+                                thumb.X = uvx;
+                                thumb.Y = uvy;
 
 
 
 
-                                Vector2 lr = new Vector2((float)lrx, (float)lry);
+                                Vector2 lr = new Vector2(lrx, lry);
 
                                 // calculate where our current position is, and also calculate
                                 // 'where thumb thinks we are'
@@ -3163,12 +3163,12 @@ namespace Pwned
                                 yo = 7 - (mouseOverSquareId / 8);
 
                                 // the 'real' position is relative to where our actual position is ...
-                                Vector2 roundPos = new Vector2((int)xo, (int)yo) + new Vector2((float)Math.Round(uvx), (float)Math.Round(uvy));
+                                Vector2 roundPos = new Vector2(xo, yo) + new Vector2((float)Math.Round(uvx), (float)Math.Round(uvy));
 
                                 // the 'thumb' position is a smooth floating value and is used to 
                                 // determine where our ray is pointing.
                                 Vector2 thumbPos = roundPos + (thumb * 0.15f);
-                                roundPos = new Vector2((int)xo, (int)yo) + (thumb * 0.25f);
+                                roundPos = new Vector2(xo, yo) + (thumb * 0.25f);
 
                                 // set up the ray for where we are pointing
                                 Vector2 start = roundPos;
@@ -3584,7 +3584,7 @@ namespace Pwned
             // turn.
             get
             {
-                return this.showRankAndFile[(int)ActivePlayerIndex];
+                return this.showRankAndFile[ActivePlayerIndex];
             }
         }
 

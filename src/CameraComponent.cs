@@ -205,33 +205,33 @@ namespace Pwned {
             float dist = 32;
             float height = 4;
             if (amount.Y > 0) {
-                amt = (float)Math.Abs(amount.Y / dist);
+                amt = Math.Abs(amount.Y / dist);
                 CameraFwd(y * amt);
             }
             if (amount.Y < 0) {
-                amt = (float)Math.Abs(amount.Y / dist);
+                amt = Math.Abs(amount.Y / dist);
                 CameraBack(-y * amt);
             }
             if (amount.X < 0) {
-                amt = (float)Math.Abs(amount.X / dist);
+                amt = Math.Abs(amount.X / dist);
                 CameraLeft(-x * amt);
             }
             if (amount.X > 0) {
-                amt = (float)Math.Abs(amount.X / dist);
+                amt = Math.Abs(amount.X / dist);
                 // CameraRight adds its argument to azimuth unchanged, so the sign flip here is
                 // what turns right stick input into the opposite azimuth direction from
                 // CameraLeft.
                 CameraRight(-x * amt);
             }
             if (amount.Z < 0) {
-                amt = (float)Math.Abs(amount.Z / height);
+                amt = Math.Abs(amount.Z / height);
                 // Triggers use a divisor of 4 instead of 32, so the zoom step per unit is 8 times
                 // that of the stick.
                 CameraDown(-amount.Z * amt);
             }
             if (amount.Z > 0) {
-                amt = (float)Math.Abs(amount.Z / height);
-                CameraUp((float)amount.Z * amt);
+                amt = Math.Abs(amount.Z / height);
+                CameraUp(amount.Z * amt);
             }
         }
         private void ResetWhiteCamera() {

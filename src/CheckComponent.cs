@@ -139,7 +139,7 @@ namespace Pwned
                     if (whiteInCheck)
                     {
 
-                        if ((int)board.WhitePlayerIndex > -1)
+                        if (board.WhitePlayerIndex > -1)
                         {
                             // The player in check rumbles strongly (0.5) if their setting is
                             // Always or Captured. The opponent rumbles lightly (0.15) if theirs is
@@ -148,16 +148,16 @@ namespace Pwned
                             if ((Pwned.SettingsFor((PlayerIndex)board.WhitePlayerIndex).Vibration == Settings.VibrateEnum.Always
                                 || Pwned.SettingsFor((PlayerIndex)board.WhitePlayerIndex).Vibration == Settings.VibrateEnum.Captured))
                             {
-                                input.DoubleShake((int)board.WhitePlayerIndex, .5f, .5f);
+                                input.DoubleShake(board.WhitePlayerIndex, .5f, .5f);
                             }
                         }
 
-                        if ((int)board.BlackPlayerIndex > -1)
+                        if (board.BlackPlayerIndex > -1)
                         {
                             if ((Pwned.SettingsFor((PlayerIndex)board.BlackPlayerIndex).Vibration == Settings.VibrateEnum.Always
                                 || Pwned.SettingsFor((PlayerIndex)board.BlackPlayerIndex).Vibration == Settings.VibrateEnum.Capturing))
                             {
-                                input.DoubleShake((int)board.BlackPlayerIndex, .15f, .15f);
+                                input.DoubleShake(board.BlackPlayerIndex, .15f, .15f);
                             }
                         }
                         msg = string.Format(Strings.SomeguyIsInCheck, board.WhitePlayerName);
@@ -167,21 +167,21 @@ namespace Pwned
                     // White's.
                     if (blackInCheck)
                     {
-                        if ((int)board.WhitePlayerIndex > -1)
+                        if (board.WhitePlayerIndex > -1)
                         {
                             if ((Pwned.SettingsFor((PlayerIndex)board.WhitePlayerIndex).Vibration == Settings.VibrateEnum.Always
                                 || Pwned.SettingsFor((PlayerIndex)board.WhitePlayerIndex).Vibration == Settings.VibrateEnum.Capturing))
                             {
-                                input.DoubleShake((int)board.WhitePlayerIndex, .15f, .15f);
+                                input.DoubleShake(board.WhitePlayerIndex, .15f, .15f);
                             }
                         }
 
-                        if ((int)board.BlackPlayerIndex > -1)
+                        if (board.BlackPlayerIndex > -1)
                         {
                             if ((Pwned.SettingsFor((PlayerIndex)board.BlackPlayerIndex).Vibration == Settings.VibrateEnum.Always
                                 || Pwned.SettingsFor((PlayerIndex)board.BlackPlayerIndex).Vibration == Settings.VibrateEnum.Captured))
                             {
-                                input.DoubleShake((int)board.BlackPlayerIndex, .5f, .5f);
+                                input.DoubleShake(board.BlackPlayerIndex, .5f, .5f);
                             }
                         }
                         msg = string.Format(Strings.SomeguyIsInCheck, board.BlackPlayerName);
@@ -196,24 +196,24 @@ namespace Pwned
                     {
                         if (board.PlayerColor == global::Pwned.Chess.PlayerColor.White)
                         {
-                            if ((int)board.WhitePlayerIndex > -1)
+                            if (board.WhitePlayerIndex > -1)
                             {
                                 if ((Pwned.SettingsFor((PlayerIndex)board.WhitePlayerIndex).Vibration == Settings.VibrateEnum.Always
                                     || Pwned.SettingsFor((PlayerIndex)board.WhitePlayerIndex).Vibration == Settings.VibrateEnum.Captured))
                                 {
-                                    input.DoubleShake((int)board.WhitePlayerIndex, .5f, .5f);
+                                    input.DoubleShake(board.WhitePlayerIndex, .5f, .5f);
                                 }
                             }
                             msg = Strings.YouAreInCheck;
                         }
                         else
                         {
-                            if ((int)board.BlackPlayerIndex > -1)
+                            if (board.BlackPlayerIndex > -1)
                             {
                                 if ((Pwned.SettingsFor((PlayerIndex)board.BlackPlayerIndex).Vibration == Settings.VibrateEnum.Always
                                     || Pwned.SettingsFor((PlayerIndex)board.BlackPlayerIndex).Vibration == Settings.VibrateEnum.Capturing))
                                 {
-                                    input.DoubleShake((int)board.BlackPlayerIndex, .15f, .15f);
+                                    input.DoubleShake(board.BlackPlayerIndex, .15f, .15f);
                                 }
                             }
 
@@ -235,24 +235,24 @@ namespace Pwned
                     {
                         if (board.PlayerColor == global::Pwned.Chess.PlayerColor.Black)
                         {
-                            if ((int)board.BlackPlayerIndex > -1)
+                            if (board.BlackPlayerIndex > -1)
                             {
                                 if ((Pwned.SettingsFor((PlayerIndex)board.BlackPlayerIndex).Vibration == Settings.VibrateEnum.Always
                                     || Pwned.SettingsFor((PlayerIndex)board.BlackPlayerIndex).Vibration == Settings.VibrateEnum.Captured))
                                 {
-                                    input.DoubleShake((int)board.BlackPlayerIndex, .5f, .5f);
+                                    input.DoubleShake(board.BlackPlayerIndex, .5f, .5f);
                                 }
                             }
                             msg = Strings.YouAreInCheck;
                         }
                         else
                         {
-                            if ((int)board.WhitePlayerIndex > -1)
+                            if (board.WhitePlayerIndex > -1)
                             {
                                 if ((Pwned.SettingsFor((PlayerIndex)board.WhitePlayerIndex).Vibration == Settings.VibrateEnum.Always
                                     || Pwned.SettingsFor((PlayerIndex)board.WhitePlayerIndex).Vibration == Settings.VibrateEnum.Capturing))
                                 {
-                                    input.DoubleShake((int)board.WhitePlayerIndex, .15f, .15f);
+                                    input.DoubleShake(board.WhitePlayerIndex, .15f, .15f);
                                 }
                             }
 

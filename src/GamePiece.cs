@@ -107,7 +107,7 @@ namespace Pwned
                                 particles[i2].Velocity = Vector3.Normalize(particles[i2].Position - Position) / 100;
                                 // Keeps gravity particles falling: Y is forced negative and scaled
                                 // down a further tenfold.
-                                particles[i2].Velocity.Y = -(float)Math.Abs(particles[i2].Velocity.Y / 10);
+                                particles[i2].Velocity.Y = -Math.Abs(particles[i2].Velocity.Y / 10);
                             }
                             else if (animation == Settings.CaptureAnimationEnum.SpiralOut || animation == Settings.CaptureAnimationEnum.SpiralIn)
                             {

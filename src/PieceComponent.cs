@@ -840,7 +840,7 @@ namespace Pwned
                             p.particles[i].Time += gameTime.ElapsedGameTime.Milliseconds;
 
                             float x = (float)(u * Math.Cos(u) / 140.0f);
-                            float y = (float)(v / 15.0f);
+                            float y = v / 15.0f;
                             float z = (float)(u * Math.Sin(u) / 140.0f);
 
                             Vector3 a = p.Position + new Vector3(x, y, z) - p.particles[i].Position;
@@ -881,7 +881,7 @@ namespace Pwned
                             p.particles[i].Time += gameTime.ElapsedGameTime.Milliseconds;
 
                             float x = (float)(u * Math.Cos(u) / 140.0f);
-                            float y = (float)(u / 20.0f);
+                            float y = u / 20.0f;
                             float z = (float)(u * Math.Sin(u) / 140.0f);
 
                             Vector3 a = p.Position + new Vector3(x, y, z) - p.particles[i].Position;
@@ -1416,7 +1416,7 @@ namespace Pwned
 
             Texture2D tex = GetPieceTexture(piece);
             
-            Vector2 pos = new Vector2((float)piece.Position.X, (float)piece.Position.Y);
+            Vector2 pos = new Vector2(piece.Position.X, piece.Position.Y);
             // Cameras 1 and 2 view the board from the other side, so both 2D axes are mirrored.
             // For example, square (0,0) is drawn at (7,7).
             if (cameraManager.ActiveCameraIndex == 1 || cameraManager.ActiveCameraIndex == 2)
@@ -1451,8 +1451,8 @@ namespace Pwned
                     // The spin angle is explodeTime/100, so 1.5 s of explosion gives 15 radians.
                     // The scale shrinks linearly to 0 at 1500 ms but is held between 0.1 and the
                     // normal scale.
-                    rot = (float)(piece.explodeTime / 100.0f);
-                    ratio = (float)((1500.0f - piece.explodeTime) / 1500.0f);
+                    rot = piece.explodeTime / 100.0f;
+                    ratio = (1500.0f - piece.explodeTime) / 1500.0f;
                     if (ratio < 0.1f)
                     {
                         ratio = 0.1f;
