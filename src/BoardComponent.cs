@@ -2812,7 +2812,7 @@ namespace Pwned
             {
                 if (this.networkSession.Network.IsHost)
                 {
-                    this.networkSession.Network.SessionProperties[7] = 1;
+                    this.networkSession.Network.SessionProperties[(int)SessionProperty.Custom] = 1;
                 }
             }
             if (this.singlePlayer)
@@ -3832,7 +3832,7 @@ namespace Pwned
 
             effect.Parameters["xLightPosition"].SetValue(lightManager.Position);
             // The target highlight is on only while light direction 4 points downward.
-            if (lightManager.Direction[4].Y < 0)
+            if (lightManager.Direction[(int)LightComponent.LightName.target].Y < 0)
                 effect.Parameters["targetOn"].SetValue(true);
             else
                 effect.Parameters["targetOn"].SetValue(false);

@@ -239,7 +239,7 @@ namespace Pwned
             effect.Parameters["View"].SetValue(view);
             effect.Parameters["Projection"].SetValue(projection);
             // Turns on the target highlight only when light 4 points downward.
-            if (lightManager.Direction[4].Y < 0)
+            if (lightManager.Direction[(int)LightComponent.LightName.target].Y < 0)
             {
                 effect.Parameters["targetOn"].SetValue(true);
             }

@@ -445,7 +445,7 @@ namespace Pwned
             effect.Parameters["Projection"].SetValue(projection);
             // Sets targetOn from the sign of the Y component of light direction 4. A
             // downward-pointing light enables the shader's target effect.
-            if (lightManager.Direction[4].Y < 0)
+            if (lightManager.Direction[(int)LightComponent.LightName.target].Y < 0)
             {
                 effect.Parameters["targetOn"].SetValue(true);
             }

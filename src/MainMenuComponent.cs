@@ -436,7 +436,7 @@ namespace Pwned
             {
                 // Session property 5 carries the highlight rule to the other console. The same
                 // value is also saved as this player's default in settings and storage.
-                networkSession.Network.SessionProperties[5] = (int)board.HighlightRules;
+                networkSession.Network.SessionProperties[(int)SessionProperty.Highlight] = (int)board.HighlightRules;
                 networkSession.SetHighlightRules();
                 Settings settings = Pwned.SettingsFor(board.ThisPlayerIndex);
                 settings.DefaultHighlightRule = board.HighlightRules;

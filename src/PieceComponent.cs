@@ -932,10 +932,10 @@ namespace Pwned
             effect.Parameters["ShadowMap"].SetValue(render.ShadowMap);
             // Light slots 1 to 4 feed the shader's lights 0 to 3. Slot 0 is not used by the
             // pieces.
-            effect.Parameters["xLightPosition0"].SetValue(lightManager.Position[1]);
-            effect.Parameters["xLightPosition1"].SetValue(lightManager.Position[2]);
-            effect.Parameters["xLightPosition2"].SetValue(lightManager.Position[3]);
-            effect.Parameters["xLightPosition3"].SetValue(lightManager.Position[4]);
+            effect.Parameters["xLightPosition0"].SetValue(lightManager.Position[(int)LightComponent.LightName.backBlue]);
+            effect.Parameters["xLightPosition1"].SetValue(lightManager.Position[(int)LightComponent.LightName.backOrange]);
+            effect.Parameters["xLightPosition2"].SetValue(lightManager.Position[(int)LightComponent.LightName.frontYellow]);
+            effect.Parameters["xLightPosition3"].SetValue(lightManager.Position[(int)LightComponent.LightName.target]);
             effect.Parameters["pieceAlpha"].SetValue(pieceAlpha);
             
             int backBufferWidth = GraphicsDevice.PresentationParameters.BackBufferWidth;
@@ -943,7 +943,7 @@ namespace Pwned
             effect.Parameters["g_vRTDimensions"].SetValue(new Vector2(backBufferWidth, backBufferHeight));
             
             // target?
-            if (lightManager.Direction[4].Y < 0)
+            if (lightManager.Direction[(int)LightComponent.LightName.target].Y < 0)
             {
                 effect.Parameters["targetOn"].SetValue(true);
             }

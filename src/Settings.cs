@@ -292,7 +292,7 @@ namespace Pwned
 
             // targetOn is true only while the fifth light points downward, which means a negative
             // Y direction. The Direction array must have at least five entries.
-            if (lightManager.Direction[4].Y < 0)
+            if (lightManager.Direction[(int)LightComponent.LightName.target].Y < 0)
             {
                 effect.Parameters["targetOn"].SetValue(true);
             }

@@ -737,14 +737,14 @@ namespace Pwned
                             {
                                 if (network.Network.IsHost)
                                 {
-                                    network.Network.SessionProperties[7] = 0;
+                                    network.Network.SessionProperties[(int)SessionProperty.Custom] = 0;
                                 }
                             }
                             else
                             {
                                 if (network.Network.IsHost)
                                 {
-                                    network.Network.SessionProperties[7] = 1;
+                                    network.Network.SessionProperties[(int)SessionProperty.Custom] = 1;
                                 }
                             }
                         }
