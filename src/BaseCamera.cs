@@ -87,9 +87,6 @@ namespace Pwned
                                       2f,
                                       sign_angle * position.Y * delta_z * -0.2f - 0.5f*sign_angle);
             
-            Vector3 dir = target - position;
-            dir.Normalize();
-
             //calculate up vector
             float angle = MathHelper.PiOver4;
             {
@@ -217,9 +214,7 @@ namespace Pwned
                 Vector3 cross = Vector3.Transform(dir, Matrix.CreateRotationY(MathHelper.PiOver2));
                 cross.Y = 0;
 
-                Vector3 up = Vector3.Cross(dir, cross);
-
-                return up;
+                return Vector3.Cross(dir, cross);
             }
         }
 

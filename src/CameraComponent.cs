@@ -315,12 +315,10 @@ namespace Pwned {
         }
         public float Rot {
             get {
-                float r;
                 // In 3D this is the real azimuth of the camera; otherwise it is fixed per side:
                 // Atan2(10, 0) = pi/2 for black and Atan2(-10, 0) = -pi/2 for white.
                 if(Pwned.Settings().Dimensions == Settings.DimensionsEnum.Three) {
-                    r = (float)Math.Atan2(ActiveCamera.Position.Z, ActiveCamera.Position.X);
-                    return r;
+                    return (float)Math.Atan2(ActiveCamera.Position.Z, ActiveCamera.Position.X);
                 }
                 else {
                     float a = 0;
@@ -569,8 +567,7 @@ namespace Pwned {
         }
         private bool IsNewKeyPress(Keys key)
         {
-            KeyboardState keyBoadState = Keyboard.GetState();
-            if (keyBoadState.IsKeyDown(key))
+            if (Keyboard.GetState().IsKeyDown(key))
             {
                 // A press only counts on the first frame the key goes down, compared with the
                 // state the input service recorded last frame.
@@ -593,8 +590,7 @@ namespace Pwned {
             if (kbState.IsKeyDown(Keys.F)) {
                 // Points the flare's light along the current view direction, from camera toward
                 // target.
-                Vector3 v = -(ActiveCamera.Position - ActiveCamera.Target);
-                flare.LightDirection = v;
+                flare.LightDirection = -(ActiveCamera.Position - ActiveCamera.Target);
             }
             if (kbState.IsKeyDown(Keys.A)) {
                 CameraLeft(a);
@@ -618,8 +614,7 @@ namespace Pwned {
             // Space is held, and each change re-applies the position so the view switches at once.
             if (remoteSet) {
                 if (kbState.IsKeyDown(Keys.Space)) {
-                    KeyboardState ps = pwnedInput.PreviousKeyboardState;
-                    if (ps.IsKeyUp(Keys.Space)) {
+                    if (pwnedInput.PreviousKeyboardState.IsKeyUp(Keys.Space)) {
                         if (!spying) {
                             spying = true;
                             CalcPosition(Vector3.Zero);
@@ -645,8 +640,7 @@ namespace Pwned {
             if ((int)playerIndex == -1) {
                 return;
             }
-            PlayerIndex player = playerIndex;
-            GamePadState gamepadState = GamePad.GetState(player);
+            GamePadState gamepadState = GamePad.GetState(playerIndex);
             Vector3 triggers = Vector3.Zero;
             triggers.Z += gamepadState.Triggers.Left;
             triggers.Z -= gamepadState.Triggers.Right;

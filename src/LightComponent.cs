@@ -258,8 +258,7 @@ namespace Pwned
         {
             animating = true;
             eventualTarget = newTarget;
-            Vector3 diff = target[(int)LightName.target] - eventualTarget;
-            eventualDistance = diff.Length();
+            eventualDistance = (target[(int)LightName.target] - eventualTarget).Length();
         }
 
         /// <summary>

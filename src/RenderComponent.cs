@@ -223,14 +223,14 @@ namespace Pwned
                         Game.GraphicsDevice.Clear(ClearOptions.DepthBuffer, new Vector4(1.0f), 1.0f, 0);
 
                         // Only light index 3 casts shadows.
-                        Vector3 lookAt = lightManager.Position[3] + lightManager.Direction[3];
+                        Vector3 lookAt = lightManager.Position[(int)LightComponent.LightName.frontYellow] + lightManager.Direction[(int)LightComponent.LightName.frontYellow];
 
                         // The orthographic box is 22 by 22 units across. Its near plane is -22 and
                         // its far plane 22, so it covers 44 units along the light direction,
                         // centred on the light position, and geometry behind the light still lands
                         // in the map.
                         float size = 22;
-                        Matrix shadowMatrix = Matrix.CreateLookAt(lightManager.Position[3], lookAt, Vector3.Up);
+                        Matrix shadowMatrix = Matrix.CreateLookAt(lightManager.Position[(int)LightComponent.LightName.frontYellow], lookAt, Vector3.Up);
                         Matrix shadowSpace = Matrix.CreateOrthographic(size, size, -size, size);
                         GraphicsDevice.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
 
@@ -250,8 +250,7 @@ namespace Pwned
                         // BoundingFrustum.GetCorners lists the four near corners first and the
                         // four far corners after them. The loop below copies indices 4 to 7, the
                         // far plane, in view space.
-                        BoundingFrustum f = cameraManager.ActiveCamera.TinyFrustum;
-                        f.GetCorners(frustumCornersWS);
+                        cameraManager.ActiveCamera.TinyFrustum.GetCorners(frustumCornersWS);
 
                         Matrix view = cameraManager.ActiveCamera.View;
                         Vector3.Transform(frustumCornersWS, ref view, frustumCornersVS);
