@@ -17,10 +17,10 @@ namespace Pwned {
         public static bool[] oldMeshTintEnabled = new bool[64];
 
         private static Vector4 colorBlue;
-        private static Vector4 colorGreen;
+        private static Vector4 colorCyan;
         private static Vector4 colorRed;
-        private static Vector4 colorWhite;
-        private static Vector4 colorYellow;
+        private static Vector4 colorDarkGreen;
+        private static Vector4 colorDarkGray;
         private static Vector4 colorbWhite;
 
         private static IPwnedBoard board;
@@ -29,18 +29,18 @@ namespace Pwned {
             var tintBlue = Color.CornflowerBlue;
             var tintRed = new Color(179, 30, 30);
 
-            var tintGreen = Color.Cyan;
-            var tintWhite = Color.DarkGreen;
-            var tintYellow = Color.DarkGray;
+            var tintCyan = Color.Cyan;
+            var tintDarkGreen = Color.DarkGreen;
+            var tintDarkGray = Color.DarkGray;
             var tintbWhite = Color.White;
 
             // Color bytes are scaled by 255 so each channel lands in the 0..1 range, e.g. 255
             // becomes 1.0 and 179 becomes about 0.70.
             colorBlue = new Vector4(tintBlue.R, tintBlue.G, tintBlue.B, tintBlue.A) / 255;
-            colorGreen = new Vector4(tintGreen.R, tintGreen.G, tintGreen.B, tintGreen.A) / 255;
+            colorCyan = new Vector4(tintCyan.R, tintCyan.G, tintCyan.B, tintCyan.A) / 255;
             colorRed = new Vector4(tintRed.R, tintRed.G, tintRed.B, tintRed.A) / 255;
-            colorWhite = new Vector4(tintWhite.R, tintWhite.G, tintWhite.B, tintWhite.A) / 255;
-            colorYellow = new Vector4(tintYellow.R, tintYellow.G, tintYellow.B, tintYellow.A) / 255;
+            colorDarkGreen = new Vector4(tintDarkGreen.R, tintDarkGreen.G, tintDarkGreen.B, tintDarkGreen.A) / 255;
+            colorDarkGray = new Vector4(tintDarkGray.R, tintDarkGray.G, tintDarkGray.B, tintDarkGray.A) / 255;
             colorbWhite = new Vector4(tintbWhite.R, tintbWhite.G, tintbWhite.B, tintbWhite.A) / 255;
         }
 
@@ -52,8 +52,8 @@ namespace Pwned {
 
         /// <summary>
         /// Tints square i only when it holds a piece of the side to move. Later writes overwrite
-        /// earlier ones, and green is not written over red, so red for a threatened piece beats
-        /// green for a capture, which beats blue for a movable piece.
+        /// earlier ones, and cyan is not written over red, so red for a threatened piece beats
+        /// cyan for a capture, which beats blue for a movable piece.
         /// </summary>
         static void Step1Select(int i) {
             UInt64 attacks = 0;
@@ -80,7 +80,7 @@ namespace Pwned {
                             // Attack attempt
                             if (GameLibrary.ChessGame.GameBoard.GetColorAt(index) == opponent) {
                                 if (Pwned.SettingsFor(board.ThisPlayerIndex).ColorAssist == Settings.ColorAssistEnum.All && !meshTintColor[i].Equals(colorRed)) {
-                                    meshTintColor[i] = colorGreen;
+                                    meshTintColor[i] = colorCyan;
                                     meshTintEnabled[i] = true;
                                 }
                             }
@@ -114,7 +114,7 @@ namespace Pwned {
 
             if (board.MouseOverSquare > -1) {
                 if (meshTintEnabled[board.MouseOverSquare] == false) {
-                    meshTintColor[board.MouseOverSquare] = colorYellow;
+                    meshTintColor[board.MouseOverSquare] = colorDarkGray;
                     meshTintEnabled[board.MouseOverSquare] = true;
                 }
             }
@@ -132,7 +132,7 @@ namespace Pwned {
                 validMoves = GameLibrary.ChessGame.GameBoard.GetValidMovesBB(new Chess.Square(board.SourceSquare));
             }
 
-            var ywttacks = GameLibrary.ChessGame.GameBoard.GetAttacks(GameLibrary.ChessGame.GameBoard.State.WhosTurn);
+            var ownAttacks = GameLibrary.ChessGame.GameBoard.GetAttacks(GameLibrary.ChessGame.GameBoard.State.WhosTurn);
             var opponent = GameLibrary.ChessGame.GameBoard.State.WhosTurn == Chess.PlayerColor.Black ? Chess.PlayerColor.White : Chess.PlayerColor.Black;
             attacks = GameLibrary.ChessGame.GameBoard.GetAttacks(opponent);
 
@@ -153,7 +153,7 @@ namespace Pwned {
                         Step1Select(i);
                         if ((validMoves & comp) == comp) {
                             if (Pwned.SettingsFor(board.ThisPlayerIndex).ColorAssist == Settings.ColorAssistEnum.All) {
-                                meshTintColor[i] = colorWhite;
+                                meshTintColor[i] = colorDarkGreen;
                                 meshTintEnabled[i] = true;
                             }
 
@@ -161,7 +161,7 @@ namespace Pwned {
                             if (GameLibrary.ChessGame.GameBoard.GetColorAt(i) == opponent) {
                                 if (Pwned.SettingsFor(board.ThisPlayerIndex).ColorAssist == Settings.ColorAssistEnum.All) {
                                     if (board.HighlightRules == HighlightRulesEnum.All || board.HighlightRules == HighlightRulesEnum.Attacks) {
-                                        meshTintColor[i] = colorGreen;
+                                        meshTintColor[i] = colorCyan;
                                         meshTintEnabled[i] = true;
                                     }
                                 }
@@ -180,7 +180,7 @@ namespace Pwned {
                                         b.GenerateAttackMoves();
 
                                         // comp still marks square i, the capture target, so a red
-                                        // tint here overrides the green capture tint.
+                                        // tint here overrides the cyan capture tint.
                                         var attacks2 = b.GetAttacks(opponent);
                                     
                                         if ((attacks2 & comp) == comp) {
