@@ -81,8 +81,8 @@ namespace Pwned
                 foreach (ModelMeshPart part in mesh.MeshParts)
                 {
                     int stride = part.VertexStride;
-                    int num = part.NumVertices;
-                    byte[] data = new byte[stride * num];
+                    int vertexCount = part.NumVertices;
+                    byte[] data = new byte[stride * vertexCount];
                     // The part's vertices start at its own offset in the mesh's shared buffer.
                     mesh.VertexBuffer.GetData(part.StreamOffset + part.BaseVertex * stride, data, 0, data.Length, 1);
                     // j cycles 0,1,2,3 per vertex, so only the vertex seen at j == 0 is sampled,
@@ -131,8 +131,7 @@ namespace Pwned
                     }
                 }
             }
-            // 32 is ParticleVertex.SizeInBytes; both must change together.
-            int size = 32 * particles.Length;
+            int size = ParticleVertex.SizeInBytes * particles.Length;
             this.vertexBuffer = new DynamicVertexBuffer(gd, size, BufferUsage.WriteOnly | BufferUsage.Points);
             this.vertexBuffer.SetData<ParticleVertex>(0, particles, 0, particles.Length, ParticleVertex.SizeInBytes, SetDataOptions.NoOverwrite);
             explode = true;

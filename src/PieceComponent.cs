@@ -35,7 +35,7 @@ namespace Pwned
         GameTime myGameTime;
         
         const float translationRate = 0.5f;
-        const float rotationRate = 0.05f;
+        const float statusBarScaleReduction = 0.05f;
         
         IPwnedRender render;
         
@@ -62,14 +62,14 @@ namespace Pwned
         {
             add
             {
-                ct += value;
+                afterMoveHandler += value;
             }
             remove
             {
-                ct -= value;
+                afterMoveHandler -= value;
             }
         }
-        EventHandler<EventArgs> ct;
+        EventHandler<EventArgs> afterMoveHandler;
         
         bool finished = false;
         double finishTime = 0;
@@ -690,12 +690,12 @@ namespace Pwned
                             finished = false;
                             finishTime = 0.0d;
                             // A handler added through the afterMove event accessor is replaced by
-                            // the handler passed to Move on the next call, because Move assigns ct
-                            // instead of combining it.
-                            if (ct != null)
+                            // the handler passed to Move on the next call, because Move assigns
+                            // afterMoveHandler instead of combining it.
+                            if (afterMoveHandler != null)
                             {
-                                ct(this, new EventArgs());
-                                ct = null;
+                                afterMoveHandler(this, new EventArgs());
+                                afterMoveHandler = null;
                             }
                         }
                     }
@@ -981,7 +981,7 @@ namespace Pwned
                          EventHandler<EventArgs> afterMove)
         {
             thisPlayer = player; 
-            ct = afterMove;
+            afterMoveHandler = afterMove;
             // Only DestSquare is set here. Update then moves the piece from Square toward it and
             // fires the handler when it arrives.
             PieceAt(sourceSquare).DestSquare = destSquare;
@@ -1096,8 +1096,7 @@ namespace Pwned
             gameobject.smokeVertexBuffer.SetData<ParticleVertex>(gameobject.sparticles, 0, gameobject.sparticles.Length);
             gameobject.particleVertexBuffer.SetData<ParticleVertex>(gameobject.particles, 0, gameobject.particles.Length);
 
-            // A stride of 32 bytes must match the size of ParticleVertex.
-            GraphicsDevice.Vertices[0].SetSource(gameobject.smokeVertexBuffer, 0, 32);
+            GraphicsDevice.Vertices[0].SetSource(gameobject.smokeVertexBuffer, 0, ParticleVertex.SizeInBytes);
 
             smokeEffect.Begin();
 
@@ -1113,7 +1112,7 @@ namespace Pwned
 
             smokeEffect.End();
 
-            GraphicsDevice.Vertices[0].SetSource(gameobject.particleVertexBuffer, 0, 32);
+            GraphicsDevice.Vertices[0].SetSource(gameobject.particleVertexBuffer, 0, ParticleVertex.SizeInBytes);
 
             particleEffect.Begin();
 
@@ -1150,8 +1149,8 @@ namespace Pwned
         {
             capturedpieces.Clear();
                         
-            int numwhite = 0;
-            int numblack = 0;
+            int capturedBlackCount = 0;
+            int capturedWhiteCount = 0;
 
             // whitePos is at the board's bottom-right corner, raised by one square. blackPos is
             // one square left of the top-left corner.
@@ -1175,17 +1174,17 @@ namespace Pwned
                                 v.X = blackPos.X;
                                 v.Y = blackPos.Y;
 
-                                // numwhite counts captured black pieces, despite its name. With
+                                // Captured black pieces: with
                                 // the board flipped, they stack downward from the top-left, beside
                                 // the board; otherwise they stack upward from the bottom-right.
-                                if (numwhite > 7)
+                                if (capturedBlackCount > 7)
                                 {
                                     v.X += sSize;
-                                    v.Y += sSize * ((numwhite - 8));
+                                    v.Y += sSize * ((capturedBlackCount - 8));
                                 }
                                 else
                                 {
-                                    v.Y += sSize * (numwhite);
+                                    v.Y += sSize * (capturedBlackCount);
                                 }
                             }
                             else
@@ -1193,14 +1192,14 @@ namespace Pwned
                                 v.X = whitePos.X;
                                 v.Y = whitePos.Y;
 
-                                if (numwhite > 7)
+                                if (capturedBlackCount > 7)
                                 {
                                     v.X += sSize;
-                                    v.Y -= sSize * ((numwhite - 8));
+                                    v.Y -= sSize * ((capturedBlackCount - 8));
                                 }
                                 else
                                 {
-                                    v.Y -= sSize * (numwhite);
+                                    v.Y -= sSize * (capturedBlackCount);
                                 }
                             }
                         }
@@ -1215,18 +1214,18 @@ namespace Pwned
                                                     3.5f);
 
                             v = pos;
-                            if (numwhite > 7)
+                            if (capturedBlackCount > 7)
                             {
                                 v.X -= 1;
-                                v.Z += (numwhite - 8);
+                                v.Z += (capturedBlackCount - 8);
                             }
                             else
                             {
-                                v.Z += numwhite;
+                                v.Z += capturedBlackCount;
                             }
                         }
 
-                        numwhite++;
+                        capturedBlackCount++;
                     }
                     else if (m.CapturedPlayerColor == PlayerColor.White)
                     {
@@ -1237,14 +1236,14 @@ namespace Pwned
                                 v.X = whitePos.X;
                                 v.Y = whitePos.Y;
 
-                                if (numblack > 7)
+                                if (capturedWhiteCount > 7)
                                 {
                                     v.X -= sSize;
-                                    v.Y -= sSize * ((numblack - 8));
+                                    v.Y -= sSize * ((capturedWhiteCount - 8));
                                 }
                                 else
                                 {
-                                    v.Y -= sSize * (numblack);
+                                    v.Y -= sSize * (capturedWhiteCount);
                                 }
                             }
                             else
@@ -1252,14 +1251,14 @@ namespace Pwned
                                 v.X = blackPos.X;
                                 v.Y = blackPos.Y;
 
-                                if (numblack > 7)
+                                if (capturedWhiteCount > 7)
                                 {
                                     v.X -= sSize;
-                                    v.Y += sSize * ((numblack - 8));
+                                    v.Y += sSize * ((capturedWhiteCount - 8));
                                 }
                                 else
                                 {
-                                    v.Y += sSize * (numblack);
+                                    v.Y += sSize * (capturedWhiteCount);
                                 }
                             }
                         }
@@ -1271,17 +1270,17 @@ namespace Pwned
                                                     3.5f);
 
                             v = pos2;
-                            if (numblack > 7)
+                            if (capturedWhiteCount > 7)
                             {
                                 v.X += 1;
-                                v.Z -= (numblack - 8);
+                                v.Z -= (capturedWhiteCount - 8);
                             }
                             else
                             {
-                                v.Z -= numblack;
+                                v.Z -= capturedWhiteCount;
                             }
                         }
-                        numblack++;
+                        capturedWhiteCount++;
                     }
                     GamePiece g = new GamePiece();
                     g.PieceType = m.CapturedPieceType;
@@ -1324,9 +1323,9 @@ namespace Pwned
 
                 if (status.Visible == true)
                 {
-                    // rotationRate is used here as a 0.05 reduction in scale while the status bar
-                    // is visible. For example, a medium resolution then draws at 0.60.
-                    ratio -= rotationRate;
+                    // The scale shrinks by 0.05 while the status bar is visible. For example, a
+                    // medium resolution then draws at 0.60.
+                    ratio -= statusBarScaleReduction;
                 }
 
                 foreach (GamePiece g in capturedpieces)
@@ -1442,7 +1441,7 @@ namespace Pwned
 
                 if (status.Visible == true)
                 {
-                    ratio -= rotationRate;
+                    ratio -= statusBarScaleReduction;
                 }
                 float minratio = ratio;
                 
