@@ -206,49 +206,49 @@ namespace Pwned
             // the four castling flags is cleared.
             get
             {
-                ulong[] outpieces = GameLibrary.ChessGame.GameBoard.BlackBitBoards;
-                ulong[] outpiecesW = GameLibrary.ChessGame.GameBoard.WhiteBitBoards;
-                bool outboolsweird = true;
-                if (outpieces[0] != 16)
-                    outboolsweird = false;
-                if (outpieces[1] != 8)
-                    outboolsweird = false;
-                if (outpieces[2] != 129)
-                    outboolsweird = false;
-                if (outpieces[3] != 36)
-                    outboolsweird = false;
-                if (outpieces[4] != 66)
-                    outboolsweird = false;
-                if (outpieces[5] != 65280)
-                    outboolsweird = false;
-                if (outpieces[6] != 65535)
-                    outboolsweird = false;
+                ulong[] blackBitBoards = GameLibrary.ChessGame.GameBoard.BlackBitBoards;
+                ulong[] whiteBitBoards = GameLibrary.ChessGame.GameBoard.WhiteBitBoards;
+                bool startingPieces = true;
+                if (blackBitBoards[0] != 16)
+                    startingPieces = false;
+                if (blackBitBoards[1] != 8)
+                    startingPieces = false;
+                if (blackBitBoards[2] != 129)
+                    startingPieces = false;
+                if (blackBitBoards[3] != 36)
+                    startingPieces = false;
+                if (blackBitBoards[4] != 66)
+                    startingPieces = false;
+                if (blackBitBoards[5] != 65280)
+                    startingPieces = false;
+                if (blackBitBoards[6] != 65535)
+                    startingPieces = false;
 
-                if (outpiecesW[0] != 1152921504606846976)
-                    outboolsweird = false;
-                if (outpiecesW[1] != 576460752303423488)
-                    outboolsweird = false;
-                if (outpiecesW[2] != 9295429630892703744)
-                    outboolsweird = false;
-                if (outpiecesW[3] != 2594073385365405696)
-                    outboolsweird = false;
-                if (outpiecesW[4] != 4755801206503243776)
-                    outboolsweird = false;
-                if (outpiecesW[5] != 71776119061217280)
-                    outboolsweird = false;
-                if (outpiecesW[6] != 18446462598732840960)
-                    outboolsweird = false;
-                bool outbooleans = true;
+                if (whiteBitBoards[0] != 1152921504606846976)
+                    startingPieces = false;
+                if (whiteBitBoards[1] != 576460752303423488)
+                    startingPieces = false;
+                if (whiteBitBoards[2] != 9295429630892703744)
+                    startingPieces = false;
+                if (whiteBitBoards[3] != 2594073385365405696)
+                    startingPieces = false;
+                if (whiteBitBoards[4] != 4755801206503243776)
+                    startingPieces = false;
+                if (whiteBitBoards[5] != 71776119061217280)
+                    startingPieces = false;
+                if (whiteBitBoards[6] != 18446462598732840960)
+                    startingPieces = false;
+                bool allCastlingAllowed = true;
 
                 if (!GameLibrary.ChessGame.GameBoard.State.CanCastleKS[0])
-                    outbooleans = false;
+                    allCastlingAllowed = false;
                 if (!GameLibrary.ChessGame.GameBoard.State.CanCastleKS[1])
-                    outbooleans = false;
+                    allCastlingAllowed = false;
                 if (!GameLibrary.ChessGame.GameBoard.State.CanCastleQS[0])
-                    outbooleans = false;
+                    allCastlingAllowed = false;
                 if (!GameLibrary.ChessGame.GameBoard.State.CanCastleQS[1])
-                    outbooleans = false;
-                if (outboolsweird && !outbooleans)
+                    allCastlingAllowed = false;
+                if (startingPieces && !allCastlingAllowed)
                     return true;
                 return false;
             }
@@ -1409,8 +1409,6 @@ namespace Pwned
         /// </summary>
         private void SmartLeft()
         {
-            int x = mouseOverSquareId % 8;
-            int y = mouseOverSquareId / 8;
             bool good = false;
             int idx = mouseOverSquareId;
 
@@ -2165,7 +2163,6 @@ namespace Pwned
         /// <returns></returns>
         public string SignedInTag(PlayerIndex playerIndex)
         {
-            string ret = null;
             for (int i = 0; i < Gamer.SignedInGamers.Count; i++)
             {
                 if (Gamer.SignedInGamers[i].PlayerIndex == playerIndex)
@@ -2173,7 +2170,7 @@ namespace Pwned
                     return Gamer.SignedInGamers[i].Gamertag;
                 }
             }
-            return ret;
+            return null;
         }
 
         /// <summary>
@@ -2281,7 +2278,6 @@ namespace Pwned
             switch (GameLibrary.ChessGame.GameBoard.State.GameState)
             {
                 case global::Pwned.Chess.GameStatus.Checkmate:
-                    string winner = GameLibrary.ChessGame.GameBoard.State.Winner.ToString();
                     this.Deactivate();
                     // In a network game only the local gamer's statistics change, kept separate
                     // for system link and other session types.
@@ -2804,10 +2800,10 @@ namespace Pwned
             this.sourceSquareId = -1;
             // Highlighter.Update runs once with no square under the cursor, which clears the hover
             // highlight, and then the cursor square is restored without another update.
-            int x2 = this.mouseOverSquareId;
+            int cursorSquareId = this.mouseOverSquareId;
             this.mouseOverSquareId=-1;
             Highlighter.Update();
-            this.mouseOverSquareId=x2;
+            this.mouseOverSquareId=cursorSquareId;
             if (this.networkSession.Network != null)
             {
                 if (this.networkSession.Network.IsHost)
@@ -3099,10 +3095,9 @@ namespace Pwned
         {
             if ((int)playerIndex == -1)
                 return;
-            PlayerIndex playerIdx = playerIndex;
-            GamePadState gamepadState = GamePad.GetState(playerIdx);
+            GamePadState gamepadState = GamePad.GetState(playerIndex);
 
-            if (!IsButtonPressed(Buttons.Y, playerIdx))
+            if (!IsButtonPressed(Buttons.Y, playerIndex))
             {
                 if (
                     (this.boardState == BoardStates.Playing && GameActive) ||
@@ -3113,7 +3108,7 @@ namespace Pwned
                     // it.
                     if (
                             (this.boardState == BoardStates.Playing &&
-                            playerIdx == this.ThisPlayerIndex) &&
+                            playerIndex == this.ThisPlayerIndex) &&
                             this.CanMove(playerIndex)
                             || this.boardState == BoardStates.Setup)
                     {
@@ -3255,53 +3250,53 @@ namespace Pwned
                                 gamepadState.ThumbSticks.Left.X,
                                 gamepadState.ThumbSticks.Left.Y);
                             // then just allow one player to change
-                            if (IsButtonPressed(Buttons.LeftThumbstickUp, playerIdx))
+                            if (IsButtonPressed(Buttons.LeftThumbstickUp, playerIndex))
                             {
                                 //Read left thumbstick direction
                                 if (gameTime.TotalGameTime.TotalSeconds >
                                     moveTime[(int)playerIndex] + (1.0f - (analogStickPosition.Length() * 0.75f)))
                                 {
                                     //Move the mouse up one square
-                                    pwnedInput.SetState(playerIdx, gamepadState);
+                                    pwnedInput.SetState(playerIndex, gamepadState);
                                     SquareUp();
                                     moveTime[(int)playerIndex] = gameTime.TotalGameTime.TotalSeconds;
                                 }
 
                             }
-                            if (IsButtonPressed(Buttons.LeftThumbstickDown, playerIdx))
+                            if (IsButtonPressed(Buttons.LeftThumbstickDown, playerIndex))
                             {
                                 //Read left thumbstick direction
                                 if (gameTime.TotalGameTime.TotalSeconds >
                                     moveTime[(int)playerIndex] + (1.0f - (analogStickPosition.Length() * 0.75f)))
                                 {
                                     //Move the mouse down one square
-                                    pwnedInput.SetState(playerIdx, gamepadState);
+                                    pwnedInput.SetState(playerIndex, gamepadState);
                                     SquareDown();
                                     moveTime[(int)playerIndex] = gameTime.TotalGameTime.TotalSeconds;
                                 }
                             }
-                            if (IsButtonPressed(Buttons.LeftThumbstickLeft, playerIdx))
+                            if (IsButtonPressed(Buttons.LeftThumbstickLeft, playerIndex))
                             {
                                 //Read left thumbstick direction
                                 if (gameTime.TotalGameTime.TotalSeconds >
                                     moveTime[(int)playerIndex] + (1.0f - (analogStickPosition.Length() * 0.75f)))
                                 {
                                     //Move the mouse left one square
-                                    pwnedInput.SetState(playerIdx, gamepadState);
+                                    pwnedInput.SetState(playerIndex, gamepadState);
                                     SquareLeft();
                                     moveTime[(int)playerIndex] = gameTime.TotalGameTime.TotalSeconds;
                                 }
 
 
                             }
-                            if (IsButtonPressed(Buttons.LeftThumbstickRight, playerIdx))
+                            if (IsButtonPressed(Buttons.LeftThumbstickRight, playerIndex))
                             {
                                 //Read left thumbstick direction
                                 if (gameTime.TotalGameTime.TotalSeconds >
                                     moveTime[(int)playerIndex] + (1.0f - (analogStickPosition.Length() * 0.75f)))
                                 {
                                     //Move the mouse right one square
-                                    pwnedInput.SetState(playerIdx, gamepadState);
+                                    pwnedInput.SetState(playerIndex, gamepadState);
                                     SquareRight();
                                     moveTime[(int)playerIndex] = gameTime.TotalGameTime.TotalSeconds;
                                 }
@@ -3315,10 +3310,10 @@ namespace Pwned
                         float delay = 0.325f;
                         if (IsButtonPressed(Buttons.DPadUp, playerIndex))
                         {
-                            if ((IsNewButtonPress(Buttons.DPadUp, playerIdx)) || (gameTime.TotalGameTime.TotalSeconds > dmoveTime[(int)playerIndex] + delay))
+                            if ((IsNewButtonPress(Buttons.DPadUp, playerIndex)) || (gameTime.TotalGameTime.TotalSeconds > dmoveTime[(int)playerIndex] + delay))
                             {
                                 //Move the mouse up one square
-                                pwnedInput.SetState(playerIdx, gamepadState);
+                                pwnedInput.SetState(playerIndex, gamepadState);
                                 SquareUp();
                                 dmoveTime[(int)playerIndex] = gameTime.TotalGameTime.TotalSeconds;
                             }
@@ -3326,20 +3321,20 @@ namespace Pwned
                         }
                         if (IsButtonPressed(Buttons.DPadDown, playerIndex))
                         {
-                            if ((IsNewButtonPress(Buttons.DPadDown, playerIdx)) || (gameTime.TotalGameTime.TotalSeconds > dmoveTime[(int)playerIndex] + delay))
+                            if ((IsNewButtonPress(Buttons.DPadDown, playerIndex)) || (gameTime.TotalGameTime.TotalSeconds > dmoveTime[(int)playerIndex] + delay))
                             {
                                 //Move the mouse down one square
-                                pwnedInput.SetState(playerIdx, gamepadState);
+                                pwnedInput.SetState(playerIndex, gamepadState);
                                 SquareDown();
                                 dmoveTime[(int)playerIndex] = gameTime.TotalGameTime.TotalSeconds;
                             }
                         }
                         if (IsButtonPressed(Buttons.DPadLeft, playerIndex))
                         {
-                            if ((IsNewButtonPress(Buttons.DPadLeft, playerIdx)) || (gameTime.TotalGameTime.TotalSeconds > dmoveTime[(int)playerIndex] + delay))
+                            if ((IsNewButtonPress(Buttons.DPadLeft, playerIndex)) || (gameTime.TotalGameTime.TotalSeconds > dmoveTime[(int)playerIndex] + delay))
                             {
                                 //Move the mouse left one square
-                                pwnedInput.SetState(playerIdx, gamepadState);
+                                pwnedInput.SetState(playerIndex, gamepadState);
                                 SquareLeft();
                                 dmoveTime[(int)playerIndex] = gameTime.TotalGameTime.TotalSeconds;
                             }
@@ -3347,10 +3342,10 @@ namespace Pwned
                         }
                         if (IsButtonPressed(Buttons.DPadRight, playerIndex))
                         {
-                            if ((IsNewButtonPress(Buttons.DPadRight, playerIdx)) || (gameTime.TotalGameTime.TotalSeconds > dmoveTime[(int)playerIndex] + delay))
+                            if ((IsNewButtonPress(Buttons.DPadRight, playerIndex)) || (gameTime.TotalGameTime.TotalSeconds > dmoveTime[(int)playerIndex] + delay))
                             {
                                 //Move the mouse right one square
-                                pwnedInput.SetState(playerIdx, gamepadState);
+                                pwnedInput.SetState(playerIndex, gamepadState);
                                 SquareRight();
                                 dmoveTime[(int)playerIndex] = gameTime.TotalGameTime.TotalSeconds;
                             }
@@ -3358,18 +3353,18 @@ namespace Pwned
                         }
                     }
                 }
-                if (IsNewButtonPress(Buttons.Start, playerIdx) || IsNewButtonPress(Buttons.B, playerIdx) || IsNewButtonPress(Buttons.Back, playerIdx))
+                if (IsNewButtonPress(Buttons.Start, playerIndex) || IsNewButtonPress(Buttons.B, playerIndex) || IsNewButtonPress(Buttons.Back, playerIndex))
                 {
                     if (this.EditMode)
                     {
-                        pwnedInput.SetState(playerIdx, gamepadState);
+                        pwnedInput.SetState(playerIndex, gamepadState);
                         Deactivate();
                         edit.Activate();
                     }
                     else
                     {
-                        pwnedInput.SetState(playerIdx, gamepadState);
-                        this.MainMenuSelected(playerIdx);
+                        pwnedInput.SetState(playerIndex, gamepadState);
+                        this.MainMenuSelected(playerIndex);
                     }
                 }
                 if ((
@@ -3377,7 +3372,7 @@ namespace Pwned
                 playerIndex == this.ThisPlayerIndex) ||
                 this.boardState == BoardStates.Setup)
                 {
-                    if ((IsNewButtonPress(Buttons.A, playerIdx)))
+                    if ((IsNewButtonPress(Buttons.A, playerIndex)))
                     {
                         // Pressing A on a valid destination does not move right away. It records
                         // the time, and the move fires only if A is still held after 0.1 s (see
@@ -3389,13 +3384,13 @@ namespace Pwned
                         }
                         if (this.moveButtonTimer == 0)
                         {
-                            pwnedInput.SetState(playerIdx, gamepadState);
+                            pwnedInput.SetState(playerIndex, gamepadState);
                             SquareClicked();
                         }
 
                     }
                 }
-                if (IsButtonPressed(Buttons.A, playerIdx))
+                if (IsButtonPressed(Buttons.A, playerIndex))
                 {
 
                     if (this.moveButtonTimer > 0)
@@ -3405,48 +3400,48 @@ namespace Pwned
                         // press is handled normally.
                         if (this.moveButtonTimer + 0.1 < gameTime.TotalGameTime.TotalSeconds)
                         {
-                            pwnedInput.SetState(playerIdx, gamepadState);
+                            pwnedInput.SetState(playerIndex, gamepadState);
                             SquareClicked();
                             this.moveButtonTimer = 0;
                         }
                     }
                 }
             }
-            if (IsButtonPressed(Buttons.X, playerIdx))
+            if (IsButtonPressed(Buttons.X, playerIndex))
             {
-                if (!showRankAndFile[(int)playerIdx])
-                    showRankAndFile[(int)playerIdx] = true;
+                if (!showRankAndFile[(int)playerIndex])
+                    showRankAndFile[(int)playerIndex] = true;
             }
-            else if (showRankAndFile[(int)playerIdx])
+            else if (showRankAndFile[(int)playerIndex])
             {
-                showRankAndFile[(int)playerIdx] = false;
+                showRankAndFile[(int)playerIndex] = false;
                 // The shadows were replaced while rank and file showed, so they are drawn again.
                 this.render.Unresolve();
             }
             if (this.boardState == BoardStates.Setup)
             {
-                if (IsNewButtonPress(Buttons.Y, playerIdx))
+                if (IsNewButtonPress(Buttons.Y, playerIndex))
                 {
-                    pwnedInput.SetState(playerIdx, gamepadState);
+                    pwnedInput.SetState(playerIndex, gamepadState);
                     SquareCleared();
                 }
             }
-            else if (IsButtonPressed(Buttons.Y, playerIdx) && playerIdx == this.ThisPlayerIndex)
+            else if (IsButtonPressed(Buttons.Y, playerIndex) && playerIndex == this.ThisPlayerIndex)
             {
                 // The first frame with Y held shows the last move played backwards (whichLastMove
                 // 0) and returns. The stick left and right then step further back or forward
                 // through the history.
-                if (!showingLastMove[(int)playerIdx])
+                if (!showingLastMove[(int)playerIndex])
                 {
-                    showingLastMove[(int)playerIdx] = true;
+                    showingLastMove[(int)playerIndex] = true;
                     whichLastMove = 0;
                     goingForward = false;
                     ShowLastMove(false);
                     return;
                 }
-                if (IsNewButtonPress(Buttons.LeftThumbstickLeft, playerIdx))
+                if (IsNewButtonPress(Buttons.LeftThumbstickLeft, playerIndex))
                 {
-                    pwnedInput.SetState(playerIdx, gamepadState);
+                    pwnedInput.SetState(playerIndex, gamepadState);
                     // goingForward means the piece currently shown is in its replayed state.
                     // Stepping back from there first undoes that same move without changing the
                     // index, so one history entry is never skipped or applied twice.
@@ -3462,9 +3457,9 @@ namespace Pwned
                         ShowLastMove(false);
                     }
                 }
-                if (IsNewButtonPress(Buttons.LeftThumbstickRight, playerIdx))
+                if (IsNewButtonPress(Buttons.LeftThumbstickRight, playerIndex))
                 {
-                    pwnedInput.SetState(playerIdx, gamepadState);
+                    pwnedInput.SetState(playerIndex, gamepadState);
                     // Stepping forward is allowed while an older move is shown, or when the newest
                     // move is shown undone. It stops before replaying past the present position.
                     if (whichLastMove > 1 || (!goingForward && whichLastMove > 0))
@@ -3477,11 +3472,11 @@ namespace Pwned
                     }
                 }
             }
-            else if (showingLastMove[(int)playerIdx])
+            else if (showingLastMove[(int)playerIndex])
             {
                 // Releasing Y ends history viewing. The pieces are rebuilt from the real board
                 // state, which throws away the replay positions.
-                showingLastMove[(int)playerIdx] = false;
+                showingLastMove[(int)playerIndex] = false;
                 ShowThisMove();
             }
         }
@@ -3553,9 +3548,9 @@ namespace Pwned
         private bool ValidMoveSquare(int i)
         {
             global::Pwned.Chess.Square ss = new global::Pwned.Chess.Square(sourceSquareId);
-            ulong us = GameLibrary.ChessGame.GameBoard.GetValidMovesBB(ss);
-            ulong hadow = (ulong)Math.Pow(2, i);
-            if ((us & hadow) == hadow)
+            ulong validMoves = GameLibrary.ChessGame.GameBoard.GetValidMovesBB(ss);
+            ulong squareBit = (ulong)Math.Pow(2, i);
+            if ((validMoves & squareBit) == squareBit)
             {
                 return true;
             }
@@ -3691,15 +3686,15 @@ namespace Pwned
                 int x2 = tidx % 8;
                 int y2 = tidx / 8;
                 Rectangle r = new Rectangle(boardRec.Left + x2 * sSize, boardRec.Top + y2 * sSize, sSize, sSize);
-                int trut = 0;
+                int textureIndex = 0;
                 // Chooses the light or dark texture from the parity of the drawn position. The
                 // effect parameters are set both before and after Begin, so the pass sees the
                 // values for this square. The batch is immediate, so the square is drawn inside
                 // the pass.
                 if (tidx % 2 == 0)
-                    trut = y2 % 2 == 0 ? 0 : 1;
+                    textureIndex = y2 % 2 == 0 ? 0 : 1;
                 else
-                    trut = y2 % 2 == 0 ? 1 : 0;
+                    textureIndex = y2 % 2 == 0 ? 1 : 0;
 
 
 
@@ -3709,10 +3704,10 @@ namespace Pwned
                     this.board2deffect.Parameters["TintEnabled"].SetValue(true);
                     this.board2deffect.Parameters["TintColor"].SetValue(
                         Highlighter.meshTintColor[i]);
-                    this.board2deffect.Parameters["width"].SetValue(boardTextures[trut].Width);
-                    this.board2deffect.Parameters["height"].SetValue(boardTextures[trut].Height);
-                    this.board2deffect.Parameters["xOffset"].SetValue(colorOffset[trut].X);
-                    this.board2deffect.Parameters["yOffset"].SetValue(colorOffset[trut].Y);
+                    this.board2deffect.Parameters["width"].SetValue(boardTextures[textureIndex].Width);
+                    this.board2deffect.Parameters["height"].SetValue(boardTextures[textureIndex].Height);
+                    this.board2deffect.Parameters["xOffset"].SetValue(colorOffset[textureIndex].X);
+                    this.board2deffect.Parameters["yOffset"].SetValue(colorOffset[textureIndex].Y);
                     this.board2deffect.Parameters["sSize"].SetValue(sSize);
                 }
                 else
@@ -3729,10 +3724,10 @@ namespace Pwned
                     this.board2deffect.Parameters["TintEnabled"].SetValue(true);
                     this.board2deffect.Parameters["TintColor"].SetValue(
                         Highlighter.meshTintColor[i]);
-                    this.board2deffect.Parameters["width"].SetValue(boardTextures[trut].Width);
-                    this.board2deffect.Parameters["height"].SetValue(boardTextures[trut].Height);
-                    this.board2deffect.Parameters["xOffset"].SetValue(colorOffset[trut].X);
-                    this.board2deffect.Parameters["yOffset"].SetValue(colorOffset[trut].Y);
+                    this.board2deffect.Parameters["width"].SetValue(boardTextures[textureIndex].Width);
+                    this.board2deffect.Parameters["height"].SetValue(boardTextures[textureIndex].Height);
+                    this.board2deffect.Parameters["xOffset"].SetValue(colorOffset[textureIndex].X);
+                    this.board2deffect.Parameters["yOffset"].SetValue(colorOffset[textureIndex].Y);
                     this.board2deffect.Parameters["sSize"].SetValue(sSize);
                 }
                 else
@@ -3740,23 +3735,23 @@ namespace Pwned
                     this.board2deffect.Parameters["TintEnabled"].SetValue(false);
                 }
 
-                spriteBatch.Draw(boardTextures[trut],
+                spriteBatch.Draw(boardTextures[textureIndex],
                     new Rectangle(r.Left + 2,
-                    r.Top + 2, sSize - 4, sSize - 4), new Rectangle((int)colorOffset[trut].X, (int)colorOffset[trut].Y, sSize - 4, sSize - 4), Color.White, 0.0f,
+                    r.Top + 2, sSize - 4, sSize - 4), new Rectangle((int)colorOffset[textureIndex].X, (int)colorOffset[textureIndex].Y, sSize - 4, sSize - 4), Color.White, 0.0f,
                     new Vector2((float)sSize, (float)sSize) / 2.0f,
                     SpriteEffects.None, 0.0f);
                 this.board2deffect.CurrentTechnique.Passes[0].End();
                 this.board2deffect.End();
 
                 spriteBatch.End();
-                colorOffset[trut].X += sSize;
-                if (colorOffset[trut].X + sSize > boardTextures[trut].Width)
+                colorOffset[textureIndex].X += sSize;
+                if (colorOffset[textureIndex].X + sSize > boardTextures[textureIndex].Width)
                 {
-                    colorOffset[trut].X = 0;
-                    colorOffset[trut].Y += sSize;
-                    if (colorOffset[trut].Y + sSize > boardTextures[trut].Height)
+                    colorOffset[textureIndex].X = 0;
+                    colorOffset[textureIndex].Y += sSize;
+                    if (colorOffset[textureIndex].Y + sSize > boardTextures[textureIndex].Height)
                     {
-                        colorOffset[trut].Y = 0;
+                        colorOffset[textureIndex].Y = 0;
                     }
                 }
 
@@ -3790,8 +3785,7 @@ namespace Pwned
         public Color OurColor(Vector4 color)
         {
             Vector3 v3 = new Vector3(color.X, color.Y, color.Z);
-            Color retColor = new Color(v3);
-            return retColor;
+            return new Color(v3);
         }
         /// <summary>
         /// Draws the depth map.
@@ -3853,10 +3847,10 @@ namespace Pwned
                 cameraManager.ActiveCamera.Position);
             foreach (ModelMesh mesh in board.model.Meshes)
             {
-                int pint = Convert.ToInt16(mesh.Name.Substring(3));
+                int squareId = Convert.ToInt16(mesh.Name.Substring(3));
                 // Light or dark texture from square parity: a square is light when column parity
-                // equals row parity. Integer division already floors pint / 8.
-                if (pint % 2 == Math.Floor((double)(pint / 8)) % 2)
+                // equals row parity. Integer division already floors squareId / 8.
+                if (squareId % 2 == Math.Floor((double)(squareId / 8)) % 2)
                 {
                     effect.Parameters["xColorMap"].SetValue(boardTextures[0]);
                 }
@@ -3866,9 +3860,9 @@ namespace Pwned
                 }
                 effect.Parameters["xMeshPos"].SetValue(mesh.BoundingSphere.Center);
                 effect.Parameters["xTintEnable"].SetValue(
-                    Highlighter.meshTintEnabled[pint]);
+                    Highlighter.meshTintEnabled[squareId]);
                 effect.Parameters["xTint"].SetValue(
-                    Highlighter.meshTintColor[pint]);
+                    Highlighter.meshTintColor[squareId]);
                 foreach (ModelMeshPart part in mesh.MeshParts)
                 {
                     part.Effect = effect;
