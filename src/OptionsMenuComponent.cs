@@ -197,17 +197,17 @@ namespace Pwned
             // Entries are built in the same order as bottom_text, so the entry index selects its
             // help line in NewItemSelected; inserting or moving an entry means moving its
             // bottom_text line too.
-            MenuEntry BoardEntry = new MenuEntry(string.Format(Strings.SoundMenu,soundLevels[(int)Pwned.Settings().SoundVolume]));
-            BoardEntry.Selected += SoundMenuEntrySelected;
-            MenuEntries.Add(BoardEntry);
+            MenuEntry SoundEntry = new MenuEntry(string.Format(Strings.SoundMenu,soundLevels[(int)Pwned.Settings().SoundVolume]));
+            SoundEntry.Selected += SoundMenuEntrySelected;
+            MenuEntries.Add(SoundEntry);
 
             MenuEntry MusicEntry = new MenuEntry(string.Format(Strings.MusicMenu, soundLevels[(int)Pwned.Settings().MusicVolume]));
             MusicEntry.Selected += MusicMenuEntrySelected;
             MenuEntries.Add(MusicEntry);
 
-            MenuEntry SoundEntry = new MenuEntry(string.Format(Strings.BoardMenu, boardLevels[(int)Pwned.Settings().Board]));
-            SoundEntry.Selected += BoardMenuEntrySelected;
-            MenuEntries.Add(SoundEntry);
+            MenuEntry BoardEntry = new MenuEntry(string.Format(Strings.BoardMenu, boardLevels[(int)Pwned.Settings().Board]));
+            BoardEntry.Selected += BoardMenuEntrySelected;
+            MenuEntries.Add(BoardEntry);
 
             MenuEntry SceneEntry = new MenuEntry(string.Format(Strings.GroundMenu, sceneLevels[(int)Pwned.Settings().Scene]));
             SceneEntry.Selected += SceneMenuEntrySelected;
@@ -384,9 +384,9 @@ namespace Pwned
             else
             {
                 Pwned.Settings().Scene++;
-                // The limit 15 must match the last Scenes value and the last filled sceneLevels
-                // slot, or the text lookup below shows an empty slot or runs past the array.
-                if ((int)Pwned.Settings().Scene > 15)
+                // The last Scenes value must match the last filled sceneLevels slot, or the text
+                // lookup below shows an empty slot or runs past the array.
+                if (Pwned.Settings().Scene > Settings.Scenes.Fault)
                 {
                     Pwned.Settings().Scene = Settings.Scenes.Off;
                 }
@@ -412,8 +412,8 @@ namespace Pwned
             else
             {
                 Pwned.Settings().Skybox++;
-                // The limit 10 matches WinterSky, the last filled skyboxLevels slot.
-                if ((int)Pwned.Settings().Skybox > 10)
+                // WinterSky is the last filled skyboxLevels slot.
+                if (Pwned.Settings().Skybox > Settings.SkyboxEnum.WinterSky)
                 {
                     Pwned.Settings().Skybox = Settings.SkyboxEnum.None;
                 }
@@ -438,7 +438,7 @@ namespace Pwned
             else
             {
                 Pwned.Settings().Bloom++;
-                if ((int)Pwned.Settings().Bloom > 1)
+                if (Pwned.Settings().Bloom > Settings.BloomEnum.On)
                 {
                     Pwned.Settings().Bloom = Settings.BloomEnum.Off;
                 }
@@ -466,7 +466,7 @@ namespace Pwned
             else
             {
                 Pwned.Settings().LightingSide++;
-                if ((int)Pwned.Settings().LightingSide > 2)
+                if (Pwned.Settings().LightingSide > Settings.LightingSideEnum.Auto)
                 {
                     Pwned.Settings().LightingSide = Settings.LightingSideEnum.Black;
                 }
@@ -491,7 +491,7 @@ namespace Pwned
             else
             {
                 Pwned.Settings().Spotlight++;
-                if ((int)Pwned.Settings().Spotlight > 2)
+                if (Pwned.Settings().Spotlight > Settings.SpotlightEnum.Fast)
                 {
                     Pwned.Settings().Spotlight = Settings.SpotlightEnum.Off;
                 }
@@ -516,7 +516,7 @@ namespace Pwned
             else
             {
                 Pwned.Settings().NotifyOnJoin++;
-                if ((int)Pwned.Settings().NotifyOnJoin > 1)
+                if (Pwned.Settings().NotifyOnJoin > Settings.NotifyOnJoinEnum.Yes)
                 {
                     Pwned.Settings().NotifyOnJoin = Settings.NotifyOnJoinEnum.No;
                 }
@@ -540,7 +540,7 @@ namespace Pwned
             else
             {
                 Pwned.Settings().MoveAnimation++;
-                if ((int)Pwned.Settings().MoveAnimation > 1)
+                if (Pwned.Settings().MoveAnimation > Settings.MoveAnimationEnum.Yes)
                 {
                     Pwned.Settings().MoveAnimation = Settings.MoveAnimationEnum.No;
                 }
@@ -564,7 +564,7 @@ namespace Pwned
             else
             {
                 Pwned.Settings().LensFlare++;
-                if ((int)Pwned.Settings().LensFlare > 3)
+                if (Pwned.Settings().LensFlare > Settings.LensFlareEnum.High)
                 {
                     Pwned.Settings().LensFlare = Settings.LensFlareEnum.None;
                 }
@@ -581,7 +581,6 @@ namespace Pwned
         /// </summary>
         protected override void NewItemSelected()
         {
-            Rectangle title_safe = base.GraphicsDevice.Viewport.TitleSafeArea;
             if (SelectedId < bottom_text.Length)
             {
                 menuMessage = bottom_text[SelectedId];
@@ -639,7 +638,7 @@ namespace Pwned
             else
             {
                 Pwned.Settings().ColorAssist++;
-                if ((int)Pwned.Settings().ColorAssist > 2)
+                if (Pwned.Settings().ColorAssist > Settings.ColorAssistEnum.All)
                 {
                     Pwned.Settings().ColorAssist = Settings.ColorAssistEnum.Off;
                 }
@@ -674,7 +673,7 @@ namespace Pwned
             else
             {
                 Pwned.Settings().SimpleSelector++;
-                if ((int)Pwned.Settings().SimpleSelector > 2)
+                if (Pwned.Settings().SimpleSelector > Settings.SimpleSelectorEnum.DPad)
                 {
                     Pwned.Settings().SimpleSelector = Settings.SimpleSelectorEnum.Off;
                 }
@@ -695,15 +694,15 @@ namespace Pwned
             else
             {
                 Pwned.Settings().ShowCursor++;
-                if ((int)Pwned.Settings().ShowCursor > 1)
+                if (Pwned.Settings().ShowCursor > Settings.ShowCursorEnum.Yes)
                 {
                     Pwned.Settings().ShowCursor = Settings.ShowCursorEnum.No;
                 }
             }
             storage.SaveSettings(ThisPlayerIndex, Pwned.Settings());
             ((MenuEntry)sender).Text = string.Format(Strings.ShowCursor, cursorLevels[(int)Pwned.Settings().ShowCursor]);
-            // Value 0 is No, so every other value turns the cursor on.
-            if ((int)Pwned.Settings().ShowCursor == 0)
+            // Only No turns the cursor off.
+            if (Pwned.Settings().ShowCursor == Settings.ShowCursorEnum.No)
             {
                 cursor.Deactivate();
             }
@@ -725,7 +724,7 @@ namespace Pwned
             else
             {
                 Pwned.Settings().CameraSwitch++;
-                if ((int)Pwned.Settings().CameraSwitch > 2)
+                if (Pwned.Settings().CameraSwitch > Settings.CameraSwitchEnum.Far)
                 {
                     Pwned.Settings().CameraSwitch = Settings.CameraSwitchEnum.Any;
                 }
@@ -749,7 +748,7 @@ namespace Pwned
             else
             {
                 Pwned.Settings().Vibration++;
-                if ((int)Pwned.Settings().Vibration > 3)
+                if (Pwned.Settings().Vibration > Settings.VibrateEnum.Always)
                 {
                     Pwned.Settings().Vibration = Settings.VibrateEnum.Never;
                 }
@@ -770,7 +769,7 @@ namespace Pwned
             else
             {
                 Pwned.Settings().CaptureAnimation++;
-                if ((int)Pwned.Settings().CaptureAnimation > 5)
+                if (Pwned.Settings().CaptureAnimation > Settings.CaptureAnimationEnum.Random)
                 {
                     Pwned.Settings().CaptureAnimation = Settings.CaptureAnimationEnum.None;
                 }
@@ -884,7 +883,7 @@ namespace Pwned
             else
             {
                 Pwned.Settings().Dimensions++;
-                if ((int)Pwned.Settings().Dimensions > 1)
+                if (Pwned.Settings().Dimensions > Settings.DimensionsEnum.Three)
                 {
                     Pwned.Settings().Dimensions = Settings.DimensionsEnum.Two;
                 }
@@ -915,7 +914,7 @@ namespace Pwned
             else
             {
                 Pwned.Settings().SoundVolume++;
-                if ((int)Pwned.Settings().SoundVolume > 3)
+                if (Pwned.Settings().SoundVolume > Settings.Volumes.High)
                 {
                     Pwned.Settings().SoundVolume = Settings.Volumes.Off;
                 }
@@ -937,7 +936,7 @@ namespace Pwned
             else
             {
                 Pwned.Settings().MusicVolume++;
-                if ((int)Pwned.Settings().MusicVolume > 3)
+                if (Pwned.Settings().MusicVolume > Settings.Volumes.High)
                 {
                     Pwned.Settings().MusicVolume = Settings.Volumes.Off;
                 }
@@ -963,7 +962,7 @@ namespace Pwned
             else
             {
                 Pwned.Settings().Board++;
-                if ((int)Pwned.Settings().Board > 15)
+                if (Pwned.Settings().Board > Settings.Boards.Money)
                 {
                     Pwned.Settings().Board = Settings.Boards.Amber;
                 }
