@@ -69,7 +69,7 @@ namespace Pwned
         {
             // Registered in the constructor so other components can already find this component
             // through IPwnedStartup before any LoadContent or Update runs.
-            game.Services.AddService(typeof(IPwnedStartup), (object)this);
+            game.Services.AddService(typeof(IPwnedStartup), this);
 
             messages.Add("BrideDor");
             durations.Add(3000);
@@ -361,7 +361,7 @@ namespace Pwned
 
                                         // Runs inside the device callback, using the GameTime
                                         // captured from the Update call that made the prompt.
-                                        loadingFinished2(gameTime);
+                                        activateComponents(gameTime);
                                     }
                                 }
                                 , delegate { keypressed = false; });
@@ -377,7 +377,7 @@ namespace Pwned
         /// <summary>
         /// Activates the game components once a player starts.
         /// </summary>
-        private void loadingFinished2(GameTime gameTime)
+        private void activateComponents(GameTime gameTime)
         {
             IPwnedMainMenu mainMenu = (IPwnedMainMenu)Game.Services.GetService(typeof(IPwnedMainMenu));
             
@@ -525,7 +525,7 @@ namespace Pwned
             IPwnedPieceMenu PieceMenu = (IPwnedPieceMenu)Game.Services.GetService(typeof(IPwnedPieceMenu));
             IPwnedLight LightComponent = (IPwnedLight)Game.Services.GetService(typeof(IPwnedLight));
             IPwnedStats StatsComponent = (IPwnedStats)Game.Services.GetService(typeof(IPwnedStats));
-            IPwnedDifficultyMenu DiffictulyMenu = (IPwnedDifficultyMenu)Game.Services.GetService(typeof(IPwnedDifficultyMenu));
+            IPwnedDifficultyMenu DifficultyMenu = (IPwnedDifficultyMenu)Game.Services.GetService(typeof(IPwnedDifficultyMenu));
             IPwnedInput InputComponent = (IPwnedInput)Game.Services.GetService(typeof(IPwnedInput));
             IPwnedLobby LobbyComponent = (IPwnedLobby)Game.Services.GetService(typeof(IPwnedLobby));
             IPwnedCredits CreditsComponent = (IPwnedCredits)Game.Services.GetService(typeof(IPwnedCredits));
@@ -536,7 +536,7 @@ namespace Pwned
             IPwnedDebug Debug = (IPwnedDebug)Game.Services.GetService(typeof(IPwnedDebug));
             IPwnedStatusBar statusBarComponent = (IPwnedStatusBar)Game.Services.GetService(typeof(IPwnedStatusBar));
             IPwnedSinglePlayer singlePlayerComponent = (IPwnedSinglePlayer)Game.Services.GetService(typeof(IPwnedSinglePlayer));
-            IPwnedSingleDifficultyMenu singleDissicutyMenu = (IPwnedSingleDifficultyMenu)Game.Services.GetService(typeof(IPwnedSingleDifficultyMenu));
+            IPwnedSingleDifficultyMenu singleDifficultyMenu = (IPwnedSingleDifficultyMenu)Game.Services.GetService(typeof(IPwnedSingleDifficultyMenu));
             IPwnedStateMenu StateMenu = (IPwnedStateMenu)Game.Services.GetService(typeof(IPwnedStateMenu));
             IPwnedBoss BossComponent = (IPwnedBoss)Game.Services.GetService(typeof(IPwnedBoss));
 
@@ -558,7 +558,7 @@ namespace Pwned
             EditMenu.PostInit();
             BossComponent.PostInit();
             StateMenu.PostInit();
-            singleDissicutyMenu.PostInit();
+            singleDifficultyMenu.PostInit();
             singlePlayerComponent.PostInit();
             statusBarComponent.PostInit();
             HistoryComponent.PostInit();
@@ -567,7 +567,7 @@ namespace Pwned
             CreditsComponent.PostInit();
             InputComponent.PostInit();
             LobbyComponent.PostInit();
-            DiffictulyMenu.PostInit();
+            DifficultyMenu.PostInit();
             StatsComponent.PostInit();
             LightComponent.PostInit();
             PieceMenu.PostInit();
@@ -626,13 +626,13 @@ namespace Pwned
             {
                 // The first frame after loading sets the start time. From then on the title fades
                 // from 1 to a floor of 0.75, which is reached after 5000 ms (0.25 × 20000).
-                if (fadeStart2 == 0)
+                if (titleFadeStart == 0)
                 {
-                    fadeStart2 = gameTime.TotalGameTime.TotalMilliseconds;
+                    titleFadeStart = gameTime.TotalGameTime.TotalMilliseconds;
                 }
                 else
                 {
-                    fadealpha2 = 1.0f - ((float)gameTime.TotalGameTime.TotalMilliseconds - (float)fadeStart2) / 20000;
+                    fadealpha2 = 1.0f - ((float)gameTime.TotalGameTime.TotalMilliseconds - (float)titleFadeStart) / 20000;
                     if (fadealpha2 < 0.75f)
                     {
                         fadealpha2 = 0.75f;
@@ -668,9 +668,9 @@ namespace Pwned
                         // The lines drift apart as gap = 0.2 × t², where t is seconds of game
                         // time. At t = 10 the gap is 20. Past about 11.2 s it passes 25 and snaps
                         // back to 10.
-                        float num = (float)gameTime.TotalGameTime.TotalSeconds * 2;
-                        num = num * num;
-                        gap = num * 0.05f;
+                        float spread = (float)gameTime.TotalGameTime.TotalSeconds * 2;
+                        spread = spread * spread;
+                        gap = spread * 0.05f;
                         if (gap > 25)
                         {
                             gap = 10;
@@ -707,9 +707,9 @@ namespace Pwned
                 {
                     if (gameTime.TotalGameTime.TotalSeconds > 0)
                     {
-                        float num = (float)gameTime.TotalGameTime.TotalSeconds * 2;
-                        num = num * num;
-                        gap = num * 0.05f;
+                        float spread = (float)gameTime.TotalGameTime.TotalSeconds * 2;
+                        spread = spread * spread;
+                        gap = spread * 0.05f;
                         if (gap > 25)
                         {
                             gap = 10;
@@ -845,6 +845,6 @@ namespace Pwned
         /// <summary>
         /// Zero until the first Draw after loading. The title's fade to 0.75 is timed from it.
         /// </summary>
-        double fadeStart2;
+        double titleFadeStart;
     }
 }
