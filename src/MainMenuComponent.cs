@@ -820,7 +820,7 @@ namespace Pwned
         private void ClaimDraw(object sender, EventArgs e)
         {
             GameLibrary.ChessGame.GameBoard.State.GameState = GameStatus.Drawn;
-            PlayerIndex offer = ((SelectArgs)e).playerIndex;
+            PlayerIndex claimant = ((SelectArgs)e).playerIndex;
             Deactivate();
             if (networkSession.Network != null)
             {
@@ -834,7 +834,7 @@ namespace Pwned
                 // matches neither side, the claimant is treated as White and opponent gets
                 // BlackPlayerIndex.
                 PlayerIndex opponent;
-                if (board.BlackPlayerIndex == (int)offer)
+                if (board.BlackPlayerIndex == (int)claimant)
                 {
                     opponent = (PlayerIndex)board.WhitePlayerIndex;
                 }
@@ -846,22 +846,22 @@ namespace Pwned
                 // are not added twice for the same profile.
                 if (board.BlackPlayerIndex == board.WhitePlayerIndex)
                 {
-                    if (IsSignedIn(offer))
+                    if (IsSignedIn(claimant))
                     {
-                        Stats stats = storage.LoadStats(offer);
+                        Stats stats = storage.LoadStats(claimant);
                         stats.localDrawn++;
                         stats.localFinished++;
-                        storage.SaveStats(offer, stats);
+                        storage.SaveStats(claimant, stats);
                     }
                 }
                 else
                 {
-                    if (IsSignedIn(offer))
+                    if (IsSignedIn(claimant))
                     {
-                        Stats stats = storage.LoadStats(offer);
+                        Stats stats = storage.LoadStats(claimant);
                         stats.localDrawn++;
                         stats.localFinished++;
-                        storage.SaveStats(offer, stats);
+                        storage.SaveStats(claimant, stats);
                     }
                     if (IsSignedIn(opponent))
                     {
@@ -894,16 +894,16 @@ namespace Pwned
             {
                 // In a local game the confirmation goes to the other side's controller, not to the
                 // one who offered. If both sides use the same controller, the same pad is asked.
-                PlayerIndex offer;
+                PlayerIndex opponent;
                 if (board.BlackPlayerIndex == (int)player)
                 {
-                    offer = (PlayerIndex)board.WhitePlayerIndex;
+                    opponent = (PlayerIndex)board.WhitePlayerIndex;
                 }
                 else
                 {
-                    offer = (PlayerIndex)board.BlackPlayerIndex;
+                    opponent = (PlayerIndex)board.BlackPlayerIndex;
                 }
-                messagebox.Activate(offer, Strings.ConfirmDraw, (a, b) =>
+                messagebox.Activate(opponent, Strings.ConfirmDraw, (a, b) =>
                 {
                     GameLibrary.ChessGame.GameBoard.State.GameState = GameStatus.Drawn;
                     // Same single-profile rule as ClaimDraw. One controller playing both colours
@@ -927,12 +927,12 @@ namespace Pwned
                             stats.localFinished++;
                             storage.SaveStats(player, stats);
                         }
-                        if (IsSignedIn(offer))
+                        if (IsSignedIn(opponent))
                         {
-                            Stats stats = storage.LoadStats(offer);
+                            Stats stats = storage.LoadStats(opponent);
                             stats.localDrawn++;
                             stats.localFinished++;
-                            storage.SaveStats(offer, stats);
+                            storage.SaveStats(opponent, stats);
                         }
                     }
                     gameover.Activate(PlayerColor.All, lastGameTime.TotalGameTime.TotalSeconds);
@@ -997,17 +997,17 @@ namespace Pwned
         private void StatsSelected(object sender, EventArgs e)
         {
             PlayerIndex playerIndex = ((SelectArgs)e).playerIndex;
-            int num = -1;
+            int gamerIndex = -1;
             // Stats open only when the selecting controller belongs to a signed-in gamer.
             // Otherwise the player is asked to sign in.
             for (int i = 0; i < Gamer.SignedInGamers.Count; i++)
             {
                 if (Gamer.SignedInGamers[i].PlayerIndex == playerIndex)
                 {
-                    num = i;
+                    gamerIndex = i;
                 }
             }
-            if (num > -1)
+            if (gamerIndex > -1)
             {
                 stats.Activate(ValidPlayerIndex(playerIndex));
             }

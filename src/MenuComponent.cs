@@ -100,15 +100,15 @@ namespace Pwned
         protected PlayerIndex ValidPlayerIndex(PlayerIndex playerIndex)
         {
             PlayerIndex retVal = playerIndex;
-            int playerIndexClicked = -1;
+            int signedInIndex = -1;
             for (var i = 0; i < Gamer.SignedInGamers.Count; i++)
             {
                 if (Gamer.SignedInGamers[i].PlayerIndex == playerIndex && !Gamer.SignedInGamers[i].IsGuest)
                 {
-                    playerIndexClicked = i;
+                    signedInIndex = i;
                 }
             }
-            if (playerIndexClicked < 0)
+            if (signedInIndex < 0)
             {
                 retVal = (PlayerIndex)Pwned.MainController;
             }
@@ -188,12 +188,12 @@ namespace Pwned
                     continue; // Ignore all other players, if desired.
                 GamePadState gamePadState = GamePad.GetState(playerIndex);
 
-                float power2;
+                float tilt;
                 int actionType;
 
                 // Raising to the power 1 leaves the magnitude linear; the exponent is where the
                 // response curve would be shaped.
-                power2 = (float)Math.Pow(Math.Abs(gamePadState.ThumbSticks.Left.Y), 1);
+                tilt = (float)Math.Pow(Math.Abs(gamePadState.ThumbSticks.Left.Y), 1);
                 actionType = 0;
 
                 // Stick down (negative Y) moves down the list. The ±0.1 dead zone ignores drift
@@ -210,9 +210,9 @@ namespace Pwned
                 float maxDelay = 150f;
                 if (actionType == 1)
                 {
-                    // Time accrues scaled by how far the stick is pushed. At full tilt (power2 =
+                    // Time accrues scaled by how far the stick is pushed. At full tilt (tilt =
                     // 1) a step fires about every 150 ms; at 0.5 tilt it fires about every 300 ms.
-                    menuTime[i] += gameTime.ElapsedGameTime.TotalMilliseconds * power2;
+                    menuTime[i] += gameTime.ElapsedGameTime.TotalMilliseconds * tilt;
                     if (menuTime[i] > maxDelay)
                     {
                         menuTime[i] = 0;
@@ -221,7 +221,7 @@ namespace Pwned
                 }
                 else if (actionType == 2)
                 {
-                    menuTime[i] += gameTime.ElapsedGameTime.TotalMilliseconds * power2;
+                    menuTime[i] += gameTime.ElapsedGameTime.TotalMilliseconds * tilt;
                     if (menuTime[i] > maxDelay)
                     {
                         MenuUp();
@@ -342,8 +342,7 @@ namespace Pwned
             Vector2 size = Theme.FontMenu.MeasureString("This is an average menu item");
 
             Rectangle titleSafeArea = GraphicsDevice.Viewport.TitleSafeArea;
-            Rectangle MenuRect = new Rectangle(titleSafeArea.Left + titleSafeArea.Width / 10, titleSafeArea.Center.Y - Theme.FontMenu.LineSpacing * maxSize / 2, 100, (int)size.Y * maxSize);
-            this.menuRect = MenuRect;
+            this.menuRect = new Rectangle(titleSafeArea.Left + titleSafeArea.Width / 10, titleSafeArea.Center.Y - Theme.FontMenu.LineSpacing * maxSize / 2, 100, (int)size.Y * maxSize);
             if (y > this.menuEntries.Count - 1)
             {
                 y = 0;
@@ -495,13 +494,12 @@ namespace Pwned
             // Recomputed every frame so it follows viewport changes. The +10 offset differs from
             // Activate, so the cursor set there can sit 10 pixels above where the row is drawn
             // until the next move.
-            Rectangle MenuRect = new Rectangle(titleSafeArea.Left + titleSafeArea.Width / 10, titleSafeArea.Center.Y - Theme.FontMenu.LineSpacing * maxSize / 2 + 10, 100, (int)size.Y * maxSize);
-            this.menuRect = MenuRect;
+            this.menuRect = new Rectangle(titleSafeArea.Left + titleSafeArea.Width / 10, titleSafeArea.Center.Y - Theme.FontMenu.LineSpacing * maxSize / 2 + 10, 100, (int)size.Y * maxSize);
 
             Vector2 titleSize = Theme.FontTitle.MeasureString(this.menuTitle);
 
             Vector2 titlePosition = new Vector2(titleSafeArea.Left + titleSafeArea.Width / 2 - titleSize.X / 2, titleSafeArea.Top + 10);
-            Rectangle menuChange = Rectangle.Union(new Rectangle((int)titlePosition.X, (int)titlePosition.Y, (int)titleSize.X, (int)titleSize.Y), MenuRect);
+            Rectangle menuChange = Rectangle.Union(new Rectangle((int)titlePosition.X, (int)titlePosition.Y, (int)titleSize.X, (int)titleSize.Y), menuRect);
             menuChange.Height = menuChange.Height + Theme.FontMenu.LineSpacing;
             menuChange.Width = this.Game.GraphicsDevice.Viewport.Width;
             menuChange.X = 0;
@@ -516,7 +514,7 @@ namespace Pwned
             {
                 double d = gameTime.TotalGameTime.TotalSeconds - this.fadeStart;
                 power = (float)d;
-                power = (float)(power / 15);
+                power = power / 15;
                 if (d > 15)
                 {
                     this.board.Visible = false;
@@ -537,17 +535,17 @@ namespace Pwned
 
             // Draw each menu entry in turn.
             Vector2 position = new Vector2(menuRect.Left, menuRect.Top);
-            int z1 = this.menuEntries.Count;
+            int visibleEnd = this.menuEntries.Count;
             // More entries remain below the window, so drawing stops at z + maxSize and a down
             // arrow is shown. The arrow is the "^" glyph rotated by π about its centre.
             if (this.menuEntries.Count > z + maxSize)
             {
-                z1 = z + maxSize;
+                visibleEnd = z + maxSize;
 
                 Microsoft.Xna.Framework.Graphics.Color tColor = Theme.TextDefault;
-                Rectangle upRect = new Rectangle(0, menuRect.Top + Theme.FontMenu.LineSpacing * (maxSize+1) - (int)(size.Y / 3), XNAUtil.ResolutionX, Theme.FontMenu.LineSpacing);
+                Rectangle downRect = new Rectangle(0, menuRect.Top + Theme.FontMenu.LineSpacing * (maxSize+1) - (int)(size.Y / 3), XNAUtil.ResolutionX, Theme.FontMenu.LineSpacing);
 
-                if(upRect.Contains(mouseState.X, mouseState.Y))
+                if(downRect.Contains(mouseState.X, mouseState.Y))
                 {
                     // Hovering over an arrow auto-scrolls at most once every 500 ms of game time.
                     if (scrollTime < gameTime.TotalGameTime.TotalMilliseconds - 500)
@@ -557,7 +555,7 @@ namespace Pwned
                     }
                     tColor = Theme.TextHighlight;
                 }
-                this.spriteBatch.DrawString(Theme.FontMenu, text, new Vector2(menuRect.Left + size.X / 2 + 50, upRect.Top), tColor, (float)Math.PI, size / 2, 1, SpriteEffects.None, 0f);
+                this.spriteBatch.DrawString(Theme.FontMenu, text, new Vector2(menuRect.Left + size.X / 2 + 50, downRect.Top), tColor, (float)Math.PI, size / 2, 1, SpriteEffects.None, 0f);
                     
             }
             if (this.z > 0)
@@ -577,8 +575,8 @@ namespace Pwned
             }
 
             position.Y = position.Y + Theme.FontMenu.LineSpacing;
-            bool flag = false;
-            for (int i = z; i < z1; i++)
+            bool hoverSelected = false;
+            for (int i = z; i < visibleEnd; i++)
             {
                 IMenuEntry menuEntry = this.menuEntries[i];
 
@@ -592,13 +590,13 @@ namespace Pwned
 
                 Rectangle newMenuRect = new Rectangle(0, (int)position.Y - Theme.FontMenu.LineSpacing/2, XNAUtil.ResolutionX, Theme.FontMenu.LineSpacing);
 
-                // Hovering over a row selects it, at most once per frame (flag), and only when the
+                // Hovering over a row selects it, at most once per frame (hoverSelected), and only when the
                 // selection actually changes. This keeps NewItemSelected from firing every frame
                 // while the mouse rests on a row.
-                if (newMenuRect.Contains(mouseState.X, mouseState.Y) && !flag && y != i && !this.messageBox.Visible)
+                if (newMenuRect.Contains(mouseState.X, mouseState.Y) && !hoverSelected && y != i && !this.messageBox.Visible)
                 {
                     y = i;
-                    flag = true;
+                    hoverSelected = true;
                     this.NewItemSelected();
                 }
                     bool isSelected = i == this.y;
