@@ -646,7 +646,7 @@ namespace Pwned
                 // Controllers are drawn as a column of rows, one per index. A seated controller is
                 // shifted under its side's title, and an unseated one stays centred.
                 Vector2 pspot = new Vector2(window.Center.X, window.Top + Theme.FontTinyMessage.LineSpacing + (Theme.FontMessage.LineSpacing * 2) + (Theme.FontTinyMessage.LineSpacing + (controllerTexture.Height * textureScale)) * i);
-                Vector2 controllerScale = new Vector2(controllerTexture.Width / 2, controllerTexture.Height / 2);
+                Vector2 controllerOrigin = new Vector2(controllerTexture.Width / 2, controllerTexture.Height / 2);
                 string tag = "";
                 if (spot[i] == -1)
                 {
@@ -678,11 +678,11 @@ namespace Pwned
                 }
                 if (connected[i])
                 {
-                    spriteBatch.Draw(controllerTexture, pspot, null, Color.White, 0.0f, controllerScale, textureScale, SpriteEffects.None, 0.0f);
+                    spriteBatch.Draw(controllerTexture, pspot, null, Color.White, 0.0f, controllerOrigin, textureScale, SpriteEffects.None, 0.0f);
                 }
                 else
                 {
-                    spriteBatch.Draw(controllerTexture, pspot, null, Color.Gray, 0.0f, controllerScale, textureScale, SpriteEffects.None, 0.0f);
+                    spriteBatch.Draw(controllerTexture, pspot, null, Color.Gray, 0.0f, controllerOrigin, textureScale, SpriteEffects.None, 0.0f);
                 }
 
                 titleSize = Theme.FontTinyMessage.MeasureString(tag);

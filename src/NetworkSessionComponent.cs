@@ -453,9 +453,9 @@ namespace Pwned
                     {
                         board.ShowThisMove();
                     }
-                    int iMACK = reader.ReadInt32();
+                    int destSquare = reader.ReadInt32();
                     board.SourceSquare = reader.ReadInt32();
-                    board.MakeMoveTo(iMACK);
+                    board.MakeMoveTo(destSquare);
                     Highlighter.Update();
                 }
                 else if (type == "sethighlightrules")
@@ -475,8 +475,7 @@ namespace Pwned
                 }
                 else if (type == "finishpromotion")
                 {
-                    PieceType p = (PieceType)reader.ReadInt32();
-                    board.CompletePromotion(p);
+                    board.CompletePromotion((PieceType)reader.ReadInt32());
                 }
                 else if (type == "boardstatesync")
                 {
@@ -485,8 +484,7 @@ namespace Pwned
                         UInt64[] bb = new ulong[7];
                         for (int i = 0; i < 7; i++)
                         {
-                            UInt64 u = reader.ReadUInt64();
-                            bb[i] = u;
+                            bb[i] = reader.ReadUInt64();
                         }
                         GameLibrary.ChessGame.GameBoard.SetBB((PlayerColor)k, bb);
                     }
@@ -554,45 +552,45 @@ namespace Pwned
                             options.Deactivate();
                         if (state.Visible)
                             state.Deactivate();
-                    string s;
+                    string gamertag;
                     if (networkSession.RemoteGamers.Count > 0)
-                        s = networkSession.RemoteGamers[0].Gamertag;
+                        gamertag = networkSession.RemoteGamers[0].Gamertag;
                     else
-                        s = "???";
+                        gamertag = "???";
                     if (iResigned == 0)
                     {
-                        messageDisplay.ShowMessage(string.Format(Strings.SomeguyResigned, s));
+                        messageDisplay.ShowMessage(string.Format(Strings.SomeguyResigned, gamertag));
                         gameover.Activate(PlayerColor.Black, gameTime.TotalGameTime.TotalSeconds);
                     }
                     else
                     {
-                        messageDisplay.ShowMessage(string.Format(Strings.SomeguyResigned, s));
+                        messageDisplay.ShowMessage(string.Format(Strings.SomeguyResigned, gamertag));
                         gameover.Activate(PlayerColor.White, gameTime.TotalGameTime.TotalSeconds);
                     }
                     if (Network.SessionType == NetworkSessionType.SystemLink)
                     {
-                        Stats s2 = storage.LoadStats(board.ThisPlayerIndex);
-                        s2.systemlinkFinished++;
-                        s2.systemlinkWon++;
+                        Stats s = storage.LoadStats(board.ThisPlayerIndex);
+                        s.systemlinkFinished++;
+                        s.systemlinkWon++;
                         if (board.BossBattle)
                         {
-                            s2.bossWins++;                        
+                            s.bossWins++;                        
                             Pwned.IsBoss=true;
                         }
 
-                        storage.SaveStats(board.ThisPlayerIndex,s2);
+                        storage.SaveStats(board.ThisPlayerIndex,s);
                     }
                     else
                     {
-                        Stats s2 = storage.LoadStats(board.ThisPlayerIndex);
-                        s2.liveFinished++;
-                        s2.liveWon++;
+                        Stats s = storage.LoadStats(board.ThisPlayerIndex);
+                        s.liveFinished++;
+                        s.liveWon++;
                         if (board.BossBattle)
                         {
-                            s2.bossWins++;
+                            s.bossWins++;
                             Pwned.IsBoss = true;
                         }
-                        storage.SaveStats(board.ThisPlayerIndex,s2);
+                        storage.SaveStats(board.ThisPlayerIndex,s);
                     }
                 }
                 // A remote gamer is giving us a draw offer
@@ -770,10 +768,10 @@ namespace Pwned
             {
                 string message = Strings.WaitingForOtherPlayer;
                 Viewport viewport = Game.GraphicsDevice.Viewport;
-                Vector2 safeArea = new Vector2(viewport.Width, viewport.Height);
+                Vector2 viewportSize = new Vector2(viewport.Width, viewport.Height);
                 Vector2 size = font.MeasureString(message);
                 size.Y += 16f;
-                Vector2 position = (safeArea - size) / 2f;
+                Vector2 position = (viewportSize - size) / 2f;
                 spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Texture, SaveStateMode.None);
                 spriteBatch.DrawString(font, message, position, Color.White);
                 spriteBatch.End();
@@ -838,8 +836,7 @@ namespace Pwned
             {
                 for (int i = 0; i < 7; i++)
                 {
-                    ulong uu = GameLibrary.ChessGame.GameBoard.GetBB((PlayerColor)j, (PieceType)i);
-                    writer.Write(uu);
+                    writer.Write(GameLibrary.ChessGame.GameBoard.GetBB((PlayerColor)j, (PieceType)i));
                 }
             }
             // send whos turn it is 

@@ -107,18 +107,18 @@ namespace Pwned
 
             if (slotState == SlotState.Saving)
             {
-                MenuEntry menucancel = new MenuEntry(Strings.NewSavedGame);
-                menucancel.Selected += new EventHandler<EventArgs>(NewGame);
-                MenuEntries.Add(menucancel);
+                MenuEntry newGameEntry = new MenuEntry(Strings.NewSavedGame);
+                newGameEntry.Selected += new EventHandler<EventArgs>(NewGame);
+                MenuEntries.Add(newGameEntry);
             }
 
             foreach (KeyValuePair<int, string> item in savedGames.SavedGameNames)
             {
-                SlotMenuEntry genre = new SlotMenuEntry(item.Value);
-                genre.SlotId = item.Key;
-                genre.Selected += new EventHandler<EventArgs>(SlotSelected);
-                genre.Action += new EventHandler<EventArgs>(SlotActioned);
-                MenuEntries.Add(genre);
+                SlotMenuEntry slotEntry = new SlotMenuEntry(item.Value);
+                slotEntry.SlotId = item.Key;
+                slotEntry.Selected += new EventHandler<EventArgs>(SlotSelected);
+                slotEntry.Action += new EventHandler<EventArgs>(SlotActioned);
+                MenuEntries.Add(slotEntry);
             }
             MenuEntry menuback = new MenuEntry(Strings.GoBack);
             menuback.Selected += new EventHandler<EventArgs>(Cancel);
@@ -162,7 +162,7 @@ namespace Pwned
 
         void NewGame(object sender, EventArgs e)
         {
-            string opp = "";
+            string defaultName = "";
             // This is the default name offered in the keyboard prompt. A network game with a
             // single gamer uses that gamer's tag; two gamers give "White vs Black"; any other
             // count is labelled a board setup.
@@ -170,30 +170,30 @@ namespace Pwned
             {
                 if (network.Network.AllGamers.Count == 1)
                 {
-                    opp = network.Network.AllGamers[0].Gamertag;
+                    defaultName = network.Network.AllGamers[0].Gamertag;
                 }
                 else if (network.Network.AllGamers.Count == 2)
                 {
-                    opp = String.Format(Strings.SomeguyVsSomeguy, board.WhitePlayerName, board.BlackPlayerName);
+                    defaultName = String.Format(Strings.SomeguyVsSomeguy, board.WhitePlayerName, board.BlackPlayerName);
                 }
                 else
                 {
-                    opp = Strings.BoardSetup;
+                    defaultName = Strings.BoardSetup;
                 }
 
             }
             else if (board.BoardState == BoardStates.Playing)
             {
-                opp = String.Format(Strings.SomeguyVsSomeguy, board.WhitePlayerName, board.BlackPlayerName);
+                defaultName = String.Format(Strings.SomeguyVsSomeguy, board.WhitePlayerName, board.BlackPlayerName);
             }
             else
             {
-                opp = Strings.BoardSetup;
+                defaultName = Strings.BoardSetup;
             }
             this.Deactivate();
             // The keyboard prompt is asynchronous, and DoSaveGame receives its result on
             // completion. stateobj is only a fixed label passed along as async state.
-            Guide.BeginShowKeyboardInput(this.playerIndex,Strings.SaveGame, Strings.EnterTheNameOfTheSavedGame,opp, new AsyncCallback(DoSaveGame), this.stateobj);
+            Guide.BeginShowKeyboardInput(this.playerIndex,Strings.SaveGame, Strings.EnterTheNameOfTheSavedGame,defaultName, new AsyncCallback(DoSaveGame), this.stateobj);
         }
 
         public void Signout(PlayerIndex player)
@@ -235,37 +235,37 @@ namespace Pwned
 
                     if (IsSignedIn(playerIndex))
                     {
-                        SavedGame stats = storage.LoadGame(sme.SlotId,playerIndex);
+                        SavedGame save = storage.LoadGame(sme.SlotId,playerIndex);
 
                         // Saves made without names store null tags. They are set to empty strings
                         // here so the four-way check below only has to compare with "". A missing
                         // side is shown as "???" and two missing sides as a board setup.
-                        if (stats.whiteTag == null)
-                            stats.whiteTag = "";
+                        if (save.whiteTag == null)
+                            save.whiteTag = "";
 
-                        if (stats.blackTag == null)
-                            stats.blackTag = "";
+                        if (save.blackTag == null)
+                            save.blackTag = "";
 
-                        if (stats.whiteTag == "" && stats.blackTag == "")
+                        if (save.whiteTag == "" && save.blackTag == "")
                         {
-                            statsmessage = Strings.BoardSetup + '\n' + String.Format(Strings.SavedOn, stats.savedDate.ToString());
+                            statsmessage = Strings.BoardSetup + '\n' + String.Format(Strings.SavedOn, save.savedDate.ToString());
                         }
-                        else if (stats.whiteTag == "")
+                        else if (save.whiteTag == "")
                         {
-                            statsmessage = String.Format(Strings.SomeguyVsSomeguy, "???", stats.blackTag) + '\n' + String.Format(Strings.SavedOn, stats.savedDate.ToString());
+                            statsmessage = String.Format(Strings.SomeguyVsSomeguy, "???", save.blackTag) + '\n' + String.Format(Strings.SavedOn, save.savedDate.ToString());
                         }
-                        else if (stats.blackTag == "")
+                        else if (save.blackTag == "")
                         {
-                            statsmessage = String.Format(Strings.SomeguyVsSomeguy, stats.whiteTag, "???") + '\n' + String.Format(Strings.SavedOn, stats.savedDate.ToString());
+                            statsmessage = String.Format(Strings.SomeguyVsSomeguy, save.whiteTag, "???") + '\n' + String.Format(Strings.SavedOn, save.savedDate.ToString());
                         }
                         else
                         {
-                            statsmessage = String.Format(Strings.SomeguyVsSomeguy, stats.whiteTag, stats.blackTag) + '\n' + String.Format(Strings.SavedOn, stats.savedDate.ToString());
+                            statsmessage = String.Format(Strings.SomeguyVsSomeguy, save.whiteTag, save.blackTag) + '\n' + String.Format(Strings.SavedOn, save.savedDate.ToString());
                         }
 
                         statsmessage = statsmessage.MakeFontSafe();
-                        board2d.BlackBitBoards = stats.blackBitBoards;
-                        board2d.WhiteBitBoards = stats.whiteBitBoards;
+                        board2d.BlackBitBoards = save.blackBitBoards;
+                        board2d.WhiteBitBoards = save.whiteBitBoards;
                     }
 
                     draw2d = true;
