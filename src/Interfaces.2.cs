@@ -179,10 +179,10 @@ namespace Pwned
     {
         void Activate(Microsoft.Xna.Framework.PlayerIndex playerIndex);
         /// <summary>
-        /// The three session property sets are passed without names; the order in which they are
-        /// given must match what the implementation expects.
+        /// The three session property sets (live, system link, local) are passed by position; the
+        /// order in which they are given must match what the implementation expects.
         /// </summary>
-        void Activate(Microsoft.Xna.Framework.PlayerIndex playerIndex, Microsoft.Xna.Framework.Net.NetworkSessionProperties n, Microsoft.Xna.Framework.Net.NetworkSessionProperties n2, Microsoft.Xna.Framework.Net.NetworkSessionProperties n3);
+        void Activate(Microsoft.Xna.Framework.PlayerIndex playerIndex, Microsoft.Xna.Framework.Net.NetworkSessionProperties live, Microsoft.Xna.Framework.Net.NetworkSessionProperties systemLink, Microsoft.Xna.Framework.Net.NetworkSessionProperties local);
         void Deactivate();
         bool Visible { get; set; }
         void PostInit();

@@ -16,9 +16,9 @@ namespace Pwned
     {
         IPwnedMessageBox messagebox;
         IPwnedStorage storage;
-        NetworkSessionProperties nsp = null;
-        NetworkSessionProperties nsp2 = null;
-        NetworkSessionProperties nsp3 = null;
+        NetworkSessionProperties liveProperties = null;
+        NetworkSessionProperties systemLinkProperties = null;
+        NetworkSessionProperties localProperties = null;
         IPwnedNetwork network;
 
         public StatsComponent(Game game)
@@ -44,9 +44,9 @@ namespace Pwned
             // Stats are loaded before the title and text are built, since BuildStats reads
             // theStats.
             theStats = storage.LoadStats(playerIndex);
-            // Clearing nsp marks this as a local view; only the remote overload sets the three
-            // property sets.
-            nsp = null;
+            // Clearing liveProperties marks this as a local view; only the remote overload sets
+            // the three property sets.
+            liveProperties = null;
             // Throws if no gamer is signed in on playerIndex; callers must activate this only for
             // a signed-in player.
             title = SignedInGamer.SignedInGamers[playerIndex].Gamertag;
@@ -56,10 +56,10 @@ namespace Pwned
         }
 
         /// <summary>
-        /// Opponent view: n, n2 and n3 hold the online, system-link and local counts at keys 0 to
-        /// 5, in the order started, finished, won, lost, drawn, resigned.
+        /// Opponent view: live, systemLink and local hold the online, system-link and local counts
+        /// at keys 0 to 5, in the order started, finished, won, lost, drawn, resigned.
         /// </summary>
-        public void Activate(PlayerIndex playerIndex, NetworkSessionProperties n, NetworkSessionProperties n2, NetworkSessionProperties n3)
+        public void Activate(PlayerIndex playerIndex, NetworkSessionProperties live, NetworkSessionProperties systemLink, NetworkSessionProperties local)
         {
             title = "";
             buttonHelp = new TextElement(tinyfont, buttonfont, Strings.StatsWindowButtonHelp, Color.White);
@@ -71,49 +71,47 @@ namespace Pwned
             // base.Activate runs before BuildRemoteStats so the text block built there is the one
             // kept.
             base.Activate(playerIndex);
-            nsp = n;
-            nsp2 = n2;
-            nsp3 = n3;
+            liveProperties = live;
+            systemLinkProperties = systemLink;
+            localProperties = local;
             BuildRemoteStats();
         }
 
         private void BuildRemoteStats()
         {
-            Viewport vp = Game.GraphicsDevice.Viewport;
-            Vector2 safeArea = new Vector2((float)vp.Width, (float)vp.Height);
             // Section headings here are literal English text, while BuildStats takes them from
             // Strings.
             string rs = "Live\n";
             {
-                rs += String.Format(Strings.NumGamesStarted, nsp[0]) + "\n";
-                rs += String.Format(Strings.NumGamesFinished, nsp[1]) + "\n";
-                rs += String.Format(Strings.NumWins, nsp[2]) + "\n";
-                rs += String.Format(Strings.NumLosses, nsp[3]) + "\n";
-                rs += String.Format(Strings.NumDraws, nsp[4]) + "\n";
-                rs += String.Format(Strings.NumResignations, nsp[5]) + "\n";
+                rs += String.Format(Strings.NumGamesStarted, liveProperties[0]) + "\n";
+                rs += String.Format(Strings.NumGamesFinished, liveProperties[1]) + "\n";
+                rs += String.Format(Strings.NumWins, liveProperties[2]) + "\n";
+                rs += String.Format(Strings.NumLosses, liveProperties[3]) + "\n";
+                rs += String.Format(Strings.NumDraws, liveProperties[4]) + "\n";
+                rs += String.Format(Strings.NumResignations, liveProperties[5]) + "\n";
                 rs += "\n\n" + "System Link" + "\n";
-                rs += String.Format(Strings.NumGamesStarted, nsp2[0]) + "\n";
-                rs += String.Format(Strings.NumGamesFinished, nsp2[1]) + "\n";
-                rs += String.Format(Strings.NumWins, nsp2[2]) + "\n";
-                rs += String.Format(Strings.NumLosses, nsp2[3]) + "\n";
-                rs += String.Format(Strings.NumDraws, nsp2[4]) + "\n";
-                rs += String.Format(Strings.NumResignations, nsp2[5]) + "\n";
+                rs += String.Format(Strings.NumGamesStarted, systemLinkProperties[0]) + "\n";
+                rs += String.Format(Strings.NumGamesFinished, systemLinkProperties[1]) + "\n";
+                rs += String.Format(Strings.NumWins, systemLinkProperties[2]) + "\n";
+                rs += String.Format(Strings.NumLosses, systemLinkProperties[3]) + "\n";
+                rs += String.Format(Strings.NumDraws, systemLinkProperties[4]) + "\n";
+                rs += String.Format(Strings.NumResignations, systemLinkProperties[5]) + "\n";
                 rs += "\n\n" + "Local" + "\n";
-                rs += String.Format(Strings.NumGamesStarted, nsp3[0]) + "\n";
-                rs += String.Format(Strings.NumGamesFinished, nsp3[1]) + "\n";
-                rs += String.Format(Strings.NumWins, nsp3[2]) + "\n";
-                rs += String.Format(Strings.NumLosses, nsp3[3]) + "\n";
-                rs += String.Format(Strings.NumDraws, nsp3[4]) + "\n";
-                rs += String.Format(Strings.NumResignations, nsp3[5]) + "\n";
+                rs += String.Format(Strings.NumGamesStarted, localProperties[0]) + "\n";
+                rs += String.Format(Strings.NumGamesFinished, localProperties[1]) + "\n";
+                rs += String.Format(Strings.NumWins, localProperties[2]) + "\n";
+                rs += String.Format(Strings.NumLosses, localProperties[3]) + "\n";
+                rs += String.Format(Strings.NumDraws, localProperties[4]) + "\n";
+                rs += String.Format(Strings.NumResignations, localProperties[5]) + "\n";
                 rs += "\n\nTotal\n";
                 // Totals add the same key across all three sets, for example 3 online, 1
                 // system-link and 2 local starts give 6.
-                rs += String.Format(Strings.NumGamesStarted, nsp[0] + nsp2[0] + nsp3[0]) + "\n";
-                rs += String.Format(Strings.NumGamesFinished, nsp[1] + nsp2[1] + nsp3[1]) + "\n";
-                rs += String.Format(Strings.NumWins, nsp[2] + nsp2[2] + nsp3[2]) + "\n";
-                rs += String.Format(Strings.NumLosses, nsp[3] + nsp2[3] + nsp3[3]) + "\n";
-                rs += String.Format(Strings.NumDraws, nsp[4] + nsp2[4] + nsp3[4]) + "\n";
-                rs += String.Format(Strings.NumResignations, nsp[5] + nsp2[5] + nsp3[5]) + "\n";
+                rs += String.Format(Strings.NumGamesStarted, liveProperties[0] + systemLinkProperties[0] + localProperties[0]) + "\n";
+                rs += String.Format(Strings.NumGamesFinished, liveProperties[1] + systemLinkProperties[1] + localProperties[1]) + "\n";
+                rs += String.Format(Strings.NumWins, liveProperties[2] + systemLinkProperties[2] + localProperties[2]) + "\n";
+                rs += String.Format(Strings.NumLosses, liveProperties[3] + systemLinkProperties[3] + localProperties[3]) + "\n";
+                rs += String.Format(Strings.NumDraws, liveProperties[4] + systemLinkProperties[4] + localProperties[4]) + "\n";
+                rs += String.Format(Strings.NumResignations, liveProperties[5] + systemLinkProperties[5] + localProperties[5]) + "\n";
             }
 
             mText = new TextBlock(this.textbox, font, buttonfont, rs);
@@ -208,9 +206,8 @@ namespace Pwned
                 return;
             }
 
-            GamePadState buttonState = GamePad.GetState(player);
             // Only the local view clears; an opponent's stats are not this player's to clear.
-            if (nsp == null && (IsNewButtonPress(Buttons.Y, player) || IsNewKeyPress(Keys.Y)))
+            if (liveProperties == null && (IsNewButtonPress(Buttons.Y, player) || IsNewKeyPress(Keys.Y)))
             {
                 ResetStats();
             }
