@@ -31,13 +31,12 @@ namespace Pwned
 
         protected override void LoadContent()
         {
-            ContentManager cm = Game.Content;
-            font = cm.Load<SpriteFont>("Fonts\\" + XNAUtil.Resolution.ToString() + "\\TinyMessage");
+            font = Game.Content.Load<SpriteFont>("Fonts\\" + XNAUtil.Resolution.ToString() + "\\TinyMessage");
             spriteBatch = new SpriteBatch(GraphicsDevice);
         }
 
         int frames;
-        double seconds;
+        double milliseconds;
         float fps;
 
         public override void Draw(GameTime gameTime)
@@ -45,15 +44,15 @@ namespace Pwned
             spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None);
             this["frame time"] = gameTime.ElapsedGameTime.TotalMilliseconds.ToString();
             frames++;
-            // Despite the name this adds up milliseconds; after more than 2000 ms fps is frames
-            // per millisecond times 1000, e.g. 120 frames over 2002 ms gives about 59.9.
-            seconds += gameTime.ElapsedGameTime.TotalMilliseconds;
-            if (seconds > 2000)
+            // After more than 2000 ms fps is frames per millisecond times 1000, e.g. 120 frames
+            // over 2002 ms gives about 59.9.
+            milliseconds += gameTime.ElapsedGameTime.TotalMilliseconds;
+            if (milliseconds > 2000)
             {
-                fps = (float)(frames / seconds * 1000);
+                fps = (float)(frames / milliseconds * 1000);
                 this["fps"] = fps.ToString();
                 frames = 0;
-                seconds = 0;
+                milliseconds = 0;
             }
 
             Rectangle tsa = this.GraphicsDevice.Viewport.TitleSafeArea;

@@ -45,12 +45,12 @@ namespace Pwned
 			if (OnCancel != null)
 				OnCancel(this, new EventArgs());
 		}
-		public void Activate(PlayerIndex playerIndex, Exception execption, EventHandler<EventArgs> e)
+		public void Activate(PlayerIndex playerIndex, Exception exception, EventHandler<EventArgs> e)
 		{
 			this.playerIndex = playerIndex;
             // Replaces any earlier handler, so only the latest caller is notified on close.
             OnCancel = e;
-			Activate(playerIndex, execption);
+			Activate(playerIndex, exception);
 		}
 		public void Activate(PlayerIndex playerIndex, Exception exception)
 		{
@@ -103,7 +103,7 @@ namespace Pwned
         }
         public override void Draw(GameTime gameTime)
 		{
-            Rectangle viewport = GraphicsDevice.Viewport.TitleSafeArea;
+            Rectangle titleSafeArea = GraphicsDevice.Viewport.TitleSafeArea;
 
 			// Measure our message text.
 			Vector2 errorSize = font.MeasureString(message);
@@ -112,8 +112,8 @@ namespace Pwned
 
 			// Calculate the message dialog dimensions.
 			Rectangle dialogBounds = new Rectangle(
-				viewport.Center.X - (int)errorSize.X / 2 - hPad,
-				viewport.Center.Y - (int)errorSize.Y / 2 - vPad,
+				titleSafeArea.Center.X - (int)errorSize.X / 2 - hPad,
+				titleSafeArea.Center.Y - (int)errorSize.Y / 2 - vPad,
 				(int)errorSize.X + hPad * 2,
 				(int)errorSize.Y + (vPad * 3) + (int)buttonSize.Y);
 

@@ -8,7 +8,7 @@ namespace Pwned
 {
     class CheatCodeSequence
     {
-        public EventHandler<EventArgs> e;
+        public EventHandler<EventArgs> handler;
         public List<Buttons> sequence = new List<Buttons>();
     }
 
@@ -54,7 +54,7 @@ namespace Pwned
             r.sequence.Add(Buttons.A);
             r.sequence.Add(Buttons.Back);
             r.sequence.Add(Buttons.Start);
-            r.e = DefaultEvent;
+            r.handler = DefaultEvent;
             return r;
         }
 
@@ -83,7 +83,7 @@ namespace Pwned
                             // be entered again.
                             if (pos[i] == codes[i].sequence.Count)
                             {
-                                codes[i].e(new object(), new EventArgs());
+                                codes[i].handler(new object(), new EventArgs());
                                 pos[i] = 0;
                             }
                         }

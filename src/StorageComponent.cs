@@ -144,7 +144,7 @@ namespace Pwned
 		{
 			GetContainerFor(playerIndex);
 
-			SavedGameList stats = new SavedGameList();
+			SavedGameList savedGames = new SavedGameList();
 			string filename = Path.Combine(container.Path, "savedgamelist.xml");
 			Stream stream = null;
 			
@@ -152,18 +152,18 @@ namespace Pwned
 			{
 				stream = File.OpenRead(filename);
 				XmlSerializer ser = new XmlSerializer(typeof(SavedGameList));
-				stats = (SavedGameList)ser.Deserialize(stream);
+				savedGames = (SavedGameList)ser.Deserialize(stream);
 			}
 			catch
 			{
 				if (stream != null) stream.Close();
-				SaveSavedGameList(playerIndex, stats);
+				SaveSavedGameList(playerIndex, savedGames);
 			}
 			if (stream != null) stream.Close();
-			return stats;
+			return savedGames;
 		}
 
-		public void SaveSavedGameList(PlayerIndex playerIndex, SavedGameList stats)
+		public void SaveSavedGameList(PlayerIndex playerIndex, SavedGameList savedGames)
 		{
 			GetContainerFor(playerIndex);
 
@@ -175,7 +175,7 @@ namespace Pwned
 			}
 			Stream stream = File.Open(filename, FileMode.Create);
 			XmlSerializer ser = new XmlSerializer(typeof(SavedGameList));
-			ser.Serialize(stream, stats);
+			ser.Serialize(stream, savedGames);
 			stream.Close();
 		}
 

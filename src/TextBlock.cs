@@ -59,8 +59,8 @@ namespace Pwned
                         theCurrentWord = String.Empty;
                     }
 					textElement.Text = theCurrentLine;
-                    Vector2 cc = textElement.GetTextSize();
-                    mTextLines.Add(new TextLine(new Vector2(mDisplayArea.Center.X - cc.X / 2, theCurrentHeight), theCurrentLine, mFont.MeasureString(theCurrentLine)));
+                    Vector2 lineSize = textElement.GetTextSize();
+                    mTextLines.Add(new TextLine(new Vector2(mDisplayArea.Center.X - lineSize.X / 2, theCurrentHeight), theCurrentLine, mFont.MeasureString(theCurrentLine)));
 					
 					theCurrentHeight += mFont.LineSpacing;
                     theCurrentLine = string.Empty;
@@ -79,9 +79,9 @@ namespace Pwned
 					theCurrentWord = String.Empty;
 				
 					textElement.Text = theCurrentLine;
-                    Vector2 cc = textElement.GetTextSize();
+                    Vector2 lineSize = textElement.GetTextSize();
 						
-					mTextLines.Add(new TextLine(new Vector2(mDisplayArea.Center.X - (cc.X / 2), 
+					mTextLines.Add(new TextLine(new Vector2(mDisplayArea.Center.X - (lineSize.X / 2), 
 													theCurrentHeight), theCurrentLine, mFont.MeasureString(theCurrentLine)));
 					
 					theCurrentHeight += mFont.LineSpacing;
@@ -105,10 +105,10 @@ namespace Pwned
 		    if (extra != "")
 		    {
 			    textElement.Text = extra;
-			    Vector2 cc = textElement.GetTextSize();
+			    Vector2 lineSize = textElement.GetTextSize();
 						
 			    mTextLines.Add( new TextLine( new Vector2( mDisplayArea.Center.X - 
-								    (cc.X / 2), 
+								    (lineSize.X / 2), 
 								    theCurrentHeight ), extra, mFont.MeasureString( extra ) ) );
 		    }
 
@@ -118,15 +118,15 @@ namespace Pwned
                 // area.
                 tl.Position.Y -= (mDisplayArea.Height - mFont.LineSpacing);
             }
-            // Scroll limits: max2 is the first line's top resting place and max1 is the lowest
-            // spot for the last line, about two line heights above the bottom. Both index
-            // mTextLines[0], so empty text would throw here.
-            max2 = (int)mTextLines[0].Position.Y - 1;
-            max1 = max2 + (mDisplayArea.Height - mFont.LineSpacing * 2) - 1;
+            // Scroll limits: firstLineStopY is the first line's top resting place and
+            // lastLineStopY is the lowest spot for the last line, about two line heights above
+            // the bottom. Both index mTextLines[0], so empty text would throw here.
+            firstLineStopY = (int)mTextLines[0].Position.Y - 1;
+            lastLineStopY = firstLineStopY + (mDisplayArea.Height - mFont.LineSpacing * 2) - 1;
            
         }
-        private int max1;
-        private int max2;
+        private int lastLineStopY;
+        private int firstLineStopY;
 		
 		public bool CanScroll
         {
@@ -136,14 +136,14 @@ namespace Pwned
                 // zero never scrolls.
                 if (this.mScrollSpeed > 0)
                 {
-                    if (this.mTextLines[this.mTextLines.Count - 1].Position.Y > max1)
+                    if (this.mTextLines[this.mTextLines.Count - 1].Position.Y > lastLineStopY)
                     {
                         return true;
                     }
                 }
                 else if (this.mScrollSpeed < 0)
                 {
-                    if (this.mTextLines[0].Position.Y < max2)
+                    if (this.mTextLines[0].Position.Y < firstLineStopY)
                     {
                         return true;
                     }
@@ -164,7 +164,7 @@ namespace Pwned
                
                 if (this.mScrollSpeed > 0)
                 {
-                    if (this.mTextLines[this.mTextLines.Count - 1].Position.Y > max1)
+                    if (this.mTextLines[this.mTextLines.Count - 1].Position.Y > lastLineStopY)
                     {
                         foreach (TextLine tl in mTextLines)
                         {
@@ -174,7 +174,7 @@ namespace Pwned
                 }
                 else if (this.mScrollSpeed < 0)
                 {
-                    if (this.mTextLines[0].Position.Y < max2)
+                    if (this.mTextLines[0].Position.Y < firstLineStopY)
                     {
                         foreach (TextLine tl in mTextLines)
                         {
