@@ -125,7 +125,6 @@ namespace Pwned
         /// </summary>
         void ResetBoard(object sender, EventArgs e)
         {
-            PlayerIndex player = ((SelectArgs)e).playerIndex;
             message.ShowMessage(Strings.BoardHasBeenReset);
             board.ResetBoard();
             board.Visible = true;

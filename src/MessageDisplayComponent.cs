@@ -120,8 +120,7 @@ namespace Pwned {
                 Visible = true;
                 // A new message starts at the slot after the last entry, so it appears in place at
                 // the bottom instead of sliding in.
-                float i = (float)messages.Count;
-                messages.Add(new NotificationMessage(text, (float)i));
+                messages.Add(new NotificationMessage(text, messages.Count));
             }
         }
 

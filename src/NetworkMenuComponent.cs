@@ -154,11 +154,10 @@ namespace Pwned
             {
                 if (Gamer.SignedInGamers[player].Privileges.AllowOnlineSessions)
                 {
-                    PlayerIndex index = ((SelectArgs)e).playerIndex;
                     Deactivate();
                     // The board is deactivated before the network search starts.
                     board.Deactivate();
-                    network.FindSession(NetworkSessionType.PlayerMatch, index);
+                    network.FindSession(NetworkSessionType.PlayerMatch, player);
                 }
                 else
                 {

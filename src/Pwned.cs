@@ -73,8 +73,7 @@ namespace Pwned
             // Create our input service
             Components.Add(new InputComponent(this));
 
-            GamerServicesComponent gsc = new GamerServicesComponent(this);
-            Components.Add(gsc);
+            Components.Add(new GamerServicesComponent(this));
 
             // These sign-in events are static, so they fire for any pad, not just MainController.
             SignedInGamer.SignedOut += new EventHandler<SignedOutEventArgs>(SignedInGamer_SignedOut);

@@ -167,8 +167,7 @@ namespace Pwned
         /// </summary>
         protected override void LoadContent()
         {
-            ContentManager content = Game.Content;
-            ground.model = content.Load<Model>("Models\\ground");
+            ground.model = Game.Content.Load<Model>("Models\\ground");
             spriteBatch = new SpriteBatch(GraphicsDevice);
             // SetScene writes into this effect, so LoadContent must run before SetScene.
             effect = Game.Content.Load<Effect>("Shaders\\ground_high");

@@ -83,9 +83,7 @@ namespace Pwned
             string name = "";
             foreach (char c in gotname)
             {
-                char[] d = { c };
-                string e = new string(d);
-                if (fontsafe.Contains(e))
+                if (fontsafe.Contains(c.ToString()))
                 {
                     name = name + c;
                 }
