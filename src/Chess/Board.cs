@@ -70,10 +70,8 @@ namespace Pwned.Chess
 		{
 			if (this.GetPieceAt(this.State.LastMove.To) == PieceType.Pawn)
 			{
-				Move pawnMove = this.State.LastMove;
-				Square sq = pawnMove.To;
 				// A difference of 16 square numbers is two ranks, e.g. from 52 to 36.
-				if (Math.Abs(sq.SqNum - this.State.LastMove.From.SqNum) == 16)
+				if (Math.Abs(this.State.LastMove.To.SqNum - this.State.LastMove.From.SqNum) == 16)
 				{
 					return true;
 				}
@@ -146,8 +144,7 @@ namespace Pwned.Chess
 					continue;
 				}
 
-				Piece p = Util.Piece(this, s);
-				attacks.Add(p.FindAttackMoves(this, s, c));
+				attacks.Add(Util.Piece(this, s).FindAttackMoves(this, s, c));
 				attackBBs[(int)c] |= attacks[(int)s].Flatten();
 			}
 		}
@@ -198,7 +195,7 @@ namespace Pwned.Chess
 			PieceType pt = this.GetPieceAt(m.From);
 
 			//Check if castling
-			if (pt == PieceType.King && (int)m.From == (int)Util.KingSquare(c))
+			if (pt == PieceType.King && (int)m.From == Util.KingSquare(c))
 			{
 				// The king moving two files from its home square is a castle. Any king move from
 				// home drops both castling rights.
@@ -247,10 +244,9 @@ namespace Pwned.Chess
 				//pawn is white
 				if (this.GetColorAt(m.From) == PlayerColor.White) 
 				{
-					Square potentialWhite = m.To; //for readability
 					// For white, +8 is the square one rank behind the target square (toward
 					// white's side), where a black pawn that just moved two steps would stand.
-					underPawn = Util.Square(potentialWhite.SqNum + 8);
+					underPawn = Util.Square(m.To.SqNum + 8);
 					
 					if (this.GetPieceAt(underPawn) == PieceType.Pawn &&
 					    this.GetColorAt(underPawn) == PlayerColor.Black)
@@ -359,10 +355,7 @@ namespace Pwned.Chess
 		
 		public MoveResult MakeMove(Move m)
 		{
-			PlayerColor c= State.WhosTurn;
-			
-			PieceType pt = GetPieceAt(m.From);
-			MoveResult res = Util.Piece(pt).ValidateMove(this, m);
+			MoveResult res = Util.Piece(GetPieceAt(m.From)).ValidateMove(this, m);
 			
 			// Capture details are recorded before the move runs, while the captured piece is still
 			// on the target square.
@@ -444,8 +437,7 @@ namespace Pwned.Chess
 			// square decides the type.
 			for (int i = (int)PieceType.King; i <= (int)PieceType.Pawn; i++)
 			{
-				ulong bb = GetBB(c, (PieceType)i);
-				if ((bb & (ulong)square) == (ulong)square)
+				if ((GetBB(c, (PieceType)i) & (ulong)square) == (ulong)square)
 				{
 					return (PieceType)i;
 				}
@@ -472,7 +464,7 @@ namespace Pwned.Chess
 		{
 			for (int i = 0; i < 7; i++)
 			{
-				this.bitboards[(int)c,(int)i] = b[i];
+				this.bitboards[(int)c,i] = b[i];
 			}
 		}
 		

@@ -165,8 +165,7 @@ namespace Pwned.Chess
 				//white has more than 1
 				if (wb.Count == 2)
 				{
-					Square s1 = Util.Square(wb[0]);
-					bool first = s1.IsDarkSq;
+					bool first = Util.Square(wb[0]).IsDarkSq;
 					if (first != Util.Square(wb[1]).IsDarkSq)
 					{
 						return true;
@@ -179,8 +178,7 @@ namespace Pwned.Chess
 					
 					for (int i = 0; i < bb.Count; i++)
 					{
-						Square blackS = Util.Square(bb[i]);
-						if (blackS.IsDarkSq != first)
+						if (Util.Square(bb[i]).IsDarkSq != first)
 						{
 							return true;
 						}
@@ -191,8 +189,7 @@ namespace Pwned.Chess
 				//black has more than 1
 				if (bb.Count == 2)
 				{
-					Square s1 = Util.Square(bb[0]);
-					bool first = s1.IsDarkSq;
+					bool first = Util.Square(bb[0]).IsDarkSq;
 					if (first != Util.Square(bb[1]).IsDarkSq)
 					{
 						return true;
@@ -205,8 +202,7 @@ namespace Pwned.Chess
 					
 					for (int i = 0; i < wb.Count; i++)
 					{
-						Square s = Util.Square(wb[i]);
-						if (s.IsDarkSq != first)
+						if (Util.Square(wb[i]).IsDarkSq != first)
 						{
 							return true;
 						}
@@ -218,8 +214,7 @@ namespace Pwned.Chess
 				// 1 white 1 black
 				if (bb.Count == 1 && wb.Count == 1)
 				{
-					Square s1 = Util.Square(wb[0]);
-					if (s1.IsDarkSq != Util.Square(bb[0]).IsDarkSq)
+					if (Util.Square(wb[0]).IsDarkSq != Util.Square(bb[0]).IsDarkSq)
 					{
 						return true;
 					}

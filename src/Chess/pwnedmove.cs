@@ -356,7 +356,7 @@ namespace Pwned.Chess
         /// </returns>
         public static implicit operator int(Square s)
         {
-            return (int)s.integer;
+            return s.integer;
         }
 
         /// <summary>

@@ -52,8 +52,7 @@ namespace Pwned.Chess.Pieces
             {
                 if (b.GetColorAt(s) == c)
                 {
-                    BitBoardList boards = Util.Piece(b, s).FindValidMoves(b, s, c);
-                    if (boards.Count > 0)
+                    if (Util.Piece(b, s).FindValidMoves(b, s, c).Count > 0)
                     {
                         return false;
                     }

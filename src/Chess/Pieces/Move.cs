@@ -346,22 +346,19 @@ namespace Pwned.Chess.Pieces
             int f = (int)sq / 8;
             int r = (int)sq % 8;
 
-            int fi = f;
-            int ri = r;
-
             if (f > 0)
             {
                 if (r > 1)
                 {
                     List<ulong> a = new List<ulong>();
-                    a.Add((ulong)Util.Squares[(fi - 1) * 8 + ri - 2]);
+                    a.Add((ulong)Util.Squares[(f - 1) * 8 + r - 2]);
                     Moves.Add(a);
                 }
 
                 if (r < 6)
                 {
                     List<ulong> a = new List<ulong>();
-                    a.Add((ulong)Util.Squares[(fi - 1) * 8 + ri + 2]);
+                    a.Add((ulong)Util.Squares[(f - 1) * 8 + r + 2]);
                     Moves.Add(a);
                 }
             }
@@ -371,14 +368,14 @@ namespace Pwned.Chess.Pieces
                 if (r > 0)
                 {
                     List<ulong> a = new List<ulong>();
-                    a.Add((ulong)Util.Squares[(fi - 2) * 8 + ri - 1]);
+                    a.Add((ulong)Util.Squares[(f - 2) * 8 + r - 1]);
                     Moves.Add(a);
                 }
 
                 if (r < 7)
                 {
                     List<ulong> a = new List<ulong>();
-                    a.Add((ulong)Util.Squares[(fi - 2) * 8 + ri + 1]);
+                    a.Add((ulong)Util.Squares[(f - 2) * 8 + r + 1]);
                     Moves.Add(a);
                 }
             }
@@ -388,14 +385,14 @@ namespace Pwned.Chess.Pieces
                 if (r > 1)
                 {
                     List<ulong> a = new List<ulong>();
-                    a.Add((ulong)Util.Squares[(fi + 1) * 8 + ri - 2]);
+                    a.Add((ulong)Util.Squares[(f + 1) * 8 + r - 2]);
                     Moves.Add(a);
                 }
 
                 if (r < 6)
                 {
                     List<ulong> a = new List<ulong>();
-                    a.Add((ulong)Util.Squares[(fi + 1) * 8 + ri + 2]);
+                    a.Add((ulong)Util.Squares[(f + 1) * 8 + r + 2]);
                     Moves.Add(a);
                 }
             }
@@ -405,14 +402,14 @@ namespace Pwned.Chess.Pieces
                 if (r > 0)
                 {
                     List<ulong> a = new List<ulong>();
-                    a.Add((ulong)Util.Squares[(fi + 2) * 8 + ri - 1]);
+                    a.Add((ulong)Util.Squares[(f + 2) * 8 + r - 1]);
                     Moves.Add(a);
                 }
 
                 if (r < 7)
                 {
                     List<ulong> a = new List<ulong>();
-                    a.Add((ulong)Util.Squares[(fi + 2) * 8 + ri + 1]);
+                    a.Add((ulong)Util.Squares[(f + 2) * 8 + r + 1]);
                     Moves.Add(a);
                 }
             }
