@@ -181,7 +181,7 @@ namespace Pwned.Tests
                 // A piece picked up: the board glows under it, and the game keeps drawing.
                 h.CursorTo(1, "e2");
                 h.Play("A", "wait 60");
-                Assert.Equal(52, h.Board.SourceSquare);
+                Assert.Equal((int)E2, h.Board.SourceSquare);
                 h.Move(1, "e2e4");
                 Assert.Equal(PieceType.Pawn, h.Chess.GameBoard.GetPieceAt(E4));
 
