@@ -10,7 +10,7 @@ namespace Pwned.Tests
     /// <summary>
     /// Options, saved boards, stats and the board editor, kept in the stand-in storage folder.
     /// </summary>
-    public class StorageJobTests
+    public class StorageTests
     {
         [Fact]
         public void OptionsAreSavedAndComeBackAfterARestart()

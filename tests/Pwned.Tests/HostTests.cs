@@ -14,7 +14,7 @@ namespace Pwned.Tests
     /// What reacts to the host: trial and buying, quitting, sign-in changes, pads, the idle
     /// alert, the boss and the effects.
     /// </summary>
-    public class HostJobTests
+    public class HostTests
     {
         [Fact]
         public void TrialShowsItsBannerAndBuyingFromTheMarketplaceStandInBuysNothing()
@@ -122,7 +122,7 @@ namespace Pwned.Tests
         {
             using (GameHarness h = new GameHarness())
             {
-                NetworkJobTests.PlayMenu(h, 2);
+                NetworkTests.PlayMenu(h, 2);
                 using (NetPeer peer = NetPeer.Join(h))
                 {
                     h.Play("wait 120", "B", "wait 60");
@@ -145,7 +145,7 @@ namespace Pwned.Tests
             {
                 using (NetPeer peer = NetPeer.Host(h))
                 {
-                    NetworkJobTests.PlayMenu(h, 3);
+                    NetworkTests.PlayMenu(h, 3);
                     Assert.False(global::Pwned.Pwned.IsBoss);
                     h.Play("A", "wait 60");
                     // The host is a boss: beating it is a boss battle won.

@@ -14,7 +14,7 @@ namespace Pwned.Tests
     /// System Link and Live: the booted game against a peer the test drives over the stand-in's
     /// sessions on this machine.
     /// </summary>
-    public class NetworkJobTests
+    public class NetworkTests
     {
         /// <summary>Main menu, Play, then the given entry of the Play menu.</summary>
         internal static void PlayMenu(GameHarness h, int entry)

@@ -11,7 +11,7 @@ namespace Pwned.Tests
     /// Playing chess on the booted game: single player, a local two-player game, its end and the
     /// board's menus, all through pad input lines.
     /// </summary>
-    public class BoardJobTests
+    public class BoardTests
     {
         [Fact]
         public void SinglePlayerComputerAnswersInCheckAndAfterAPromotion()
