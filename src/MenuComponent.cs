@@ -590,9 +590,9 @@ namespace Pwned
 
                 Rectangle newMenuRect = new Rectangle(0, (int)position.Y - Theme.FontMenu.LineSpacing/2, XNAUtil.ResolutionX, Theme.FontMenu.LineSpacing);
 
-                // Hovering over a row selects it, at most once per frame (hoverSelected), and only when the
-                // selection actually changes. This keeps NewItemSelected from firing every frame
-                // while the mouse rests on a row.
+                // Hovering over a row selects it, at most once per frame (hoverSelected), and only
+                // when the selection actually changes. This keeps NewItemSelected from firing
+                // every frame while the mouse rests on a row.
                 if (newMenuRect.Contains(mouseState.X, mouseState.Y) && !hoverSelected && y != i && !this.messageBox.Visible)
                 {
                     y = i;

@@ -1174,9 +1174,9 @@ namespace Pwned
                                 v.X = blackPos.X;
                                 v.Y = blackPos.Y;
 
-                                // Captured black pieces: with
-                                // the board flipped, they stack downward from the top-left, beside
-                                // the board; otherwise they stack upward from the bottom-right.
+                                // With the board flipped, captured black pieces stack downward
+                                // from the top-left, beside the board; otherwise they stack upward
+                                // from the bottom-right.
                                 if (capturedBlackCount > 7)
                                 {
                                     v.X += sSize;
