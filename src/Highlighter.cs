@@ -169,9 +169,6 @@ namespace Pwned {
                                 if (Pwned.SettingsFor(board.ThisPlayerIndex).ColorAssist != Settings.ColorAssistEnum.Off) {
                                     if (board.HighlightRules == HighlightRulesEnum.All || board.HighlightRules == HighlightRulesEnum.Threats) {
                                         // Now to see if the attack would endanger your piece...
-                                        var p = GameLibrary.ChessGame.GameBoard.GetPieceAt(new Chess.Square(i));
-                                        var t = GameLibrary.ChessGame.GameBoard.GetColorAt(new Chess.Square(i));
-
                                         // Works on a copy with the target square emptied. It then
                                         // checks whether the opponent covers that square, meaning
                                         // the capturing piece could be taken back.

@@ -383,10 +383,8 @@ namespace Pwned
             
             IPwnedPiece pieces = (IPwnedPiece)Game.Services.GetService(typeof(IPwnedPiece));
             IPwnedBoard board = (IPwnedBoard)Game.Services.GetService(typeof(IPwnedBoard));
-            IPwnedScene scene = (IPwnedScene)Game.Services.GetService(typeof(IPwnedScene));
             IPwnedRender render = (IPwnedRender)Game.Services.GetService(typeof(IPwnedRender));
             IPwnedCursor Cursor = (IPwnedCursor)Game.Services.GetService(typeof(IPwnedCursor));
-            IPwnedSkybox skybox = (IPwnedSkybox)Game.Services.GetService(typeof(IPwnedSkybox));
             IPwnedSound sound = (IPwnedSound)Game.Services.GetService(typeof(IPwnedSound));
             IPwnedCamera camera = (IPwnedCamera)Game.Services.GetService(typeof(IPwnedCamera));
             IPwnedCheck check = (IPwnedCheck)Game.Services.GetService(typeof(IPwnedCheck));
