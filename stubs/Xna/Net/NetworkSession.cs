@@ -553,7 +553,6 @@ namespace Microsoft.Xna.Framework.Net
             if (!IsHost || disposed)
                 return;
             string dir = SessionDirectory;
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             if (file == null)
                 file = Path.Combine(dir, Environment.ProcessId + "-" + port + ".session");
             Directory.CreateDirectory(dir);
