@@ -15,9 +15,8 @@ namespace Pwned.Tests
                 h.ToMainMenu();
                 Assert.True(h.Shows(Strings.MainMenuTitle), h.Screen);
                 Assert.True(h.Shows(Strings.Play), h.Screen);
-                string player = Path.Combine(h.SaveDir, "Pwned", "Player1");
-                Assert.True(File.Exists(Path.Combine(player, "settings.xml")));
-                Assert.True(File.Exists(Path.Combine(player, "stats.xml")));
+                Assert.True(File.Exists(h.PlayerFile("settings.xml")));
+                Assert.True(File.Exists(h.PlayerFile("stats.xml")));
             }
         }
     }
