@@ -99,7 +99,6 @@ namespace Pwned
         {
             Viewport vp = Game.GraphicsDevice.Viewport;
             Rectangle tsa = vp.TitleSafeArea;
-
             Vector2 msgsize = font.MeasureString(message);
             Vector2 catsize = new Vector2(catTexture.Width, catTexture.Height);
             Vector2 catorigin = new Vector2(catTexture.Width, catTexture.Height);
@@ -138,7 +137,6 @@ namespace Pwned
 
             // The angle advances by the last frame's elapsed time and is kept in rotation.
             rotation += ((speed*(float)gameTime.ElapsedGameTime.TotalMilliseconds) / 16f);
-
             Vector2 positioncat = new Vector2(positiontext.X + msgsize.X + hPad, positiontext.Y + msgsize.Y / 2f);
 
             // Scale is 0.25 because catscale is a quarter of the texture size; rotation is about
